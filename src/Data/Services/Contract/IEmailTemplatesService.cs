@@ -1,0 +1,6 @@
+namespace Data.Services.Contract;
+
+public interface IEmailTemplatesService
+{
+    string LoadHtmlTemplate(string filePath);
+}

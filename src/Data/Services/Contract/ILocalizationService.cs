@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace Data.Services.Contract
+{
+    public interface ILocalizationService
+    {
+        string GetLocalizedTemplate(string key, params object[] args);
+        (string htmlContent, string localizedSubject) GetLocalizedEmailTemplate(
+            string templateContent,
+            string subject,
+            string language,
+            Dictionary<string, string> dynamicData = null);
+    }
+}

@@ -1,0 +1,7 @@
+using Microsoft.IdentityModel.Tokens;
+
+namespace Data.Services.Contract;
+public interface ITokenValidationService
+{
+    bool IsTokenBlacklisted(SecurityToken jwtToken);
+}
