@@ -1,5 +1,5 @@
 using Models.DB.CategoriesSpecialty;
-using Models.Dto.CategoriesSpeciality;
+using Models.Dto.CategoriesSpecialty;
 using Models.VM;
 
 namespace Data.Services.Contract;

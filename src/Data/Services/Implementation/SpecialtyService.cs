@@ -1,7 +1,7 @@
 using Data.Services.BaseServices;
 using Data.Services.Contract;
 using Models.DB.CategoriesSpecialty;
-using Models.Dto.CategoriesSpeciality;
+using Models.Dto.CategoriesSpecialty;
 using Models.VM;
 
 namespace Data.Services.Implementation;

@@ -1,0 +1,6 @@
+namespace Models.DB;
+
+public class Attachments
+{
+    public long Id { get; set; }
+}

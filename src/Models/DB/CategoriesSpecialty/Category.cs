@@ -1,0 +1,6 @@
+namespace Models.DB.CategoriesSpecialty;
+
+public class Category
+{
+    public int Id { get; set; }
+}

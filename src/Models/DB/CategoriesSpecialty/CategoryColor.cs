@@ -1,0 +1,6 @@
+namespace Models.DB.CategoriesSpecialty;
+
+public class CategoryColor
+{
+    public int Id { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Models.DB.CategoriesSpecialty;
+
+public class EntitySpecialty
+{
+    public long Id { get; set; }
+}

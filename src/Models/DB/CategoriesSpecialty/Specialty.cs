@@ -1,0 +1,6 @@
+namespace Models.DB.CategoriesSpecialty;
+
+public class Specialty
+{
+    public int Id { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Models.DB.Clients;
+
+public class Customer
+{
+    public Guid Id { get; set; }
+}

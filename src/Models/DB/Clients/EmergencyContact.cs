@@ -1,0 +1,6 @@
+namespace Models.DB.Clients;
+
+public class EmergencyContact
+{
+    public int Id { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Models.DB.CustomFields;
+
+public class CustomFieldTableDisplayFields
+{
+    public long Id { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Models.DB.CustomFields;
+
+public class CustomFields
+{
+    public long Id { get; set; }
+}

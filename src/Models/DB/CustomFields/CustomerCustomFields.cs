@@ -1,0 +1,6 @@
+namespace Models.DB.CustomFields;
+
+public class CustomerCustomFields
+{
+    public long Id { get; set; }
+}

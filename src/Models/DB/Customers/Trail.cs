@@ -1,0 +1,6 @@
+namespace Models.DB.Customers;
+
+public class Trail
+{
+    public long Id { get; set; }
+}

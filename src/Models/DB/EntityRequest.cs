@@ -1,0 +1,6 @@
+namespace Models.DB;
+
+public class EntityRequest
+{
+    public long Id { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Models.DB;
+
+public class InOutBound
+{
+    public long Id { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Models.DB;
+
+public class Materials
+{
+    public long Id { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Models.DB;
+
+public class Notes
+{
+    public long Id { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Models.DB.Organizations;
+
+public class Organization
+{
+    public int Id { get; set; }
+}

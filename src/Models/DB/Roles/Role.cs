@@ -1,0 +1,7 @@
+using Microsoft.AspNetCore.Identity;
+
+namespace Models.DB.Roles;
+
+public class Role : IdentityRole
+{
+}

@@ -1,0 +1,6 @@
+namespace Models.DB.Roles;
+
+public class RoleAccess
+{
+    public int Id { get; set; }
+}

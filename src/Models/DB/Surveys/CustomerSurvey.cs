@@ -1,0 +1,6 @@
+namespace Models.DB.Surveys;
+
+public class CustomerSurvey
+{
+    public long Id { get; set; }
+}

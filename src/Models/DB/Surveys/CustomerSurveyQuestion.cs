@@ -1,0 +1,6 @@
+namespace Models.DB.Surveys;
+
+public class CustomerSurveyQuestion
+{
+    public long Id { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Models.DB.Surveys;
+
+public class Survey
+{
+    public long Id { get; set; }
+}

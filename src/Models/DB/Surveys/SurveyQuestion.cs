@@ -1,0 +1,6 @@
+namespace Models.DB.Surveys;
+
+public class SurveyQuestion
+{
+    public long Id { get; set; }
+}

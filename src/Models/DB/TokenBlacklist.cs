@@ -1,0 +1,6 @@
+namespace Models.DB;
+
+public class TokenBlacklist
+{
+    public long Id { get; set; }
+}

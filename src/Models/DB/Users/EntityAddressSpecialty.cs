@@ -1,0 +1,6 @@
+namespace Models.DB.Users;
+
+public class EntityAddressSpecialty
+{
+    public long Id { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Models.DB.Users;
+
+public class Location
+{
+    public int Id { get; set; }
+}

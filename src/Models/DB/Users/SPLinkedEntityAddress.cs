@@ -1,0 +1,6 @@
+namespace Models.DB.Users;
+
+public class SPLinkedEntityAddress
+{
+    public long Id { get; set; }
+}

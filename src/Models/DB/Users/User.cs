@@ -1,0 +1,14 @@
+using Microsoft.AspNetCore.Identity;
+using Models.DB.Auth;
+
+namespace Models.DB.Users;
+
+public class User : IdentityUser
+{
+    public Guid? TenantId { get; set; }
+    public Tenant? Tenant { get; set; }
+    public Settings? Settings { get; set; }
+    public UserTwoFactorAuth? UserTwoFactorAuth { get; set; }
+    public int? CoverImagesId { get; set; }
+    public CoverImages? CoverImages { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Models.DB.Users;
+
+public class UserEntity
+{
+    public long Id { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Models.DB.Users;
+
+public class UserSocialLinks
+{
+    public int Id { get; set; }
+}

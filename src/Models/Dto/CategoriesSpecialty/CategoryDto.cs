@@ -1,0 +1,5 @@
+namespace Models.Dto.CategoriesSpecialty;
+
+public class CategoryDto
+{
+}

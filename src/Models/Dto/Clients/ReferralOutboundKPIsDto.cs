@@ -1,0 +1,5 @@
+namespace Models.Dto.Clients;
+
+public class ReferralOutboundKPIsDto
+{
+}

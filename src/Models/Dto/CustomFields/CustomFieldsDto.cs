@@ -1,0 +1,5 @@
+namespace Models.Dto.CustomFields;
+
+public class CustomFieldsDto
+{
+}

@@ -1,0 +1,6 @@
+namespace Models.Dto.Dashboard;
+
+public class DashboardReport
+{
+    public Guid Id { get; set; }
+}

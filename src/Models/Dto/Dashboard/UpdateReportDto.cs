@@ -1,0 +1,5 @@
+namespace Models.Dto.Dashboard;
+
+public class UpdateReportDto
+{
+}

@@ -1,0 +1,5 @@
+namespace Models.Dto.Roles;
+
+public class RoleDto
+{
+}

@@ -1,0 +1,5 @@
+namespace Models.Dto.Surveys;
+
+public class CustomerSurveyKPIsDto
+{
+}

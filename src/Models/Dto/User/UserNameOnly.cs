@@ -1,0 +1,5 @@
+namespace Models.Dto.User;
+
+public class UserNameOnly
+{
+}

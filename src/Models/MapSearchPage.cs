@@ -1,0 +1,5 @@
+namespace Models;
+
+public class MapSearchPage
+{
+}

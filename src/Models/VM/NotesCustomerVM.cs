@@ -1,0 +1,5 @@
+namespace Models.VM;
+
+public class NotesCustomerVM
+{
+}
