@@ -2,4 +2,5 @@ namespace Models.VM;
 
 public class LocationVM
 {
+    public string Title { get; set; }
 }

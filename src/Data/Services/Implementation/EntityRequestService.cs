@@ -1,5 +1,4 @@
 using AutoMapper;
-using Data.Interfaces;
 using Data.Services.BaseServices;
 using Data.Services.Contract;
 using Data.Utility.Constants;
@@ -11,7 +10,6 @@ using Models.DB;
 using Models.DB.Users;
 using Models.Dto;
 using Models.Dto.CategoriesSpecialty;
-using Models.Requests.Identity;
 using Models.VM;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
@@ -292,7 +290,7 @@ namespace Data.Services.Implementation
 
         public async Task<string?> CheckAndGetEntityId(int requestId, string userId)
         {
-            var result = await UnitOfWork.EntityRequest.Get(x => x.Id == requestId);
+            var result = await UnitOfWork.EntityRequest.GetQueryable(x => x.Id == requestId).Include(x => x.UserEntity).FirstOrDefaultAsync();
             if (result is null)
             {
                 throw new Exception(ExceptionErrors.DataNotFound);
@@ -317,7 +315,7 @@ namespace Data.Services.Implementation
         }
         public async Task<bool> UpdateIsAddedStatus(int requestId, string userId)
         {
-            var result = await UnitOfWork.EntityRequest.Get(x => x.Id == requestId);
+            var result = await UnitOfWork.EntityRequest.GetQueryable(x => x.Id == requestId).Include(x => x.UserEntity).FirstOrDefaultAsync();
             if (result is null)
             {
                 throw new Exception(ExceptionErrors.DataNotFound);

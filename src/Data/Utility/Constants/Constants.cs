@@ -13,7 +13,15 @@ namespace Data.Utility.Constants
         ServiceNotBooked = 9,
         ServiceCompleted = 10,
         ServiceNotCompleted = 11,
-        Expired = 12
+        Expired = 12,
+        Declined = 2,
+        CancelledByAdmin = 4,
+        AssignedToAdmin = 5,
+        PendingConnection = 6,
+        Completed = 10,
+        CancelledByDoctor = 13,
+        CancelledByReferringDoctor = 14,
+        RejectedByAdmin = 15
     }
     public enum BoundType
     {
@@ -44,19 +52,30 @@ namespace Data.Utility.Constants
         Pending = 3,
         Cancelled = 4,
         Added = 5,
-        InProcess = 6
+        InProcess = 6,
+        accepted = 1,
+        rejected = 2,
+        pending = 3,
+        cancelled = 4,
+        added = 5,
+        completed = 5
     }
     public enum EntityRequestType
     {
         Location = 1,
         Category = 2,
         Entity = 3,
-        Individual = 4
+        Individual = 4,
+        location = 1,
+        category = 2,
+        entityRequest = 3,
+        updateEntityRequest = 5
     }
     public enum EntityTypes
     {
         Individual = 1,
-        Entity = 2
+        Entity = 2,
+        ServiceProvider = 1
     }
     public enum Gender
     {
@@ -170,14 +189,18 @@ namespace Data.Utility.Constants
         ReferralExpired = 12,
         ReferralVisit = 13,
         ReferralAppointment = 14,
-        CustomerDataChanged = 15
+        CustomerDataChanged = 15,
+        Manual = 16,
+        SetAssignServiceProvider = 17
     }
     public enum TrailTypes
     {
         Refer = 1,
         Appointment = 2,
         Visit = 3,
-        CustomerAudit = 4
+        CustomerAudit = 4,
+        AddedReferral = 1,
+        StatusChanged = 5
     }
     public enum TwoFactorAuthenticationTypes
     {

@@ -3,8 +3,6 @@ using Data.Utility.Constants;
 using Data.Utility.Helpers;
 using Data.Services.BaseServices;
 using Data.Utility.EnumModels;
-using Data.Utility.Resources;
-using Database.Context;
 
 using Models;
 using Models.DB;
@@ -16,7 +14,6 @@ using Models.Dto;
 using Models.Dto.CategoriesSpecialty;
 using Models.Dto.Clients;
 using Models.Dto.User;
-using Models.SignalR;
 using Models.VM;
 
 using System.Linq.Expressions;
@@ -524,7 +521,7 @@ namespace Data.Services.Implementation
                     }
 
                     item.Created_at = TimeZoneConverter.ConvertToTimezone(item.Created_at, timezone);
-                    item.EnumStatusModel = new EnumStatusModel((BoundType)item.Status);
+                    item.EnumStatusModel = new EnumStatusModel((BoundStatus)item.Status);
                     var category = entities
                             .Where(x => x.EntityId.Equals(item.ReferById))
                             .Select(x => x.Category)
@@ -681,7 +678,7 @@ namespace Data.Services.Implementation
                         };
                     }
                     item.Created_at = TimeZoneConverter.ConvertToTimezone(item.Created_at, timezone);
-                    item.EnumStatusModel = new EnumStatusModel((BoundType)item.Status);
+                    item.EnumStatusModel = new EnumStatusModel((BoundStatus)item.Status);
                     var category = entities
                             .Where(x => x.EntityId.Equals(item.ReferToId))
                             .Select(x => x.Category)
@@ -760,7 +757,7 @@ namespace Data.Services.Implementation
                         .GetQueryable(x =>x.EntityId == userId)
                         .FirstOrDefault()?.Id;
 
-            var query = UnitOfWork.InOutBound.GetQueryable(x => x.Id == vm.Id).AsQueryable();
+            var query = UnitOfWork.InOutBound.GetQueryable(x => x.Id == vm.Id).Include(x => x.Customer).AsQueryable();
             if (query == null)
             {
                 throw new Exception(ExceptionErrors.DataNotFound);

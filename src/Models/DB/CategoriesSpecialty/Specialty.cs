@@ -3,4 +3,5 @@ namespace Models.DB.CategoriesSpecialty;
 public class Specialty
 {
     public int Id { get; set; }
+    public string? Name { get; set; }
 }

@@ -1,6 +1,17 @@
+using Models.DB.CategoriesSpecialty;
+
 namespace Models.DB.Users;
 
 public class UserEntity
 {
     public long Id { get; set; }
+    public string EntityId { get; set; }
+    public User? Entity { get; set; }
+    public string UserId { get; set; }
+    public int EntityType { get; set; }
+    public int CategoryId { get; set; }
+    public Category? Category { get; set; }
+    public ICollection<EntityAddress> EntityAddresses { get; set; } = [];
+    public ICollection<Materials> Materials { get; set; } = [];
+    public ICollection<EntitySpecialty> EntitySpecialties { get; set; } = [];
 }

@@ -1,0 +1,5 @@
+namespace Data.Services.Contract;
+public interface IDashboardService
+{
+    void Get(string userId);
+}

@@ -1,0 +1,6 @@
+namespace Data.Utility.Constants;
+
+public static class RolesConstant
+{
+    public const string EntityRole = "Entity";
+}
