@@ -487,7 +487,7 @@ namespace Data.Services.Implementation
             }
 
             var entityIds = resultList.Select(x => x.ReferById).ToList();
-            var entities = await UnitOfWork.UserEntity.GetAll(x => entityIds.Contains(x.EntityId));
+            var entities = await UnitOfWork.UserEntity.GetQueryable(x => entityIds.Contains(x.EntityId)).Include(x => x.Category).ToListAsync();
             var tenant = await UnitOfWork
                             .User.GetQueryable(x => x.Id.Equals(adminId))
                             .Select(x => x.Tenant)
@@ -644,7 +644,7 @@ namespace Data.Services.Implementation
             var resultList = Mapper.Map<List<InOutBoundDto>>(allOutbound);
             var entityIds = resultList.Select(x => x.ReferToId).ToList();
             var entities = await UnitOfWork.UserEntity
-                    .GetAll(x => entityIds.Contains(x.EntityId));
+                    .GetQueryable(x => entityIds.Contains(x.EntityId)).Include(x => x.Category).ToListAsync();
 
             var tenant = await UnitOfWork
                             .User.GetQueryable(x => x.Id.Equals(adminId))
