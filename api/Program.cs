@@ -1,11 +1,16 @@
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
+using Data.Services.Contract;
+using Data.Services.Implementation;
 using Data.Services.BaseServices;
 using Data.Utility.Helpers;
 using Database;
+using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.IdentityModel.Tokens;
 using Models.DB.Roles;
 using Models.DB.Users;
+using System.Text;
 
 var builder = WebApplication.CreateBuilder(args);
 
@@ -14,6 +19,33 @@ builder.Services.AddDbContext<ApplicationDbContext>((services, options) =>
     options.UseSqlite(services.GetRequiredService<IConfiguration>().GetConnectionString("DefaultConnection")));
 builder.Services.AddIdentityCore<User>().AddRoles<Role>().AddEntityFrameworkStores<ApplicationDbContext>();
 builder.Services.AddAutoMapper(_ => { }, typeof(MappingProfile).Assembly);
+builder.Services.AddLocalization(options => options.ResourcesPath = "Resources");
+builder.Services.AddSignalR();
+// JWT bearer with the key, issuer and audience JwtService signs with; the hub reads the token from access_token.
+builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme).AddJwtBearer();
+builder.Services.AddOptions<JwtBearerOptions>(JwtBearerDefaults.AuthenticationScheme).Configure<IConfiguration>((options, configuration) =>
+{
+    options.TokenValidationParameters = new TokenValidationParameters
+    {
+        ValidIssuer = configuration["Jwt:Issuer"],
+        ValidAudience = configuration["Jwt:Audience"],
+        IssuerSigningKey = new SymmetricSecurityKey(Encoding.ASCII.GetBytes(configuration["Jwt:Key"] ?? "")),
+    };
+    options.Events = new JwtBearerEvents
+    {
+        OnMessageReceived = context =>
+        {
+            if (context.Request.Path.StartsWithSegments("/hubs/message")) context.Token = context.Request.Query["access_token"];
+            return Task.CompletedTask;
+        },
+        OnTokenValidated = context =>
+        {
+            if (context.HttpContext.RequestServices.GetRequiredService<ITokenValidationService>().IsTokenBlacklisted(context.SecurityToken))
+                context.Fail("The token is blacklisted.");
+            return Task.CompletedTask;
+        },
+    };
+});
 
 builder.Host.ConfigureContainer<ContainerBuilder>(container =>
 {
@@ -31,6 +63,8 @@ using (var scope = app.Services.CreateScope())
 {
     scope.ServiceProvider.GetRequiredService<ApplicationDbContext>().Database.EnsureCreated();
 }
+
+app.MapHub<MessageHubService>("/hubs/message");
 
 app.Run();
 

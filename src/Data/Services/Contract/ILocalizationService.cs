@@ -5,7 +5,7 @@ namespace Data.Services.Contract
     public interface ILocalizationService
     {
         string GetLocalizedTemplate(string key, params object[] args);
-        (string htmlContent, string localizedSubject) GetLocalizedEmailTemplate(
+        (string emailBody, string emailSubject) GetLocalizedEmailTemplate(
             string templateContent,
             string subject,
             string language,

@@ -1,9 +1,10 @@
 using Database;
 using Data.Services.BaseServices;
+using Data.Services.Contract;
 using Microsoft.IdentityModel.Tokens;
 
 namespace Data.Services.Implementation;
-public class TokenValidationService : BaseService
+public class TokenValidationService : BaseService, ITokenValidationService
 {
     private readonly ApplicationDbContext applicationDbContext;
 
