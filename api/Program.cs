@@ -29,7 +29,8 @@ builder.Services.AddOptions<JwtBearerOptions>(JwtBearerDefaults.AuthenticationSc
     {
         ValidIssuer = configuration["Jwt:Issuer"],
         ValidAudience = configuration["Jwt:Audience"],
-        IssuerSigningKey = new SymmetricSecurityKey(Encoding.ASCII.GetBytes(configuration["Jwt:Key"] ?? "")),
+        // Without a key (set Jwt:Key through the environment) no token validates.
+        IssuerSigningKey = string.IsNullOrEmpty(configuration["Jwt:Key"]) ? null : new SymmetricSecurityKey(Encoding.ASCII.GetBytes(configuration["Jwt:Key"])),
     };
     options.Events = new JwtBearerEvents
     {

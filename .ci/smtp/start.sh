@@ -12,8 +12,11 @@ mkdir -p "$dir/log" "$dir/spool"
 if [[ ! -f $dir/localhost.crt ]]; then
   openssl req -x509 -newkey ec -pkeyopt ec_paramgen_curve:prime256v1 -nodes -days 3650 -subj /CN=localhost \
     -addext subjectAltName=DNS:localhost,IP:127.0.0.1 -keyout "$dir/localhost.key" -out "$dir/localhost.crt" 2>/dev/null
-  cp "$dir/localhost.crt" /usr/local/share/ca-certificates/backend-smtp-localhost.crt
-  update-ca-certificates >/dev/null
+fi
+trusted=/usr/local/share/ca-certificates/backend-smtp-localhost.crt
+if ! cmp -s "$dir/localhost.crt" "$trusted"; then
+  cp "$dir/localhost.crt" "$trusted"
+  update-ca-certificates >/dev/null 2>&1
 fi
 : > "$dir/mailbox"
 chown -R mail:mail "$dir"
