@@ -26,6 +26,7 @@ builder.Host.ConfigureContainer<ContainerBuilder>(container =>
 });
 
 var app = builder.Build();
+EncryptionHelper.Key = app.Configuration["Encryption:Key"] ?? string.Empty;
 
 using (var scope = app.Services.CreateScope())
 {

@@ -11,4 +11,5 @@ public class SearchPage
     public string? SearchTerm { get; set; }
     public int FilterBy { get; set; }
     public object? Data { get; set; }
+    public int Status { get; set; }
 }

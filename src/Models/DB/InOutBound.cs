@@ -3,4 +3,7 @@ namespace Models.DB;
 public class InOutBound
 {
     public long Id { get; set; }
+    public string? ReferById { get; set; }
+    public string? ReferToId { get; set; }
+    public DateTime Created_at { get; set; } = DateTime.UtcNow;
 }

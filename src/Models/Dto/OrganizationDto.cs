@@ -2,4 +2,17 @@ namespace Models.Dto;
 
 public class OrganizationDto
 {
+    public int Id { get; set; }
+    public string? AddressLine1 { get; set; }
+    public string? AddressLine2 { get; set; }
+    public int CategoryId { get; set; }
+    public int Rating { get; set; }
+    public string? OrganizationEntityId { get; set; }
+    public decimal Latitude { get; set; }
+    public decimal Longitude { get; set; }
+    public long? AttachmentId { get; set; }
+    public int LocationId { get; set; }
+    public string? Phone { get; set; }
+    public string? CountryCode { get; set; }
+    public string? NetworkId { get; set; }
 }

@@ -10,6 +10,6 @@ namespace Data.Services.Contract
     public interface ITeamService
     {
         Task<SearchPage> GetAll(string userId, UserManager<User> userManager, RoleManager<Role> roleManager, SearchPage search);
-        (int, int) GetKPIs(Guid tenantId, string parentId);
+        (int totalTeams, int pendingInvites) GetKPIs(Guid tenantId, string parentId);
     }
 }

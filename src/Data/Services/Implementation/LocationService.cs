@@ -1,5 +1,6 @@
 using Data.Services.BaseServices;
 using Data.Services.Contract;
+using Data.Utility.Constants;
 using Data.Utility.Helpers;
 using Microsoft.EntityFrameworkCore;
 using Models;
@@ -120,6 +121,34 @@ namespace Data.Services.Implementation
                 return;
             }
             throw new Exception($"Cannot delete location. It is associated with {userEntities?.Count} entities.");
+        }
+
+        public async Task<int> Add(LocationDto dto, string userId)
+        {
+            var model = new Location { Title = dto.Title, MapLocation = dto.MapLocation, Latitude = dto.Latitude, Longitude = dto.Longitude, UserId = userId, CreatedById = userId };
+            UnitOfWork.Location.Add(model);
+            await UnitOfWork.SaveChangesAsync();
+            return model.Id;
+        }
+
+        public async Task<bool> Update(LocationDto dto, string userId)
+        {
+            var loc = await UnitOfWork.Location.Get(x => x.UserId.Equals(userId) && x.Id == dto.Id);
+            if (loc == null)
+                return false;
+            loc.Title = dto.Title;
+            loc.MapLocation = dto.MapLocation;
+            loc.Latitude = dto.Latitude;
+            loc.Longitude = dto.Longitude;
+            loc.Updated_at = DateTime.UtcNow;
+            UnitOfWork.Location.Update(loc);
+            return await UnitOfWork.SaveChangesAsync();
+        }
+
+        public async Task<LocationDto> Details(int id)
+        {
+            var res = await UnitOfWork.Location.Get(x => x.Id == id);
+            return Mapper.Map<LocationDto>(res);
         }
     }
 }

@@ -1,5 +1,6 @@
 using Data.Services.BaseServices;
 using Data.Services.Contract;
+using Microsoft.EntityFrameworkCore;
 using Models.DB.CategoriesSpecialty;
 using Models.Dto.CategoriesSpecialty;
 using Models.VM;
@@ -25,7 +26,7 @@ public class SpecialtyService : BaseService, ISpecialtyService
 			if (!string.IsNullOrEmpty(s.Name))
 			{
 				Specialty? old = await UnitOfWork.Specialty
-											.Get(x => x.UserId.Equals(userId) && x.CategoryId == categoryId);
+											.Get(x => x.Id == s.Id && x.UserId.Equals(userId) && x.CategoryId == categoryId);
 
 				if (old is not null)
 				{
@@ -41,7 +42,7 @@ public class SpecialtyService : BaseService, ISpecialtyService
 
 	public async Task<bool> DeleteAll(int categoryId, Guid tenantId)
 	{
-		var category = await UnitOfWork.Category.Get(x => x.Id == categoryId && x.TenantId.Equals(tenantId));
+		var category = await UnitOfWork.Category.GetQueryable(x => x.Id == categoryId && x.TenantId.Equals(tenantId)).Include(x => x.Specialties).FirstOrDefaultAsync();
 
 		if (category is not null && 
 			category.Specialties?.Any() == true)

@@ -65,6 +65,7 @@ public class TeamService : BaseService, ITeamService
                     queryable = queryable.Where(x => x.Email != null && x.Email.ToLower().Contains(search.SearchTerm.ToLower()));
                     break;
                 case (int)TeamFilterBy.Level:
+                {
                      var users = await userManager.GetUsersInRoleAsync(search.SearchTerm);
                     if (users != null)
                     {
@@ -72,6 +73,7 @@ public class TeamService : BaseService, ITeamService
                         queryable = queryable.Where(x=>userIds.Contains(x.Id));
                     }
                     break;
+                }
             }
         }
 

@@ -1,5 +1,12 @@
 using AutoMapper;
 using Models.DB;
+using Models.DB.CategoriesSpecialty;
+using Models.DB.Organizations;
+using Models.DB.Roles;
+using Models.DB.Users;
+using Models.Dto.CategoriesSpecialty;
+using Models.Dto.Roles;
+using Models.Dto.User;
 using Models.DB.Customers;
 using Models.Dto;
 using Models.VM;
@@ -15,5 +22,16 @@ public class MappingProfile : Profile
         CreateMap<Notification, NotificationDto>();
         CreateMap<AppointmentVM, Appointment>();
         CreateMap<VisitVM, Visits>();
+        CreateMap<CategoryDto, Category>().ForMember(d => d.Specialties, o => o.Ignore()).ForMember(d => d.Created_at, o => o.Ignore());
+        CreateMap<Category, CategoryDto>();
+        CreateMap<Specialty, SpecialtyDto>();
+        CreateMap<Category, CategoriesVM>();
+        CreateMap<Specialty, SpecialtyVM>();
+        CreateMap<LocationVM, Location>().ForMember(d => d.Latitude, o => o.Ignore()).ForMember(d => d.Longitude, o => o.Ignore());
+        CreateMap<LocationDto, Location>().ReverseMap();
+        CreateMap<Organization, OrganizationDto>().ReverseMap();
+        CreateMap<RoleAccess, RoleAccessDto>().ForMember(d => d.Id, o => o.MapFrom(s => s.AccessId));
+        CreateMap<Role, RolesWithDisplayNameDto>();
+        CreateMap<User, TeamDto>().ForMember(d => d.Roles, o => o.Ignore());
     }
 }

@@ -3,4 +3,7 @@ namespace Models.DB.Clients;
 public class Customer
 {
     public Guid Id { get; set; }
+    public string? FirstName { get; set; }
+    public string? LastName { get; set; }
+    public string? Email { get; set; }
 }

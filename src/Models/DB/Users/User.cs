@@ -11,4 +11,8 @@ public class User : IdentityUser
     public UserTwoFactorAuth? UserTwoFactorAuth { get; set; }
     public int? CoverImagesId { get; set; }
     public CoverImages? CoverImages { get; set; }
+    public string? FirstName { get; set; }
+    public string? LastName { get; set; }
+    public int Status { get; set; }
+    public string? ParentId { get; set; }
 }

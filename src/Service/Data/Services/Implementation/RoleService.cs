@@ -8,7 +8,7 @@ using Models;
 using Models.DB.Roles;
 using Models.Dto;
 using Models.Dto.Roles;
-using static Data.Utility.Constants;
+using static Data.Utility.Constants.Constants;
 
 namespace Data.Services.Implementation
 {

@@ -6,6 +6,7 @@ using Models;
 using Data.Utility.Helpers;
 using Models.VM;
 using Models.DB.CategoriesSpecialty;
+using Microsoft.EntityFrameworkCore;
 
 namespace Data.Services.Implementation
 {
@@ -130,6 +131,57 @@ namespace Data.Services.Implementation
 
             return startegy.Id;
 
+        }
+
+        public async Task<int> Add(OrganizationDto dto, string userId)
+        {
+            var model = Mapper.Map<Organization>(dto);
+            model.Id = 0;
+            model.UserId = userId;
+            UnitOfWork.Organization.Add(model);
+            await UnitOfWork.SaveChangesAsync();
+            return model.Id;
+        }
+
+        public async Task<bool> Update(OrganizationDto dto, string userId)
+        {
+            var organization = await UnitOfWork.Organization.Get(x => x.UserId.Equals(userId) && x.Id == dto.Id);
+            if (organization == null) return false;
+            Mapper.Map(dto, organization);
+            organization.UserId = userId;
+            UnitOfWork.Organization.Update(organization);
+            return await UnitOfWork.SaveChangesAsync();
+        }
+
+        public async Task<bool> Delete(int id, string userId)
+        {
+            var organization = await UnitOfWork.Organization.Get(x => x.UserId.Equals(userId) && x.Id == id);
+            if (organization == null) return false;
+            UnitOfWork.EntitySpecialty.DeleteRange((await UnitOfWork.EntitySpecialty.GetAll(x => x.UserEntityId == organization.Id)).ToArray());
+            UnitOfWork.Organization.Delete(organization);
+            return await UnitOfWork.SaveChangesAsync();
+        }
+
+        public async Task<OrganizationDto> Details(int id)
+        {
+            var data = await UnitOfWork.Organization.Get(x => x.Id == id);
+            return Mapper.Map<OrganizationDto>(data);
+        }
+
+        public async Task<SearchPage> GetAll(string userId, SearchPage search)
+        {
+            var data = UnitOfWork.Organization.GetQueryable(x => x.UserId.Equals(userId));
+            if (!string.IsNullOrEmpty(search.SearchTerm))
+            {
+                data = data.Where(x => x.NetworkId.ToLower().Contains(search.SearchTerm.ToLower()));
+            }
+            var res = await data.OrderByDescending(x => x.Id).Skip((search.CurrentPage - 1) * search.PageSize).Take(search.PageSize).ToListAsync();
+            search.TotalCount = data.Count();
+            search.TotalPages = (int)Math.Ceiling((double)search.TotalCount / search.PageSize);
+            search.HasNext = search.CurrentPage < search.TotalPages;
+            search.HasPrevious = search.CurrentPage > 1;
+            search.Data = Mapper.Map<List<OrganizationDto>>(res);
+            return search;
         }
     }
 
