@@ -192,7 +192,7 @@ namespace Data.Services.Implementation
         public async Task GetSpecialtiesToAllAssociatedEntities(int[] ids)
         {
 
-            var entitySpecialty = await UnitOfWork.EntitySpecialty.GetAll(x => ids.Contains(x.SpecialtyId) && x.UserEntity!=null && x.UserEntity.Entity!=null && x.UserEntity.Entity.Status!=5);
+            var entitySpecialty = await UnitOfWork.EntitySpecialty.GetQueryable(x => ids.Contains(x.SpecialtyId) && x.UserEntity!=null && x.UserEntity.Entity!=null && x.UserEntity.Entity.Status!=5).Include(x => x.Specialty).ToListAsync();
             if (entitySpecialty!=null && !entitySpecialty.Any())
             {
                 return;

@@ -6,7 +6,7 @@ public class Category
 {
     public int Id { get; set; }
     public string Name { get; set; }
-    public string Color { get; set; } = string.Empty;
+    public string? Color { get; set; }
     public Guid TenantId { get; set; }
     public string? CreatedById { get; set; }
     public User? CreatedBy { get; set; }
