@@ -6,11 +6,12 @@ namespace Models.DB;
 public class InOutBound
 {
     public long Id { get; set; }
+    public string? ReferById { get; set; }
+    public string? ReferToId { get; set; }
+    public DateTime Created_at { get; set; } = DateTime.UtcNow;
     public Guid CustomerId { get; set; }
     public Customer? Customer { get; set; }
-    public string ReferById { get; set; }
     public User? ReferBy { get; set; }
-    public string ReferToId { get; set; }
     public User? ReferTo { get; set; }
     public long? ReferToAddressId { get; set; }
     public string? ParentEntityId { get; set; }
@@ -26,6 +27,5 @@ public class InOutBound
     public string? CreatedById { get; set; }
     public Guid TenantId { get; set; }
     public DateTime? AcceptanceDate { get; set; }
-    public DateTime Created_at { get; set; } = DateTime.UtcNow;
     public DateTime? Updated_at { get; set; }
 }

@@ -1,13 +1,16 @@
 using AutoMapper;
 using Models.DB;
 using Models.DB.CategoriesSpecialty;
+using Models.DB.Organizations;
+using Models.DB.Roles;
+using Models.DB.Users;
+using Models.Dto.CategoriesSpecialty;
+using Models.Dto.Roles;
+using Models.Dto.User;
 using Models.DB.Clients;
 using Models.DB.Customers;
 using Models.Dto;
-using Models.Dto.CategoriesSpecialty;
 using Models.Dto.Clients;
-using Models.Dto.User;
-using Models.DB.Users;
 using Models.VM;
 
 namespace Data.Utility.Helpers;
@@ -21,6 +24,17 @@ public class MappingProfile : Profile
         CreateMap<Notification, NotificationDto>();
         CreateMap<AppointmentVM, Appointment>();
         CreateMap<VisitVM, Visits>();
+        CreateMap<CategoryDto, Category>().ForMember(d => d.Specialties, o => o.Ignore()).ForMember(d => d.Created_at, o => o.Ignore());
+        CreateMap<Category, CategoryDto>();
+        CreateMap<Specialty, SpecialtyDto>();
+        CreateMap<Category, CategoriesVM>();
+        CreateMap<Specialty, SpecialtyVM>();
+        CreateMap<LocationVM, Location>().ForMember(d => d.Latitude, o => o.Ignore()).ForMember(d => d.Longitude, o => o.Ignore());
+        CreateMap<LocationDto, Location>().ReverseMap();
+        CreateMap<Organization, OrganizationDto>().ReverseMap();
+        CreateMap<RoleAccess, RoleAccessDto>().ForMember(d => d.Id, o => o.MapFrom(s => s.AccessId));
+        CreateMap<Role, RolesWithDisplayNameDto>();
+        CreateMap<User, TeamDto>().ForMember(d => d.Roles, o => o.Ignore());
         CreateMap<EntityRequest, EntityRequestDto>();
         CreateMap<EntityRequest, RequestDto>();
         CreateMap<Notes, NotesDto>();
@@ -29,7 +43,6 @@ public class MappingProfile : Profile
         CreateMap<InOutBound, InOutBoundDto>();
         CreateMap<User, InOutBoundUserDto>();
         CreateMap<Customer, CustomerDto>();
-        CreateMap<Category, CategoryDto>();
         CreateMap<UserEntity, ReferralEntityDetails>();
         CreateMap<Specialty, SpecialtyReferralDto>();
     }

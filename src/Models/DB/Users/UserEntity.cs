@@ -5,12 +5,14 @@ namespace Models.DB.Users;
 public class UserEntity
 {
     public long Id { get; set; }
-    public string EntityId { get; set; }
+    public string? UserId { get; set; }
+    public User? User { get; set; }
+    public string? EntityId { get; set; }
     public User? Entity { get; set; }
-    public string UserId { get; set; }
-    public int EntityType { get; set; }
     public int CategoryId { get; set; }
     public Category? Category { get; set; }
+    public DateTime Created_at { get; set; } = DateTime.UtcNow;
+    public int EntityType { get; set; }
     public ICollection<EntityAddress> EntityAddresses { get; set; } = [];
     public ICollection<Materials> Materials { get; set; } = [];
     public ICollection<EntitySpecialty> EntitySpecialties { get; set; } = [];
