@@ -145,8 +145,9 @@ public class NetworkRolesSurveysTests(AppFactory factory) : IClassFixture<AppFac
         var db = scope.Get<ApplicationDbContext>();
         var specialtyId = db.Specialties.Single(x => x.CategoryId == busy).Id;
         db.EntitySpecialties.Add(new EntitySpecialty { UserEntityId = e1.Id, SpecialtyId = specialtyId });
-        db.InOutBounds.AddRange(new InOutBound { ReferById = admin.Id, ReferToId = e3.EntityId },
-            new InOutBound { ReferById = admin.Id, ReferToId = e3.EntityId }, new InOutBound { ReferById = admin.Id, ReferToId = e1.EntityId });
+        var customer = new Customer { FirstName = "Cy" }; // a referral always has its customer
+        db.InOutBounds.AddRange(new InOutBound { ReferById = admin.Id, ReferToId = e3.EntityId, Customer = customer },
+            new InOutBound { ReferById = admin.Id, ReferToId = e3.EntityId, Customer = customer }, new InOutBound { ReferById = admin.Id, ReferToId = e1.EntityId, Customer = customer });
         await db.SaveChangesAsync();
 
         using var read = factory.Scope();
@@ -300,7 +301,7 @@ public class NetworkRolesSurveysTests(AppFactory factory) : IClassFixture<AppFac
         var roleName = (await roles.GetRoleNameById(roleId, admin.Id)).Name;
         var userManager = scope.Get<UserManager<User>>();
         Assert.True((await userManager.AddToRoleAsync(alice, roleName)).Succeeded);
-        scope.Get<ApplicationDbContext>().InOutBounds.Add(new InOutBound { ReferById = bruno.Id, ReferToId = admin.Id });
+        scope.Get<ApplicationDbContext>().InOutBounds.Add(new InOutBound { ReferById = bruno.Id, ReferToId = admin.Id, Customer = new Customer { FirstName = "Cy" } });
         await scope.Get<ApplicationDbContext>().SaveChangesAsync();
 
         using var read = factory.Scope();

@@ -8,5 +8,5 @@ public class Customer
     public string? Email { get; set; }
     public int? PreferredLanguage { get; set; }
     public bool IsReferred { get; set; }
-    public string UserId { get; set; }
+    public string? UserId { get; set; }
 }
