@@ -23,6 +23,8 @@ builder.Host.ConfigureContainer<ContainerBuilder>(container =>
     container.RegisterAssemblyTypes(typeof(BaseService).Assembly)
         .Where(type => type.Namespace == "Data.Services.Implementation")
         .AsImplementedInterfaces().InstancePerLifetimeScope();
+    // EntityService also as itself, for its public calls outside IEntityService.
+    container.RegisterType<Data.Services.Implementation.EntityService>().AsSelf().InstancePerLifetimeScope();
 });
 
 var app = builder.Build();

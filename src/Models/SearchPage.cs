@@ -11,4 +11,11 @@ public class SearchPage
     public string? SearchTerm { get; set; }
     public int FilterBy { get; set; }
     public object? Data { get; set; }
+    public decimal? Latitude { get; set; }
+    public decimal? Longitude { get; set; }
+    public string? SearchText { get; set; }
+    public int Page { get; set; } = 1;
+    public List<object>? Results { get; set; }
+    public int Total { get; set; }
+    public string? SurveyLink { get; set; }
 }

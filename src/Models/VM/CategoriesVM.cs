@@ -1,5 +1,11 @@
+using Models.Dto.CategoriesSpecialty;
+
 namespace Models.VM;
 
 public class CategoriesVM
 {
+    public int Id { get; set; }
+    public string? Name { get; set; }
+    public string? Color { get; set; }
+    public List<SpecialtyDto>? Specialties { get; set; }
 }

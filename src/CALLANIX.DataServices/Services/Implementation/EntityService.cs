@@ -5,20 +5,14 @@ using Data.Services.Contract;
 using Data.Utility;
 using Database;
 using Microsoft.AspNetCore.Identity;
-using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using MimeKit;
 using Models;
 using Models.DB.CategoriesSpecialty;
-using Models.DB.Locations;
-using Models.DB.Notification;
 using Models.DB.Users;
-using Models.DTO;
-using Models.Enums;
 using MailKit.Net.Smtp;
 using MailKit.Security;
-using Models.Static;
 using Models.VM;
 using Newtonsoft.Json;
 using System.Data.Common;
@@ -36,25 +30,19 @@ using Microsoft.AspNetCore.Hosting;
 using static Google.Apis.Requests.BatchRequest;
 using System.Security.Claims;
 using Microsoft.AspNetCore.StaticFiles;
-using static Data.Services.Implementation.AdminService;
 using IOSecurity = System.IO.Compression;
 using Microsoft.IdentityModel.Tokens;
-using Google.Cloud.Storage.V1;
 using Google.Apis.Storage.v1;
 using Google.Apis.Upload;
-using Models.DB.Users.Categories;
 using Google.Apis.Auth.OAuth2;
-using Models.DB.Configurations;
-using Models.DB.Account;
 using System.IdentityModel.Tokens.Jwt;
-using Data.Services.Account.Contracts;
 using IO = System.IO;
 
 namespace Data.Services.Implementation
 {
     public partial class EntityService : BaseService, IEntityService
     {
-        public async Task<(bool Success, long EntityId)> CompleteEntityRegistration(string userId, string entityId, UserEntityVM vm, string entityAddresses)
+        public async Task<(bool Success, long EntityId)> CompleteEntityRegistration(string userId, string entityId, EntityVM vm, string entityAddresses)
         {
             UserEntity? userEntity = await UnitOfWork.UserEntity.Get(x => x.UserId.Equals(userId) && x.EntityId.Equals(entityId));
             if (userEntity == null) return (false, 0);

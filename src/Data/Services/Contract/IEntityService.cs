@@ -13,7 +13,7 @@ public interface IEntityService
     List<UserNameOnly> GetAllForDDL(string userId, bool isEntity);
     List<UserNameOnly> GetSPDDLForEntity(string adminId, string userId);
     Task<long> Add(EntityVM vm, string entityAddresses, string userId, string entityId, string createdById);
-    Task<(bool, long)> Update(EntityVM vm, string entityAddresses, string userId, string entityId);
+    Task<(bool alreadyExisted, long userEntityId)> Update(EntityVM vm, string entityAddresses, string userId, string entityId);
     Task<MapSearchPage> MapListing(string userId, bool isEntity, string entityId, MapSearchPage search);
     Task<UserEntityFullDetailsDto> GetAllDetailsByEntityId(string entityId, string userId);
     long? GetUserEntityId(string entityId, string userId);

@@ -10,7 +10,6 @@ using Models.VM;
 using Newtonsoft.Json;
 using System;
 using System.Threading.Tasks;
-using Data.Context.Query;
 using Data.Utility.Helpers;
 using Models.DB;
 using Constants = Data.Utility.Constants;

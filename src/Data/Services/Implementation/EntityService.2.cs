@@ -3,8 +3,6 @@ using Data.Services.BaseServices;
 using Data.Services.Contract;
 using Data.Utility;
 using Data.Utility.Constants;
-using Data.Utility.Extensions;
-using Data.Utility.Interface;
 using Microsoft.Extensions.Localization;
 using Models.DB.CustomFields;
 using Models.DB.Users;
@@ -12,22 +10,13 @@ using Models.Dto.CustomFields;
 using Models.Dto.User;
 using Models.VM;
 using Microsoft.EntityFrameworkCore;
-using Models.DB.Serially;
-using Models.Dto.Enums;
-using Models.Dto.Options;
-using Models.VM.Kaukal;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using Group = Models.VM.Noozal.Group;
-using Models.Dto.Customer;
-using Models.Dto.Task;
-using Models.Dto.Role;
 using Task = System.Threading.Tasks.Task;
 using Microsoft.Extensions.Configuration;
-using Models.VM.Masail;
 using Data.Utility.Helpers;
 using Models.DB.CategoriesSpecialty;
 using Models.Dto.CategoriesSpecialty;
@@ -174,7 +163,7 @@ public partial class EntityService : BaseService, IEntityService
     #region ChangeStatus
     public async Task<EntityTypes> ChangeStatus(string entityId, string userId, int status)
     {
-        var userEntity = await UnitOfWork.UserEntity.Get(x => x.UserId.Equals(userId) && x.EntityId.Equals(entityId));
+        var userEntity = await UnitOfWork.UserEntity.Include(x => x.UserId.Equals(userId) && x.EntityId.Equals(entityId), x => x.Entity).FirstOrDefaultAsync();
 
         if (userEntity == null) throw new Exception("User not found");
 

@@ -7,7 +7,7 @@ using AutoMapper;
 using Data.Services.BaseServices;
 using Data.Services.Contract;
 using Data.Utility.Helpers;
-using Data.Utility.Interfaces;
+using Data.Utility.Constants;
 using Models;
 using Models.DB.CategoriesSpecialty;
 using Models.DB.Users;

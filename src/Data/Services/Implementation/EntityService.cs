@@ -4,7 +4,6 @@ using CsvHelper.Configuration;
 using Data.Utility;
 using Database;
 using Microsoft.AspNetCore.Hosting;
-using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using Models;
 using Models.DB.Surveys;
@@ -20,7 +19,8 @@ using Models.Dto.User;
 using Models.VM;
 using Models.DB.CategoriesSpecialty;
 
-using static Data.Utility.Constants;
+using static Data.Utility.Constants.Constants;
+using Data.Utility.Constants;
 
 namespace Data.Services.Implementation
 {
@@ -70,7 +70,7 @@ namespace Data.Services.Implementation
                     )
                     SELECT * FROM RecursiveEntities";
             var eIds = _context.UserEntities
-                .FromSqlRaw(recursiveQuery, new SqlParameter("@p0", adminId), new SqlParameter("@p1", (int)UserStatus.Active))
+                .FromSqlRaw(recursiveQuery, adminId, (int)UserStatus.Active)
                 .AsEnumerable().Select(x => x.Id).ToList();
 
             var query = UnitOfWork.UserEntity.GetQueryable(x => eIds.Contains(x.Id)
@@ -105,10 +105,10 @@ namespace Data.Services.Implementation
         public async Task<MapSearchPage> MapListing(string userId, bool isEntity, string entityId, MapSearchPage search)
         {
             var recordsWithDistance = await _context.UserEntities
-                    .FromSqlInterpolated($"EXEC GetMyCustomersWithDistance {userId}, {entityId}, {search.Latitude}, {search.Longitude}," +
-                        $"{search.SearchText}, {(int)UserStatus.Active}, {search.Specilaties}," +
-                        $"{(int)SharingScopes.AddSpecificGroups}, {RadiusMiles.Ten}, {PageSize.PostDisplayPerPage}," +
-                        $"{search.Page}, {search.FilterDistance}, {search.EntityType}")
+                    .FromSqlRaw(GetMyCustomersWithDistance, userId, entityId, search.Latitude, search.Longitude,
+                        search.SearchText, (int)UserStatus.Active, search.Specilaties,
+                        (int)SharingScopes.AddSpecificGroups, RadiusMiles.Ten, PageSize.PostDisplayPerPage,
+                        search.Page, search.FilterDistance, search.EntityType)
                     .ToListAsync();
 
             MapSearchPage results;
@@ -117,14 +117,14 @@ namespace Data.Services.Implementation
                 var total = recordsWithDistance.First().Total;
 
                 var ids = recordsWithDistance.Select(x => x.Id);
-                var records = UnitOfWork.UserEntity.FindBy(x => ids.Contains(x.Id), x => x.CreatedBy, x => x.Category, x => x.LinkEntity,
+                var records = UnitOfWork.UserEntity.Include(x => ids.Contains(x.Id), x => x.CreatedBy, x => x.Category, x => x.EntityLink,
                                                                                     x => x.Entity, x => x.Entity.EntitySpecialty,
                                                                                     x => x.EntityAddresses, x => x.CustomerSurvey,
                                                                                     x => x.SPLinkedEntityAddresses);
 
                 results = new MapSearchPage
                 {
-                    Mappers = records.ToList().Select(item => GetEntityNServiceProviderForMap(item, userId, item.Entity.EntitySpecialty)).ToList(),
+                    Mappers = records.ToList().OrderBy(x => ids.ToList().IndexOf(x.Id)).Select(item => GetEntityNServiceProviderForMap(item, userId, item.Entity.EntitySpecialty)).ToList(),
                     Total = total,
                     MapDisplayPerPage = PageSize.MapDisplayPerPage
                 };
@@ -186,7 +186,7 @@ namespace Data.Services.Implementation
                 }
                 foreach (var item1 in entity.EntityAddresses)
                 {
-                    var stateName = states.FirstOrDefault(x => x.Id == item1.State);
+                    var stateName = states?.FirstOrDefault(x => x.Id == item1.State);
                     item1.StateName = stateName?.Name ?? string.Empty;
                     var countyName = stateName?.Counties.FirstOrDefault(x => x.Id == item1.County);
                     item1.CountyName = countyName?.Name ?? string.Empty;
@@ -196,7 +196,7 @@ namespace Data.Services.Implementation
             }
             else if (item.EntityType == (int)UserEntityType.Provider)
             {
-                var addresses = spLinkedAddresses.Where(a => a.ServiceProvider.EntityId == item.EntityId)
+                var addresses = spLinkedAddresses?.Where(a => a.ServiceProvider.EntityId == item.EntityId)
                                                          .Select(x => x.EntityAddress)
                                                          .ToArray();
 
@@ -233,8 +233,8 @@ namespace Data.Services.Implementation
         {
             var userEntities = GetRecursiveEntities(adminId);
             var recordsWithDistance = _context.UserEntities
-                                        .FromSqlInterpolated($"EXEC GetEntityNServiceProviderWithDistance {adminId}, {search.Latitude}, {search.Longitude}, {search.SearchText}, " +
-                                         $"{(userStatus == null ? (int)UserStatus.Pending : (int)userStatus)}, {entityType}, {PageSize.PostDisplayPerPage}, {search.Page}")
+                                        .FromSqlRaw(GetEntityNServiceProviderWithDistance, adminId, search.Latitude, search.Longitude, search.SearchText,
+                                         (userStatus == null ? (int)UserStatus.Pending : (int)userStatus), entityType, PageSize.PostDisplayPerPage, search.Page)
                                         .ToList();
 
             SearchPage results;
@@ -243,13 +243,13 @@ namespace Data.Services.Implementation
                 var total = recordsWithDistance.First().Total;
 
                 var ids = recordsWithDistance.Select(x => x.Id);
-                var records = UnitOfWork.UserEntity.FindBy(x => ids.Contains(x.Id), x => x.Category, x => x.EntityAddresses,
+                var records = UnitOfWork.UserEntity.Include(x => ids.Contains(x.Id), x => x.Category, x => x.EntityAddresses,
                                                                                       x => x.SPLinkedEntityAddresses, x => x.EntityAddresses,
-                                                                                      x => x.CreatedBy, x => x.LinkEntity, x => x.Entity.EntitySpecialty);
+                                                                                      x => x.CreatedBy, x => x.EntityLink, x => x.Entity.EntitySpecialty);
 
                 results = new SearchPage
                 {
-                    Results = records.ToList().Select(item => GetEntityNServiceProviderForListing(item, adminId, timezone)).ToList(),
+                    Results = records.ToList().OrderBy(x => ids.ToList().IndexOf(x.Id)).Select(item => GetEntityNServiceProviderForListing(item, adminId, timezone)).ToList(),
                     Total = total
                 };
             }
@@ -440,7 +440,7 @@ namespace Data.Services.Implementation
                 EntityType = vm.EntityType,
             };
 
-            var userEntity = UnitOfWork.UserEntity.Update(model);
+            UnitOfWork.UserEntity.Update(model); var userEntity = model;
             await UnitOfWork.SaveChangesAsync();
 
             return (true, userEntity.Id);

@@ -56,7 +56,14 @@ namespace Data.Utility.Constants
     public enum EntityTypes
     {
         Individual = 1,
-        Entity = 2
+        Entity = 2,
+        ServiceProvider = Individual,
+        Provider = Individual,
+        Independent = Individual,
+        Office = Entity,
+        Business = Entity,
+        Carrier = Entity,
+        UsuperUser = Entity
     }
     public enum Gender
     {
@@ -152,7 +159,9 @@ namespace Data.Utility.Constants
     public enum SurveyType
     {
         RMTSurvey = 1,
-        ServiceProviderSurvey = 2
+        ServiceProviderSurvey = 2,
+        Reviews = ServiceProviderSurvey,
+        Reviewed = ServiceProviderSurvey
     }
     public enum TrailStatus
     {
@@ -190,7 +199,11 @@ namespace Data.Utility.Constants
         Inactive = 2,
         Cancelled = 3,
         Pending = 4,
-        Deleted = 5
+        Deleted = 5,
+        Expired = 6,
+        InActive = Inactive,
+        Deactivated = Inactive,
+        Approved = Active
     }
     public enum UserTypes
     {
@@ -198,5 +211,23 @@ namespace Data.Utility.Constants
         Entity = 2,
         AdminStaff = 3,
         EntityStaff = 4
+    }
+    public enum SearchType
+    {
+        Business = 1,
+        Email = 2,
+        Address = 3
+    }
+    public enum AddressType
+    {
+        Physical = 1
+    }
+    public enum FilterLocationBy
+    {
+        City = 1,
+        State = 2,
+        County = 3,
+        Location = 4,
+        Employee = 5
     }
 }

@@ -1,6 +1,13 @@
+using Models.DB.Users;
+
 namespace Models.DB.CategoriesSpecialty;
 
 public class EntitySpecialty
 {
     public long Id { get; set; }
+    public long? UserEntityId { get; set; }
+    public UserEntity? UserEntity { get; set; }
+    public int SpecialtyId { get; set; }
+    public Specialty? Specialty { get; set; }
+    public bool IsLinkedToAddress { get; set; }
 }

@@ -3,4 +3,6 @@ namespace Models.DB.CategoriesSpecialty;
 public class Specialty
 {
     public int Id { get; set; }
+    public string Name { get; set; }
+    public int CategoryId { get; set; }
 }

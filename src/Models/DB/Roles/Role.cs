@@ -4,4 +4,5 @@ namespace Models.DB.Roles;
 
 public class Role : IdentityRole
 {
+    public string? UserId { get; set; }
 }

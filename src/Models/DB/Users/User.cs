@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Identity;
 using Models.DB.Auth;
+using Models.DB.CategoriesSpecialty;
 
 namespace Models.DB.Users;
 
@@ -11,4 +12,10 @@ public class User : IdentityUser
     public UserTwoFactorAuth? UserTwoFactorAuth { get; set; }
     public int? CoverImagesId { get; set; }
     public CoverImages? CoverImages { get; set; }
+    public string? FirstName { get; set; }
+    public string? LastName { get; set; }
+    public int Status { get; set; }
+    public string? ProfileImage { get; set; }
+    public string? ParentId { get; set; }
+    public List<EntitySpecialty> EntitySpecialty { get; set; } = [];
 }

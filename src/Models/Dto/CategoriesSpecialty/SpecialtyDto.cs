@@ -2,4 +2,7 @@ namespace Models.Dto.CategoriesSpecialty;
 
 public class SpecialtyDto
 {
+    public int Id { get; set; }
+    public string? Name { get; set; }
+    public int CategoryId { get; set; }
 }

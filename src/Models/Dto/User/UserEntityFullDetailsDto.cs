@@ -1,5 +1,31 @@
+using Models.Dto.CategoriesSpecialty;
+using Models.VM;
+
 namespace Models.Dto.User;
 
 public class UserEntityFullDetailsDto
 {
+    /// <summary>The user-entity row id (the key service providers are linked by).</summary>
+    public long EntityId { get; set; }
+    public int EntityType { get; set; }
+    public string? Phone { get; set; }
+    public string? CountryCode { get; set; }
+    public string? ProfileImage { get; set; }
+    public CategoriesVM? Categories { get; set; }
+    public EntitySpecialtyDto[]? EntitySpecialties { get; set; }
+    public string? Email { get; set; }
+    public string? FirstName { get; set; }
+    public string? LastName { get; set; }
+    public string? EntityLinkId { get; set; }
+    public List<EntityAddressDto>? EntityAddresses { get; set; }
+    public string? AddressLine1 { get; set; }
+    public string? AddressLine2 { get; set; }
+    public decimal? Latitude { get; set; }
+    public decimal? Longitude { get; set; }
+    public int City { get; set; }
+    public int State { get; set; }
+    public int County { get; set; }
+    public int LinkEntitiesCount { get; set; }
+    public double Rating { get; set; }
+    public int TotalRating { get; set; }
 }

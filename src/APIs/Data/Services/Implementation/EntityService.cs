@@ -6,13 +6,11 @@ using Models.DB.CategoriesSpecialty;
 using Models.DB.Users;
 using Models.Dto.CategoriesSpecialty;
 using Models.Dto.User;
-using Models.Enums;
 using Models.VM;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using UnitOfWork;
 
 namespace Data.Services.Implementation
 {

@@ -1,6 +1,5 @@
 using Data.Services.BaseServices;
 using Data.Services.Contract;
-using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using Models;
 using Models.DB.CategoriesSpecialty;
@@ -13,7 +12,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using static Models.Enums.CommonEnums;
 
 
 namespace Data.Services.Implementation
@@ -43,7 +41,7 @@ namespace Data.Services.Implementation
                     )
                     SELECT * FROM RecursiveEntities";
 
-                var eIds = _context.UserEntities.FromSqlRaw(linkedEntity, new SqlParameter("@p0", userId), new SqlParameter("@p1", (int)AccountStatus.Approved)).AsEnumerable().Select(x => x.Id).ToList();
+                var eIds = _context.UserEntities.FromSqlRaw(linkedEntity, userId, (int)AccountStatus.Approved).AsEnumerable().Select(x => x.Id).ToList();
 
                 var conditions = UnitOfWork.UserEntity.GetQueryable(x => eIds.Contains(x.Id))
                     .Include(x => x.Entity)
@@ -112,7 +110,7 @@ namespace Data.Services.Implementation
                 var entities = await conditions.Where(e => e.EntityType == (int)UserEntityType.Entity)
                    .OrderByDescending(x => x.Created_at)
                    .Skip((search.CurrentPage - 1) * search.PageSize).Take(search.PageSize).ToListAsync();
-                var entityIds = entities.Select(x => x.EntityLinkId);
+                var entityIds = entities.Select(x => x.EntityId);
                 var eIdsToList = entities.Select(x => x.Id).ToList();
                 var serviceProviders = conditions.Where(e => e.EntityType == (int)UserEntityType.ServiceProvider && entityIds.Contains(e.EntityLinkId)).ToArray();
                 var spUserEntityId = serviceProviders.Select(x => x.Id).ToArray(); 
@@ -125,7 +123,7 @@ namespace Data.Services.Implementation
                 foreach (var item in entities)
                 {
                     var resutl = Mapper.Map<Entity_SPMapDetails>(GetEntityNServiceProviderForMap(item, userId, userSpecialties, null, _states));
-                    foreach (var singleSp in serviceProviders.Where(x => x.EntityLinkId == item.EntityLinkId).ToArray())
+                    foreach (var singleSp in serviceProviders.Where(x => x.EntityLinkId == item.EntityId).ToArray())
                     {
                         var data = GetEntityNServiceProviderForMap(singleSp, userId, userSpecialties, spLinkedEntityAddresses.ToArray(), null);
                         resutl.ServicesProviders.Add(data);

@@ -1,0 +1,5 @@
+// Enum types the code names otherwise (DESIGN.md: one thing under several names).
+global using UserEntityType = Data.Utility.Constants.EntityTypes;
+global using EntityType = Data.Utility.Constants.EntityTypes;
+global using AccountStatus = Data.Utility.Constants.UserStatus;
+global using SurveyTypes = Data.Utility.Constants.SurveyType;
