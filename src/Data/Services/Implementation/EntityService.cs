@@ -108,7 +108,7 @@ namespace Data.Services.Implementation
                     .FromSqlRaw(GetMyCustomersWithDistance, userId, entityId, search.Latitude, search.Longitude,
                         search.SearchText, (int)UserStatus.Active, search.Specilaties,
                         (int)SharingScopes.AddSpecificGroups, RadiusMiles.Ten, PageSize.PostDisplayPerPage,
-                        search.Page, search.FilterDistance, search.EntityType)
+                        search.Page, search.FilterDistance, search.EntityType).AsNoTracking()
                     .ToListAsync();
 
             MapSearchPage results;
@@ -234,7 +234,7 @@ namespace Data.Services.Implementation
             var userEntities = GetRecursiveEntities(adminId);
             var recordsWithDistance = _context.UserEntities
                                         .FromSqlRaw(GetEntityNServiceProviderWithDistance, adminId, search.Latitude, search.Longitude, search.SearchText,
-                                         (userStatus == null ? (int)UserStatus.Pending : (int)userStatus), entityType, PageSize.PostDisplayPerPage, search.Page)
+                                         (userStatus == null ? (int)UserStatus.Pending : (int)userStatus), entityType, PageSize.PostDisplayPerPage, search.Page).AsNoTracking()
                                         .ToList();
 
             SearchPage results;
