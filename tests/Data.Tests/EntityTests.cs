@@ -100,6 +100,7 @@ public class EntityTests(AppFactory factory) : IClassFixture<AppFactory>
         var office = await AddOffice(scope, admin, category, "Office", UserStatus.Active, (Lat, Lng, [dental]), (Lat, Lng, [dental]));
         var service = scope.Get<IEntityService>();
         long keep = AddressId(scope, office.id, 0), drop = AddressId(scope, office.id, 1);
+        var provider = await AddProvider(scope, admin, category, "Provider", office.user.Id, drop, dental);
 
         // CompleteEntityRegistration: the kept address is updated with new specialties, the missing one removed, a new one added.
         var addresses = JsonSerializer.Serialize(new[]
@@ -116,6 +117,7 @@ public class EntityTests(AppFactory factory) : IClassFixture<AppFactory>
         {
             var rows = await read.Get<IEntityService>().GetEntityAddressesNSpecialities(office.id);
             Assert.DoesNotContain(rows, x => x.Id == drop);
+            Assert.False(read.Get<ApplicationDbContext>().SPLinkedEntityAddresses.Any(x => x.ServiceProviderId == provider.id));
             Assert.Equal(["Vision"], rows.Single(x => x.Id == keep).Specialties);
             Assert.Equal(31m, rows.Single(x => x.Id == keep).Latitude);
             Assert.Equal(["Dental"], rows.Single(x => x.AddressLine1 == "New").Specialties);
@@ -128,11 +130,18 @@ public class EntityTests(AppFactory factory) : IClassFixture<AppFactory>
             Assert.Equal((true, office.id), await write.Get<IEntityService>().Update(update, null, admin, office.user.Id));
             Assert.True(await write.Get<IEntityService>().UpdateProfile(new ProfileVM { Latitude = "40.5", Longitude = "-74.25" }, office.user.Id));
             Assert.False(await write.Get<IEntityService>().UpdateProfile(new ProfileVM(), "nobody"));
+            // A provider's registration replaces its links with the addresses and specialties given.
+            var relink = new EntityVM { EntityType = (int)EntityTypes.ServiceProvider, CategoryId = category.Id, LinkEntityId = office.user.Id,
+                LinkEntityAddressSpecialty = [JsonSerializer.Serialize(new SPEntityAddressSpecialtyVM { LinkEntityAddressId = keep, SpecialtyId = [vision] })] };
+            Assert.Equal((true, provider.id), await write.Get<EntityService>().CompleteEntityRegistration(admin, provider.user.Id, relink, null));
         }
         using var check = factory.Scope();
         var db = check.Get<ApplicationDbContext>();
         Assert.Equal("888", db.UserEntities.Single(x => x.Id == office.id).Phone);
         Assert.Equal(-74.25m, db.EntityAddresses.Single(x => x.UserEntityId == office.id && x.Index == 0).Longitude);
+        var link = db.SPLinkedEntityAddresses.Include(x => x.SPLinkedEntityAddressSpecialties).ThenInclude(x => x.ServiceProviderSpecialty).Single(x => x.ServiceProviderId == provider.id);
+        Assert.Equal((keep, vision), (link.EntityAddressId, Assert.Single(link.SPLinkedEntityAddressSpecialties).ServiceProviderSpecialty.SpecialtyId));
+        Assert.Equal([vision], db.EntitySpecialties.Where(x => x.UserEntityId == provider.id).Select(x => x.SpecialtyId));
     }
 
     [Fact]
