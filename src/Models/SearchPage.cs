@@ -11,6 +11,7 @@ public class SearchPage
     public string? SearchTerm { get; set; }
     public int FilterBy { get; set; }
     public object? Data { get; set; }
+    public int Status { get; set; }
     public decimal? Latitude { get; set; }
     public decimal? Longitude { get; set; }
     public string? SearchText { get; set; }

@@ -30,7 +30,7 @@ public class EntityTests(AppFactory factory) : IClassFixture<AppFactory>
     private static async Task<Category> NewCategory(IServiceScope scope)
     {
         var db = scope.Get<ApplicationDbContext>();
-        var category = new Category { Name = "Care", Color = "#123456", Specialties = [new Specialty { Name = "Dental" }, new Specialty { Name = "Vision" }] };
+        var category = new Category { Name = "Care", Color = "#123456", Specialties = [new Specialty { Name = "Dental", UserId = "admin" }, new Specialty { Name = "Vision", UserId = "admin" }] };
         db.Categories.Add(category);
         await db.SaveChangesAsync();
         return category;

@@ -1,11 +1,9 @@
-using Models.Dto.CategoriesSpecialty;
-
 namespace Models.VM;
 
 public class CategoriesVM
 {
     public int Id { get; set; }
-    public string? Name { get; set; }
+    public string Name { get; set; }
     public string? Color { get; set; }
-    public List<SpecialtyDto>? Specialties { get; set; }
+    public List<SpecialtyVM>? Specialties { get; set; }
 }

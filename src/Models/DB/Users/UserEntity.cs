@@ -6,9 +6,9 @@ namespace Models.DB.Users;
 public class UserEntity
 {
     public long Id { get; set; }
-    public string UserId { get; set; }
+    public string? UserId { get; set; }
     public User? User { get; set; }
-    public string EntityId { get; set; }
+    public string? EntityId { get; set; }
     public User? Entity { get; set; }
     public int EntityType { get; set; }
     public int? CategoryId { get; set; }
