@@ -3,7 +3,7 @@ namespace Models.VM;
 public class EntityVM
 {
     public long Id { get; set; }
-    public int? CategoryId { get; set; }
+    public int CategoryId { get; set; }
     public string? Phone { get; set; }
     public string? CountryCode { get; set; }
     public int EntityType { get; set; }

@@ -15,7 +15,7 @@ public class User : IdentityUser
     public string? FirstName { get; set; }
     public string? LastName { get; set; }
     public int Status { get; set; }
-    public string? ProfileImage { get; set; }
     public string? ParentId { get; set; }
+    public string? ProfileImage { get; set; }
     public List<EntitySpecialty> EntitySpecialty { get; set; } = [];
 }

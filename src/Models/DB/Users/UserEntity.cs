@@ -10,16 +10,16 @@ public class UserEntity
     public User? User { get; set; }
     public string? EntityId { get; set; }
     public User? Entity { get; set; }
-    public int EntityType { get; set; }
-    public int? CategoryId { get; set; }
+    public int CategoryId { get; set; }
     public Category? Category { get; set; }
+    public DateTime Created_at { get; set; } = DateTime.UtcNow;
+    public int EntityType { get; set; }
     public string? Phone { get; set; }
     public string? CountryCode { get; set; }
     public string? CreatedById { get; set; }
     public User? CreatedBy { get; set; }
     public string? EntityLinkId { get; set; }
     public User? EntityLink { get; set; }
-    public DateTime Created_at { get; set; } = DateTime.UtcNow;
     /// <summary>The row count the distance queries return beside each page row (always 0 in the table).</summary>
     public int Total { get; set; }
     public EntityLocation? EntityLocations { get; set; }
