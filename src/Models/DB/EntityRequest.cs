@@ -5,10 +5,10 @@ namespace Models.DB;
 public class EntityRequest
 {
     public long Id { get; set; }
+    public long UserEntityId { get; set; }
     public string JsonObj { get; set; }
     public int RequestType { get; set; }
     public int Status { get; set; }
-    public long UserEntityId { get; set; }
     public UserEntity? UserEntity { get; set; }
     public long? NotesId { get; set; }
     public Notes? Notes { get; set; }

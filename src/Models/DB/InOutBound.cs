@@ -9,11 +9,12 @@ public class InOutBound
     public string? ReferById { get; set; }
     public string? ReferToId { get; set; }
     public DateTime Created_at { get; set; } = DateTime.UtcNow;
-    public Guid CustomerId { get; set; }
-    public Customer? Customer { get; set; }
+    public Guid TenantId { get; set; }
     public User? ReferBy { get; set; }
     public User? ReferTo { get; set; }
     public long? ReferToAddressId { get; set; }
+    public Guid CustomerId { get; set; }
+    public Customer? Customer { get; set; }
     public string? ParentEntityId { get; set; }
     public long? AssignToId { get; set; }
     public string? CustomerNotes { get; set; }
@@ -25,7 +26,6 @@ public class InOutBound
     public int PathOrder { get; set; }
     public bool IsReinitiate { get; set; }
     public string? CreatedById { get; set; }
-    public Guid TenantId { get; set; }
     public DateTime? AcceptanceDate { get; set; }
     public DateTime? Updated_at { get; set; }
 }

@@ -9,4 +9,5 @@ public class EntitySpecialty
     public UserEntity? UserEntity { get; set; }
     public int SpecialtyId { get; set; }
     public Specialty? Specialty { get; set; }
+    public bool IsLinkedToAddress { get; set; }
 }

@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Identity;
 using Models.DB.Auth;
+using Models.DB.CategoriesSpecialty;
 
 namespace Models.DB.Users;
 
@@ -15,4 +16,6 @@ public class User : IdentityUser
     public string? LastName { get; set; }
     public int Status { get; set; }
     public string? ParentId { get; set; }
+    public string? ProfileImage { get; set; }
+    public List<EntitySpecialty> EntitySpecialty { get; set; } = [];
 }
