@@ -399,7 +399,7 @@ public class EntityTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Empty((List<UserEntityLocationDto>)noCity.Data);
 
         var db = scope.Get<ApplicationDbContext>();
-        db.InOutBounds.Add(new Models.DB.InOutBound { TenantId = tenant, ReferToId = office.user.Id });
+        db.InOutBounds.Add(new Models.DB.InOutBound { TenantId = tenant, ReferToId = office.user.Id, Customer = new Models.DB.Clients.Customer { FirstName = "Cy" } });
         await db.SaveChangesAsync();
         var kpis = await locations.GetKPIs(tenant, admin);
         Assert.Equal(("1 Main St", 1, 1), (kpis.TopLocation, kpis.TotalCities, kpis.TotalStates));
