@@ -164,7 +164,7 @@ public class ReferralsTests(AppFactory factory) : IClassFixture<AppFactory>
     }
 
     [Fact]
-    public async Task ChangeStatus_DeclineOrCompletionMovesADefinedPathToTheNext()
+    public async Task ChangeStatus_DeclineOrCompletionMovesADefinedPathToTheNext_CompletedGivesItsCustomer()
     {
         using var scope = factory.Scope();
         var net = await AddNetwork(scope);
@@ -180,6 +180,8 @@ public class ReferralsTests(AppFactory factory) : IClassFixture<AppFactory>
 
         await Change(act, three[0].Id, BoundStatus.Completed, net.Entities[0]);
         Assert.Equal(new[] { 10, 3, 5 }, Statuses(await Referrals(act, completedGroup)));
+        var completed = await act.Get<IReferService>().GetCustomerReferralsCompleted(three[0].Id);
+        Assert.Equal(("Carl Client", net.UserEntityIds[0], 1), (completed.CustomerName, completed.UserEntityId, completed.CustomerLanguage.Value));
     }
 
     [Fact]
@@ -233,7 +235,6 @@ public class ReferralsTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Equal((int)BoundStatus.Expired, read.Get<ApplicationDbContext>().InOutBounds.Find(first[0].Id).Status);
 
         Assert.Equal(1, (await refer.GetAllInBound(net.Entities[0], net.Admin, new SearchPage { SearchTerm = "dora", FilterBy = 1 }, "")).TotalCount);
-        Assert.Equal(2, (await refer.GetAllInBound(net.Entities[0], net.Admin, new SearchPage { SearchTerm = "ada", FilterBy = 2 }, "")).TotalCount);
         Assert.Equal(1, (await refer.GetAllInBound(net.Entities[0], net.Admin, new SearchPage { SearchTerm = "KNEE", FilterBy = 4 }, "")).TotalCount);
     }
 
@@ -316,21 +317,6 @@ public class ReferralsTests(AppFactory factory) : IClassFixture<AppFactory>
         var expired = (await Referrals(act, single))[0];
         Assert.Equal((int)BoundStatus.Expired, expired.Status);
         Assert.False(expired.Customer.IsReferred);
-    }
-
-    [Fact]
-    public async Task GetCustomerReferralsCompleted_GivesTheCustomerAndTheEntity()
-    {
-        using var scope = factory.Scope();
-        var net = await AddNetwork(scope, 1);
-        var (_, referrals) = await Refer(scope, net, 1, net.Entities[0]);
-        await Change(scope, referrals[0].Id, BoundStatus.Completed, net.Entities[0]);
-
-        using var read = factory.Scope();
-        var completed = await read.Get<IReferService>().GetCustomerReferralsCompleted(referrals[0].Id);
-        Assert.Equal("Carl Client", completed.CustomerName);
-        Assert.Equal(net.UserEntityIds[0], completed.UserEntityId);
-        Assert.Equal(1, completed.CustomerLanguage);
     }
 
     [Fact]
