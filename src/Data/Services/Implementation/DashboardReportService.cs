@@ -15,11 +15,13 @@ namespace Data.Services.Implementation
     {
         private ApplicationDbContext _context;
         private IGoogleCloudStorageService _objectStorageService;
+        private IEmailService _emailServices;
 
         public DashboardReportService(ApplicationDbContext _context, IEmailService _emailServices, IGoogleCloudStorageService _objectStorageService)
         {
             this._context = _context;
             this._objectStorageService = _objectStorageService;
+            this._emailServices = _emailServices;
         }
 
         public async Task<bool> AddDashboardReportRecord(string filePath, List<Models.Dto.Dashboard.ReportTypes> reportTypes, DateTime generatedAt, string title, Guid userId)
@@ -66,7 +68,14 @@ namespace Data.Services.Implementation
         {
             try
             {
-                var user = await _context.Users.FindAsync(userId);
+                var user = await _context.Users.FindAsync(userId.ToString());
+                await _emailServices.Send(new Models.Dto.EmailTemplateData
+                {
+                    ReceiverEmail = user.Email,
+                    Subject = "Your dashboard report is ready",
+                    PlanHtml = "<p>Hello {{Name}},</p><p>Your report <b>{{FileName}}</b> ({{ReportTypes}}) was generated on {{GeneratedAt}}.</p>",
+                    Parameters = new Dictionary<string, string> { ["Name"] = $"{user.FirstName} {user.LastName}".Trim(), ["FileName"] = baseFileName, ["ReportTypes"] = string.Join(", ", reportTypes), ["GeneratedAt"] = generatedAt }
+                });
                 return true;
             }
             catch (Exception ex)
@@ -93,8 +102,8 @@ namespace Data.Services.Implementation
                 {
                     return new ResponseModel { Title = "This name is already being used by another report! Please choose a different name.", StatusCode = 409, Data = null };
                 }
-                var res0 = await _objectStorageService.RenameObject("", report.Title + ".pdf", updateReportDto.Title+".pdf", true);
-                var c = await _objectStorageService.RenameObject("", report.Title + ".csv", updateReportDto.Title + ".csv", true);
+                dynamic res0 = await _objectStorageService.RenameObject("", report.Title + ".pdf", updateReportDto.Title+".pdf", true);
+                dynamic c = await _objectStorageService.RenameObject("", report.Title + ".csv", updateReportDto.Title + ".csv", true);
                 if(res0?.StatusCode != 200 || c?.StatusCode != 200)
                 {
                     return new ResponseModel { Title = "Some Error Occured! please try again later!", StatusCode = 500, Data = null };

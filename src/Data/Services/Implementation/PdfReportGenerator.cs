@@ -1,7 +1,5 @@
 using Data.Services.Contract;
-using iText.IO.Image;
 using iText.Kernel.Colors;
-using iText.Kernel.Font;
 using iText.Kernel.Pdf;
 using iText.Layout;
 using iText.Layout.Element;
@@ -12,9 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using iText.Kernel.Pdf.Canvas;
 
-using HorizontalAlignment = iText.Layout.Properties.HorizontalAlignment;
 using VerticalAlignment = iText.Layout.Properties.VerticalAlignment;
 using Color = iText.Kernel.Colors.Color;
 
@@ -23,11 +19,7 @@ using Database;
 using Microsoft.EntityFrameworkCore;
 using System.Diagnostics;
 using Models.Dto.Dashboard;
-using Data.Repositories.Implementation;
 using Models.Dto.Clients;
-using Models.DB.CommonDb;
-using Image = iText.Layout.Element.Image;
-using Models.Dto.Category;
 
 namespace Data.Services.Implementation
 {
@@ -451,7 +443,7 @@ namespace Data.Services.Implementation
                         ContentType = "application/pdf"
                     };
 
-                    var upload = await _objectStorageService.CreateObject(
+                    IDictionary<string, object> upload = await _objectStorageService.CreateObject(
                         cloudStoragePath,
                         formFile,
                         fileName,

@@ -2,4 +2,6 @@ namespace Models.Dto.CategoriesSpecialty;
 
 public class CategoryKPIsDto
 {
+    public string TopCategoryByReferral { get; set; }
+    public string TopCategoryInNetwork { get; set; }
 }
