@@ -5,11 +5,13 @@ using Data.Services.Implementation;
 using Data.Services.BaseServices;
 using Data.Utility.Helpers;
 using Database;
+using Google.Cloud.Storage.V1;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
 using Models.DB.Roles;
 using Models.DB.Users;
+using Models.Dto;
 using System.Text;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -21,6 +23,8 @@ builder.Services.AddIdentityCore<User>().AddRoles<Role>().AddEntityFrameworkStor
 builder.Services.AddAutoMapper(_ => { }, typeof(MappingProfile).Assembly);
 builder.Services.AddLocalization(options => options.ResourcesPath = "Resources");
 builder.Services.AddSignalR();
+builder.Services.Configure<GCSConfigOptions>(builder.Configuration.GetSection("GCSConfigOptions"));
+builder.Services.AddSingleton<MimeTypeResolver>();
 // JWT bearer with the key, issuer and audience JwtService signs with; the hub reads the token from access_token.
 builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme).AddJwtBearer();
 builder.Services.AddOptions<JwtBearerOptions>(JwtBearerDefaults.AuthenticationScheme).Configure<IConfiguration>((options, configuration) =>
@@ -60,6 +64,8 @@ builder.Host.ConfigureContainer<ContainerBuilder>(container =>
 
 var app = builder.Build();
 EncryptionHelper.Key = app.Configuration["Encryption:Key"] ?? string.Empty;
+// The storage stand-in keeps each bucket as a folder under this one.
+StorageClient.Folder = app.Configuration["GCSConfigOptions:LocalStorageFolder"] ?? StorageClient.Folder;
 
 using (var scope = app.Services.CreateScope())
 {

@@ -1,6 +1,7 @@
 // Stand-in for iText's iText.Layout.Document (iText is not served here): lays out paragraphs and tables
 // top to bottom on A4 pages through PDFsharp, with the DejaVu fonts, breaking to a new page when a
 // paragraph or a table row does not fit. Font size, boldness, colour and alignment pass from a cell to its paragraphs.
+// As in iText, cells sit edge to edge: a cell's margin takes no room (its padding does).
 using iText.Kernel.Colors;
 using iText.Layout.Borders;
 using iText.Layout.Element;
@@ -83,7 +84,7 @@ public class Document : IDisposable
         y += table.Margin + table.Padding;
         foreach (var row in table.Cells.Chunk(columns.Length))
         {
-            var heights = row.Select((cell, i) => CellContentHeight(cell, widths[i]) + 2 * cell.Padding + 2 * cell.Margin).ToArray();
+            var heights = row.Select((cell, i) => CellContentHeight(cell, widths[i]) + 2 * cell.Padding).ToArray();
             var rowHeight = heights.Max();
             if (y + rowHeight > PageHeight - bottom && y > top) NewPage();
             var cellX = x;
@@ -100,13 +101,13 @@ public class Document : IDisposable
     private float CellContentHeight(Cell cell, float columnWidth)
     {
         var style = Style.Of(cell, Style.Default);
-        var width = columnWidth - 2 * cell.Margin - 2 * cell.Padding;
+        var width = columnWidth - 2 * cell.Padding;
         return cell.Content.OfType<Paragraph>().Sum(p => ParagraphHeight(p, Style.Of(p, style), width));
     }
 
     private void DrawCell(Cell cell, float x, float columnWidth, float rowHeight)
     {
-        var box = new XRect(x + cell.Margin, y + cell.Margin, columnWidth - 2 * cell.Margin, rowHeight - 2 * cell.Margin);
+        var box = new XRect(x, y, columnWidth, rowHeight);
         var corner = new XSize(2 * cell.Radius, 2 * cell.Radius);
         if (cell.Background != null) page!.DrawRoundedRectangle(new XSolidBrush(ToXColor(cell.Background)), box, corner);
         var border = cell.Border ?? Border.Default;
@@ -146,14 +147,14 @@ public class Document : IDisposable
         }
     }
 
-    /// <summary>Breaks the text into lines that fit the width, at spaces (a longer word stands alone).</summary>
+    /// <summary>Breaks the text into lines that fit the width, at spaces (a longer word is cut).</summary>
     private List<string> Wrap(string text, XFont font, float width)
     {
         var lines = new List<string>();
         foreach (var textLine in text.Split('\n'))
         {
             var line = "";
-            foreach (var word in textLine.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+            foreach (var word in textLine.Split(' ', StringSplitOptions.RemoveEmptyEntries).SelectMany(w => Pieces(w, font, width)))
             {
                 var candidate = line.Length == 0 ? word : line + " " + word;
                 if (line.Length > 0 && page!.MeasureString(candidate, font).Width > width)
@@ -169,6 +170,19 @@ public class Document : IDisposable
             lines.Add(line);
         }
         return lines;
+    }
+
+    /// <summary>A word wider than the line, cut into pieces that fit (at least one character each).</summary>
+    private IEnumerable<string> Pieces(string word, XFont font, float width)
+    {
+        while (word.Length > 1 && page!.MeasureString(word, font).Width > width)
+        {
+            var length = word.Length - 1;
+            while (length > 1 && page.MeasureString(word[..length], font).Width > width) length--;
+            yield return word[..length];
+            word = word[length..];
+        }
+        yield return word;
     }
 
     private XFont Font(Style style)
