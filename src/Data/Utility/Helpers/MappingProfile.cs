@@ -33,5 +33,16 @@ public class MappingProfile : Profile
         CreateMap<RoleAccess, RoleAccessDto>().ForMember(d => d.Id, o => o.MapFrom(s => s.AccessId));
         CreateMap<Role, RolesWithDisplayNameDto>();
         CreateMap<User, TeamDto>().ForMember(d => d.Roles, o => o.Ignore());
+        CreateMap<EntityAddress, EntityAddressDto>();
+        CreateMap<EntitySpecialty, EntitySpecialtyDto>();
+        CreateMap<User, UserMinimalDetails>();
+        CreateMap<EntityMapDetails, Entity_SPMapDetails>();
+        CreateMap<UserEntity, UserEntityBasicDetails>()
+            .ForMember(d => d.FirstName, o => o.MapFrom(s => s.Entity!.FirstName))
+            .ForMember(d => d.LastName, o => o.MapFrom(s => s.Entity!.LastName))
+            .ForMember(d => d.Email, o => o.MapFrom(s => s.Entity!.Email))
+            .ForMember(d => d.ProfileImage, o => o.MapFrom(s => s.Entity!.ProfileImage));
+        CreateMap<UserEntity, UserEntityFullDetailsDto>()
+            .ForMember(d => d.EntityId, o => o.MapFrom(s => s.Id));
     }
 }

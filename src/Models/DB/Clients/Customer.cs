@@ -6,4 +6,5 @@ public class Customer
     public string? FirstName { get; set; }
     public string? LastName { get; set; }
     public string? Email { get; set; }
+    public string? UserId { get; set; }
 }

@@ -9,4 +9,5 @@ public class CustomerSurveyQuestion
     public string? Feedback { get; set; }
     public long CustomerSurveyId { get; set; }
     public CustomerSurvey? CustomerSurvey { get; set; }
+    public int? Answer { get; set; }
 }
