@@ -2,4 +2,6 @@ namespace Models.VM;
 
 public class NotesEntityVM
 {
+    public string Note { get; set; }
+    public int NoteType { get; set; }
 }

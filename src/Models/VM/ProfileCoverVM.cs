@@ -2,4 +2,5 @@ namespace Models.VM;
 
 public class ProfileCoverVM
 {
+    public int CoverPhoto { get; set; }
 }

@@ -25,7 +25,7 @@ public class AttachmentService(IFileService fileService) : BaseService, IAttachm
 
     public async Task<AttachmentDto> GetByEntityId(string entityId)
     {
-	    var data = await UnitOfWork.Attachments.Get(x => x.User.Equals(entityId));
+	    var data = await UnitOfWork.Attachments.Get(x => x.UserId.Equals(entityId));
 	    var result = Mapper.Map<AttachmentDto>(data);
 	    return result;
     }

@@ -35,7 +35,10 @@ namespace Data.Utility.Constants
     {
         Entity = 1,
         Customer = 2,
-        Individual = 3
+        Individual = 3,
+        Network = 1,
+        Affilliate = 3,
+        CUSTOMER = 2
     }
     public enum EntityRequestStatus
     {
@@ -125,7 +128,8 @@ namespace Data.Utility.Constants
     public enum ReferralSourceType
     {
         TeamCreated = 1,
-        InboundReferral = 2
+        InboundReferral = 2,
+        Normal = 1
     }
     public enum Relationships
     {

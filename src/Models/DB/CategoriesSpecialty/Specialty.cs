@@ -3,4 +3,7 @@ namespace Models.DB.CategoriesSpecialty;
 public class Specialty
 {
     public int Id { get; set; }
+    public string Name { get; set; }
+    public int CategoryId { get; set; }
+    public Category? Category { get; set; }
 }

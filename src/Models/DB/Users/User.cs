@@ -11,4 +11,6 @@ public class User : IdentityUser
     public UserTwoFactorAuth? UserTwoFactorAuth { get; set; }
     public int? CoverImagesId { get; set; }
     public CoverImages? CoverImages { get; set; }
+    public string? FirstName { get; set; }
+    public string? LastName { get; set; }
 }

@@ -6,7 +6,6 @@ using Models.Dto;
 using Models.DB.Users;
 using Models.VM;
 using Data.Utility.Constants;
-using Data.Utility.Extensions;
 
 namespace Data.Services.Implementation
 {
@@ -104,7 +103,8 @@ namespace Data.Services.Implementation
             var fileName = await fileService.Upload(vm.Photo, Path.Combine(serverPath, "uploads"));
             await attachmentService.Add(new Models.DB.Attachments
             {
-                Path = fileName
+                Path = fileName,
+                UserId = userId
             });
             return await UnitOfWork.SaveChangesAsync();
         }

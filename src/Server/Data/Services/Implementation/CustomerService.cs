@@ -1,8 +1,8 @@
 using AutoMapper;
-using Data.Repositories;
 using Data.Services.BaseServices;
 using Data.Services.Contract;
 using Data.Utility;
+using Constants = Data.Utility.Constants;
 using Data.Utility.Helpers;
 using Google;
 using Microsoft.AspNetCore.Http.HttpResults;
@@ -101,6 +101,7 @@ public class CustomerService:BaseService, ICustomerService
                 UnitOfWork.EntitySpecialty.Add(new EntitySpecialty { CustomerId = model.Id, SpecialtyId = specialty });
             }
         }
+        await UnitOfWork.SaveChangesAsync();
         return model.Id;
 
     }
@@ -668,7 +669,7 @@ public class CustomerService:BaseService, ICustomerService
     #region Customer after accepted inBound
     public async Task<bool> CreateCustomerOnAcceptInBound(InOutBound model, string currentUserOrParentId)
     {
-        var client = await UnitOfWork.Client.GetQueryable(x => x.Id.Equals(model.CustomerId)).Include(x => x.CustomerCustomFields).ThenInclude(x => x.CustomFields).Include(x => x.ServiceSpecialty).Include(x => x.Trails).AsQueryable().FirstOrDefaultAsync();
+        var client = await UnitOfWork.Client.GetQueryable(x => x.Id.Equals(model.CustomerId)).Include(x => x.CustomerCustomFields).ThenInclude(x => x.CustomFields).Include(x => x.ServiceSpecialty).Include(x => x.Trails).Include(x => x.Notes).Include(x => x.Materials).AsQueryable().FirstOrDefaultAsync();
         if (client == null)
             throw new Exception("Client not found");
         var checkIfAccepted = await UnitOfWork.Client.Get(x => x.ClientRefId.Equals(client.ClientRefId) && x.UserId.Equals(model.ReferToId));

@@ -1,0 +1,493 @@
+using System.Dynamic;
+using Data.Services.Contract;
+using Data.Utility.Constants;
+using Database;
+using Microsoft.AspNetCore.Http;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Models;
+using Models.DB;
+using Models.DB.CategoriesSpecialty;
+using Models.DB.Clients;
+using Models.DB.Customers;
+using Models.DB.CustomFields;
+using Models.DB.Surveys;
+using Models.DB.Users;
+using Models.Dto;
+using Models.Dto.Clients;
+using Models.Dto.CustomFields;
+using Models.VM;
+
+namespace Data.Tests;
+
+/// <summary>Area B: customers, custom fields, trail, notes, materials, attachments and profile.</summary>
+public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
+{
+    private static async Task<User> AddUser(IServiceScope scope, string first = "Ann", string last = "Lee")
+    {
+        var db = scope.Get<ApplicationDbContext>();
+        var user = new User { UserName = Guid.NewGuid().ToString("N"), FirstName = first, LastName = last };
+        db.Users.Add(user);
+        await db.SaveChangesAsync();
+        return user;
+    }
+
+    private static async Task<UserEntity> AddUserEntity(IServiceScope scope, string userId, string entityId)
+    {
+        var db = scope.Get<ApplicationDbContext>();
+        var entity = new UserEntity { UserId = userId, EntityId = entityId };
+        db.UserEntities.Add(entity);
+        await db.SaveChangesAsync();
+        return entity;
+    }
+
+    private static CustomerVM NewCustomer(string first, string email = "c@example.com", int industry = 0, params int[] specialties) => new()
+    {
+        FirstName = first, LastName = "Doe", Email = email, CountryCode = "US-1", Phone = "5550100",
+        Latitude = "40.5", Longitude = "-73.25", ServiceIndustry = industry, ServiceSpecialty = specialties,
+        PreferredContact = (int)PreferredContact.Email, PreferredLanguage = (int)PreferredLanguage.Spanish,
+        ServiceInquiryInfo = (int)LeadSourceBreakdown.SocialMedia, Gender = (int)Gender.PreferNotToSay,
+        InquiryDate = new DateTime(2024, 1, 2, 12, 0, 0)
+    };
+
+    private static async Task<Category> AddCategory(IServiceScope scope, string name, params string[] specialties)
+    {
+        var db = scope.Get<ApplicationDbContext>();
+        var category = new Category { Name = name, Specialties = specialties.Select(x => new Specialty { Name = x }).ToList() };
+        db.Categories.Add(category);
+        await db.SaveChangesAsync();
+        return category;
+    }
+
+    private static IFormFile File(string name, string content)
+    {
+        var bytes = System.Text.Encoding.UTF8.GetBytes(content);
+        return new FormFile(new MemoryStream(bytes), 0, bytes.Length, "file", name);
+    }
+
+    [Fact]
+    public async Task Customer_AddUpdateGetDetailsCountDelete()
+    {
+        using var scope = factory.Scope();
+        var owner = await AddUser(scope);
+        var category = await AddCategory(scope, "Care", "Nursing", "Therapy");
+        var customers = scope.Get<ICustomerService>();
+        var id = await customers.Add(NewCustomer("Jane", industry: category.Id, specialties: category.Specialties[1].Id), owner.Id, owner.Id);
+        var other = await customers.Add(NewCustomer("John"), owner.Id, owner.Id);
+
+        using var read = factory.Scope();
+        var service = read.Get<ICustomerService>();
+        var details = await service.Details(id);
+        Assert.Matches("^ERP[A-Za-z0-9]{5}$", details.ClientRefId);
+        Assert.NotEqual(details.ClientRefId, (await service.Get(other)).ClientRefId);
+        Assert.Equal("+1 5550100", details.PhoneWithCountryCode);
+        Assert.Equal(40.5m, details.Latitude);
+        Assert.Equal("Care", details.ServiceIndustryName);
+        Assert.Equal(["Therapy"], details.ServiceSpecialtyName);
+
+        var vm = NewCustomer("Janet", industry: category.Id, specialties: category.Specialties[0].Id);
+        vm.CountryCode2 = "GB-44";
+        vm.Phone2 = "7700";
+        Assert.Equal(id, await service.Update(id, vm, owner.Id));
+        Assert.Null(await service.Update(id, vm, "someone-else"));
+        var updated = await service.Get(id, owner.Id);
+        Assert.Equal("Janet", updated.FirstName);
+        Assert.Equal("+44 7700", updated.PhoneWithCountryCode2);
+        Assert.Null(await service.Get(id, "someone-else"));
+        Assert.Equal(["Nursing"], (await service.Details(id)).ServiceSpecialtyName);
+        Assert.Equal(2, service.Count(owner.Id));
+        Assert.True(service.IsExist(id, owner.Id));
+
+        Assert.Equal("Janet Doe", await service.DeleteNew(id, owner.Id));
+        Assert.False(service.IsExist(id, owner.Id));
+        Assert.Null(await service.DeleteNew(id, owner.Id));
+        Assert.Empty(read.Get<ApplicationDbContext>().EntitySpecialties.Where(x => x.CustomerId == id));
+    }
+
+    [Fact]
+    public async Task DeleteNew_RefusesReferredCustomer()
+    {
+        using var scope = factory.Scope();
+        var owner = await AddUser(scope);
+        var customers = scope.Get<ICustomerService>();
+        var id = await customers.Add(NewCustomer("Ref"), owner.Id, owner.Id);
+        var db = scope.Get<ApplicationDbContext>();
+        (await db.Clients.FindAsync(id)).IsReferred = true;
+        await db.SaveChangesAsync();
+        await Assert.ThrowsAsync<Exception>(() => customers.DeleteNew(id, owner.Id));
+        Assert.True(customers.IsExist(id, owner.Id));
+    }
+
+    [Fact]
+    public async Task GetAll_FiltersPagesAndConvertsTime()
+    {
+        using var scope = factory.Scope();
+        var owner = await AddUser(scope);
+        var creator = await AddUser(scope, "Maria", "Creator");
+        var customers = scope.Get<ICustomerService>();
+        await customers.Add(NewCustomer("Alpha", "alpha@x.org"), owner.Id, owner.Id);
+        await customers.Add(NewCustomer("Beta", "beta@y.org"), owner.Id, creator.Id);
+        await customers.Add(NewCustomer("Gamma", "gamma@x.org"), owner.Id, owner.Id);
+
+        var page = await customers.GetAll(owner.Id, new SearchPage { PageSize = 2 }, "Asia/Tokyo");
+        Assert.Equal((3, 2, true, false), (page.TotalCount, page.TotalPages, page.HasNext, page.HasPrevious));
+        var first = Assert.IsType<List<CustomerDto>>(page.Data);
+        Assert.Equal(["Gamma", "Beta"], first.Select(x => x.FirstName));
+        var stored = await scope.Get<ApplicationDbContext>().Clients.Where(x => x.FirstName == "Gamma").Select(x => x.Created_at).SingleAsync();
+        Assert.Equal(stored.AddHours(9), first[0].Created_at);
+
+        Assert.Equal(2, (await customers.GetAll(owner.Id, new SearchPage { SearchTerm = "X.ORG", FilterBy = 2 }, "UTC")).TotalCount);
+        Assert.Equal(1, (await customers.GetAll(owner.Id, new SearchPage { SearchTerm = "alp", FilterBy = 1 }, "UTC")).TotalCount);
+        Assert.Equal(3, (await customers.GetAll(owner.Id, new SearchPage { SearchTerm = "5550", FilterBy = 3 }, "UTC")).TotalCount);
+        var byCreator = await customers.GetAll(owner.Id, new SearchPage { SearchTerm = "maria", FilterBy = 4 }, "UTC");
+        Assert.Equal("Beta", Assert.Single((List<CustomerDto>)byCreator.Data).FirstName);
+        Assert.Null((await customers.GetAll("nobody", new SearchPage(), "UTC")).Data);
+    }
+
+    [Fact]
+    public async Task GetAllWithCustomField_BuildsColumnsAndFormatsValues()
+    {
+        using var scope = factory.Scope();
+        var owner = await AddUser(scope);
+        var customers = scope.Get<ICustomerService>();
+        var fields = scope.Get<ICustomFieldService>();
+        var ids = new Dictionary<string, long>();
+        foreach (var (name, type) in new[] { ("Work Phone", "tel"), ("Visit Day", "date"), ("Visit Time", "time"), ("Insured", "checkbox"), ("Plan", "text") })
+        {
+            await fields.Add(new CustomFieldVM { Name = name, Type = type.ToUpper(), TargetType = (int)CustomFieldsTypes.Customer }, owner.Id);
+            ids[type] = (await fields.GetAll(owner.Id, (int)CustomFieldsTypes.Customer)).Single(x => x.Name == name).Id;
+        }
+        var id = await customers.Add(NewCustomer("Jane"), owner.Id, owner.Id);
+        await customers.Add(NewCustomer("Bob"), owner.Id, owner.Id);
+        await fields.AddCustomFieldInputsForCustomer(
+        [
+            new() { CustomFieldsId = ids["tel"], Value = "US-1_5550199" },
+            new() { CustomFieldsId = ids["date"], Value = "2024-03-05T10:00:00" },
+            new() { CustomFieldsId = ids["time"], Value = "2024-03-05T22:30:00" },
+            new() { CustomFieldsId = ids["checkbox"], Value = "true" },
+            new() { CustomFieldsId = ids["text"], Value = "Gold plan" }
+        ], id);
+
+        // No table set-up: the default static columns between the name and the action.
+        var plain = (TableDisplayFieldsDto)(await customers.GetAllWithCustomField(owner.Id, new SearchPage(), "UTC")).Data;
+        Assert.Equal(["name", "email", "phone", "address", "created_by", "created_at", "action"], plain.Columns.Select(x => x.Key));
+
+        await fields.AddDisplayFieldsCustomFields(owner.Id, (int)CustomFieldsTypes.Customer,
+        [
+            new() { Id = ids["text"], IsActive = true }, new() { Id = (long)CustomerStaticTableColumns.Gender, IsActive = true },
+            new() { Id = ids["tel"], IsActive = true }, new() { Id = ids["date"], IsActive = true },
+            new() { Id = ids["time"], IsActive = true }, new() { Id = ids["checkbox"], IsActive = true },
+            new() { Id = (long)CustomerStaticTableColumns.Email, IsActive = false }
+        ]);
+        var search = await customers.GetAllWithCustomField(owner.Id, new SearchPage(), "Asia/Tokyo");
+        var table = (TableDisplayFieldsDto)search.Data;
+        Assert.Equal(["name", "plan", "gender", "work_phone", "visit_day", "visit_time", "insured", "action"], table.Columns.Select(x => x.Key));
+        Assert.Equal(2, search.TotalCount);
+        var rows = ((List<ExpandoObject>)table.Data).Cast<IDictionary<string, object>>().ToList();
+        var jane = rows.Single(x => ((string)x["name"]).StartsWith("Jane"));
+        Assert.Equal(("Gold plan", "Prefer Not To Say", "+1 5550199"), (jane["plan"], jane["gender"], jane["work_phone"]));
+        Assert.Equal(("03-05-2024", "07:30 AM", "Yes"), (jane["visit_day"], jane["visit_time"], jane["insured"]));
+        var bob = rows.Single(x => ((string)x["name"]).StartsWith("Bob"));
+        Assert.Equal(("N/A", "No"), (bob["plan"], bob["insured"]));
+
+        var byValue = await customers.GetAllWithCustomField(owner.Id, new SearchPage { SearchTerm = "gold", FilterBy = (int)ids["text"] }, "UTC");
+        Assert.Equal(1, byValue.TotalCount);
+        var byName = await customers.GetAllWithCustomField(owner.Id, new SearchPage { SearchTerm = "bob", FilterBy = (int)CustomerStaticTableColumns.Name }, "UTC");
+        Assert.Equal(1, byName.TotalCount);
+        Assert.Equal(2, (await customers.GetAllWithCustomField(owner.Id, new SearchPage { SearchTerm = "zzz" }, "UTC")).TotalCount);
+    }
+
+    [Fact]
+    public async Task EmergencyContact_AddThenUpdate()
+    {
+        using var scope = factory.Scope();
+        var owner = await AddUser(scope);
+        var customers = scope.Get<ICustomerService>();
+        var id = await customers.Add(NewCustomer("Jane"), owner.Id, owner.Id);
+        var contactId = await customers.AddEmergencyContact(new EmergencyContactDto { ClientId = id, FullName = "Sam", Phone = "1", CountryCode = "US-1" });
+        Assert.True(contactId > 0);
+        Assert.True(await customers.UpdateEmergencyContact(new EmergencyContactDto { FullName = "Sam Smith", Phone = "2", RelationshipWithInsured = (int)Relationships.Sibling }, id));
+        Assert.False(await customers.UpdateEmergencyContact(new EmergencyContactDto(), Guid.NewGuid()));
+        var contact = await scope.Get<ApplicationDbContext>().EmergencyContacts.AsNoTracking().SingleAsync(x => x.Id == contactId);
+        Assert.Equal(("Sam Smith", "2", (int)Relationships.Sibling), (contact.FullName, contact.Phone, contact.RelationshipWithInsured));
+        Assert.NotNull(contact.Updated_at);
+    }
+
+    [Fact]
+    public async Task CustomerKPIs_CountSurveysAndPreferences()
+    {
+        using var scope = factory.Scope();
+        var owner = await AddUser(scope);
+        var customers = scope.Get<ICustomerService>();
+        Assert.Equal(0, (await customers.GetCustomerKPIs(owner.Id)).ActiveCustomers);
+        var a = await customers.Add(NewCustomer("A"), owner.Id, owner.Id);
+        await customers.Add(NewCustomer("B"), owner.Id, owner.Id);
+        var db = scope.Get<ApplicationDbContext>();
+        db.CustomerSurveys.Add(new CustomerSurvey
+        {
+            CustomerId = a,
+            CustomerSurveyQuestions =
+            [
+                new() { SurveyType = (int)SurveyType.RMTSurvey, Reviews = 5 }, new() { SurveyType = (int)SurveyType.RMTSurvey, Reviews = 3 },
+                new() { SurveyType = (int)SurveyType.RMTSurvey, Reviews = 1 }, new() { SurveyType = (int)SurveyType.ServiceProviderSurvey, Reviews = 4 },
+                new() { SurveyType = (int)SurveyType.ServiceProviderSurvey, Reviews = 2 }
+            ]
+        });
+        await db.SaveChangesAsync();
+
+        var kpis = await customers.GetCustomerKPIs(owner.Id);
+        Assert.Equal((2, 1, 1, 1, 3.0, 50.0), (kpis.ActiveCustomers, kpis.SatisfiedCustomers, kpis.NeutralCustomers, kpis.DissatisfiedCustomers, kpis.AvgCustomerSatisfication, kpis.ProviderServiceSatisfication));
+        Assert.Equal(("SocialMedia", "Email", "Spanish"), (kpis.LeadSourceBreakdown, kpis.PreferredContactMethod, kpis.LanguagePreference));
+        Assert.Equal(0, (await customers.GetCustomerKPIs(owner.Id, DateTime.UtcNow.AddDays(1), DateTime.UtcNow.AddDays(2))).ActiveCustomers);
+    }
+
+    [Fact]
+    public async Task CreateCustomerOnAcceptInBound_CopiesCustomerOnce()
+    {
+        using var scope = factory.Scope();
+        var owner = await AddUser(scope);
+        var receiver = await AddUser(scope);
+        var category = await AddCategory(scope, "Care", "Nursing");
+        var customers = scope.Get<ICustomerService>();
+        var fields = scope.Get<ICustomFieldService>();
+        var id = await customers.Add(NewCustomer("Jane", industry: category.Id, specialties: category.Specialties[0].Id), owner.Id, owner.Id);
+        await fields.Add(new CustomFieldVM { Name = "Plan", Type = "text", TargetType = (int)CustomFieldsTypes.Customer }, owner.Id);
+        var fieldId = (await fields.GetAll(owner.Id, (int)CustomFieldsTypes.Customer)).Single().Id;
+        await fields.AddCustomFieldInputsForCustomer([new() { CustomFieldsId = fieldId, Value = "Gold" }], id);
+        var notes = scope.Get<INotesService>();
+        await notes.AddNotes(new NotesCustomerVM { CustomerId = id, Note = "public", NoteType = (int)NoteType.Public }, owner.Id, owner.Id);
+        await notes.AddNotes(new NotesCustomerVM { CustomerId = id, Note = "private", NoteType = (int)NoteType.Private }, owner.Id, owner.Id);
+        await scope.Get<IMaterialService>().Add(new MaterialVM { Material = File("scan.pdf", "x") }, id, "files/scan.pdf", owner.Id, "Ann");
+        var db = scope.Get<ApplicationDbContext>();
+        db.Trails.Add(new Trail { CustomerId = id, Title = "Customer Referred", Type = (int)TrailTypes.Refer });
+        await db.SaveChangesAsync();
+
+        using var accept = factory.Scope();
+        var inbound = new InOutBound { CustomerId = id, ReferToId = receiver.Id };
+        Assert.True(await accept.Get<ICustomerService>().CreateCustomerOnAcceptInBound(inbound, receiver.Id));
+        Assert.True(await accept.Get<ICustomerService>().CreateCustomerOnAcceptInBound(inbound, receiver.Id));
+
+        using var read = factory.Scope();
+        var copy = await read.Get<ApplicationDbContext>().Clients.Where(x => x.UserId == receiver.Id)
+            .Include(x => x.ServiceSpecialty).Include(x => x.CustomerCustomFields).ThenInclude(x => x.CustomFields)
+            .Include(x => x.Notes).Include(x => x.Materials).Include(x => x.Trails).SingleAsync();
+        var original = await read.Get<ICustomerService>().Get(id);
+        Assert.Equal((original.ClientRefId, "Jane"), (copy.ClientRefId, copy.FirstName));
+        Assert.Equal(category.Specialties[0].Id, Assert.Single(copy.ServiceSpecialty).SpecialtyId);
+        var value = Assert.Single(copy.CustomerCustomFields);
+        Assert.Equal(("Gold", "Plan", receiver.Id), (value.Value, value.CustomFields.Name, value.CustomFields.UserId));
+        Assert.Equal("public", Assert.Single(copy.Notes).Note);
+        Assert.Equal("files/scan.pdf", Assert.Single(copy.Materials).Path);
+        Assert.Equal("Customer Referred", Assert.Single(copy.Trails).Title);
+        await Assert.ThrowsAsync<Exception>(() => read.Get<ICustomerService>().CreateCustomerOnAcceptInBound(new InOutBound { CustomerId = Guid.NewGuid() }, receiver.Id));
+    }
+
+    [Fact]
+    public async Task CustomFields_AddUpdateActivateListAndDelete()
+    {
+        using var scope = factory.Scope();
+        var owner = await AddUser(scope);
+        var fields = scope.Get<ICustomFieldService>();
+        const int customer = (int)CustomFieldsTypes.Customer, network = (int)CustomFieldsTypes.Network;
+        Assert.Throws<Exception>(() => fields.CheckDuplicate("email", customer, owner.Id));
+        Assert.Throws<Exception>(() => fields.CheckDuplicate("category", (int)CustomFieldsTypes.Affilliate, owner.Id));
+        fields.CheckDuplicate("category", customer, owner.Id);
+
+        Assert.True(await fields.Add(new CustomFieldVM { Name = "Plan", Type = "Text", TargetType = customer, OrderNo = 2 }, owner.Id));
+        Assert.True(await fields.Add(new CustomFieldVM { Name = "Since", Type = "date", TargetType = customer, OrderNo = 1 }, owner.Id));
+        await fields.Add(new CustomFieldVM { Name = "Plan", Type = "text", TargetType = network }, owner.Id);
+        var listed = await fields.GetAllForListing(owner.Id, customer);
+        Assert.Equal(["Since", "Plan"], listed.Select(x => x.Name));
+        Assert.Equal("text", listed[1].Type);
+        var plan = listed[1].Id;
+        Assert.Throws<Exception>(() => fields.CheckDuplicate("Plan", customer, owner.Id));
+        fields.CheckDuplicate("Plan", customer, owner.Id, plan);
+
+        Assert.True(await fields.Update("Plan B", true, plan, owner.Id));
+        Assert.False(await fields.Update("x", true, plan, "someone-else"));
+        Assert.True(await fields.MakeActive(new CustomFieldActiveVM { TargetType = customer, CustomFields = [new() { Id = plan, OrderNo = 5 }] }, owner.Id));
+        var active = Assert.Single(await fields.GetAll(owner.Id, customer));
+        Assert.Equal(("Plan B", true), (active.Name, active.IsRequired));
+        Assert.True(await fields.MakeActive(new CustomFieldActiveVM { TargetType = customer }, owner.Id));
+        Assert.Empty(await fields.GetAll(owner.Id, customer));
+
+        var id = await scope.Get<ICustomerService>().Add(NewCustomer("Jane"), owner.Id, owner.Id);
+        await fields.AddCustomFieldInputsForCustomer([new() { CustomFieldsId = plan, Value = "Gold" }], id);
+        await fields.AddDisplayFieldsCustomFields(owner.Id, customer, [new() { Id = plan, IsActive = true }]);
+        var refused = await Assert.ThrowsAsync<Exception>(() => fields.Delete(plan, owner.Id, false));
+        Assert.Contains("associated with 1 ", refused.Message);
+        Assert.True(await fields.Delete(plan, owner.Id, true));
+        Assert.False(await fields.Delete(plan, owner.Id, true));
+        Assert.Empty(await fields.GetAllCustomerFieldWithValues(id));
+        Assert.Empty(scope.Get<ApplicationDbContext>().CustomFieldTableDisplayFields.Where(x => x.ParentId == owner.Id));
+    }
+
+    [Fact]
+    public async Task CustomFieldValues_AddUpdateAndRead_ForCustomerAndEntity()
+    {
+        using var scope = factory.Scope();
+        var owner = await AddUser(scope);
+        var fields = scope.Get<ICustomFieldService>();
+        await fields.Add(new CustomFieldVM { Name = "Plan", Type = "text", TargetType = (int)CustomFieldsTypes.Customer }, owner.Id);
+        await fields.Add(new CustomFieldVM { Name = "Level", Type = "text", TargetType = (int)CustomFieldsTypes.Customer }, owner.Id);
+        var all = await fields.GetAll(owner.Id, (int)CustomFieldsTypes.Customer);
+        long plan = all.Single(x => x.Name == "Plan").Id, level = all.Single(x => x.Name == "Level").Id;
+        var id = await scope.Get<ICustomerService>().Add(NewCustomer("Jane"), owner.Id, owner.Id);
+
+        Assert.True(await fields.AddCustomFieldInputsForCustomer([new() { CustomFieldsId = plan, Value = "Gold" }, new() { CustomFieldsId = level, Value = "undefined" }], id));
+        Assert.Equal("Gold", Assert.Single(await fields.GetAllCustomerFieldWithValues(id)).Value);
+        Assert.True(await fields.UpdateCustomFieldInputsForCustomer([new() { CustomFieldsId = plan, Value = "Silver" }, new() { CustomFieldsId = level, Value = "3" }], id));
+        var values = (await fields.GetAllCustomerFieldWithValues(id)).OrderBy(x => x.Name).ToList();
+        Assert.Equal([("Level", "3", "text"), ("Plan", "Silver", "text")], values.Select(x => (x.Name, x.Value, x.Type)));
+
+        const string entityId = "entity-1";
+        Assert.True(await fields.AddCustomFieldInputsForEntity([new() { CustomFieldsId = plan, Value = "A" }], entityId));
+        Assert.True(await fields.UpdateCustomFieldInputsForEntity([new() { CustomFieldsId = plan, Value = "B" }, new() { CustomFieldsId = level, Value = "null" }], entityId));
+        var entityValue = Assert.Single(await fields.GetAllEntityFieldWithValues(entityId));
+        Assert.Equal(("Plan", "B"), (entityValue.Name, entityValue.Value));
+    }
+
+    [Fact]
+    public async Task TableDisplayFields_DefaultThenSaved()
+    {
+        using var scope = factory.Scope();
+        var owner = await AddUser(scope);
+        var fields = scope.Get<ICustomFieldService>();
+        await fields.Add(new CustomFieldVM { Name = "Plan", Type = "text", TargetType = (int)CustomFieldsTypes.Customer }, owner.Id);
+        var plan = (await fields.GetAll(owner.Id, (int)CustomFieldsTypes.Customer)).Single().Id;
+
+        var defaults = await fields.GetCustomFieldForTableDisplayField(owner.Id, (int)CustomFieldsTypes.Customer);
+        Assert.Equal(StaticTableColumns.CustomerTableStaticColumns.Count + 1, defaults.Count);
+        Assert.Equal(("Email", true), (defaults[0].Name, defaults[0].IsActive));
+        Assert.Equal(("Plan", false), (defaults[^1].Name, defaults[^1].IsActive));
+
+        Assert.True(await fields.AddDisplayFieldsCustomFields(owner.Id, (int)CustomFieldsTypes.Customer,
+            [new() { Id = plan, IsActive = true }, new() { Id = (long)CustomerStaticTableColumns.Phone, IsActive = true }]));
+        var saved = await fields.GetCustomFieldForTableDisplayField(owner.Id, (int)CustomFieldsTypes.Customer);
+        Assert.Equal([("Plan", true, 1), ("Phone", true, 2)], saved.Take(2).Select(x => (x.Name, x.IsActive, x.OrderNo)));
+        Assert.Equal(defaults.Count, saved.Count);
+        Assert.Contains(saved, x => x.Name == "Email" && x.IsActive);
+
+        var network = await fields.GetCustomFieldForTableDisplayField(owner.Id, (int)CustomFieldsTypes.Network);
+        Assert.Equal(StaticTableColumns.NetworkTableStaticColumns.Select(x => x.Label), network.Select(x => x.Name));
+    }
+
+    [Fact]
+    public async Task Notes_AddThreeFormsAndListByCustomerAndEntity()
+    {
+        using var scope = factory.Scope();
+        var owner = await AddUser(scope, "Nora", "Writer");
+        var colleague = await AddUser(scope);
+        var entity = await AddUserEntity(scope, owner.Id, "entity-notes");
+        var customerId = await scope.Get<ICustomerService>().Add(NewCustomer("Jane"), owner.Id, owner.Id);
+        var notes = scope.Get<INotesService>();
+        Assert.True(await notes.AddNotes(new NotesCustomerVM { CustomerId = customerId, Note = "mine", NoteType = 2 }, owner.Id, owner.Id));
+        Assert.True(await notes.AddNotes(new NotesCustomerVM { CustomerId = customerId, Note = "theirs", NoteType = 2 }, colleague.Id, colleague.Id));
+        Assert.True(await notes.AddNotes(new NotesEntityVM { Note = "public", NoteType = 1 }, colleague.Id, entity.Id, colleague.Id));
+        Assert.True(await notes.AddNotes(new NotesEntityVM { Note = "private", NoteType = 2 }, owner.Id, entity.Id, owner.Id));
+        Assert.True(await notes.AddNotes(new NotesVM { Note = "general", NoteType = 1, CustomerId = customerId }, owner.Id, owner.Id) > 0);
+
+        var mine = await notes.GetAllNotesByCustomerId(customerId, owner.Id, 2, false, new SearchPage(), "UTC");
+        var note = Assert.Single((NotesDto[])mine.Data);
+        Assert.Equal(("mine", "Nora"), (note.Note, note.CreatedByFirstName));
+        Assert.Equal(2, (await notes.GetAllNotesByCustomerId(customerId, owner.Id, 2, true, new SearchPage(), "UTC")).TotalCount);
+        Assert.Equal(1, (await notes.GetAllNotesByCustomerId(customerId, owner.Id, 1, false, new SearchPage(), "UTC")).TotalCount);
+
+        Assert.Equal("public", Assert.Single((NotesDto[])(await notes.GetAllNotesByEntityId("entity-notes", owner.Id, 1, new SearchPage(), "UTC")).Data).Note);
+        Assert.Equal("private", Assert.Single((NotesDto[])(await notes.GetAllNotesByEntityId("entity-notes", owner.Id, 2, new SearchPage(), "UTC")).Data).Note);
+        Assert.Null((await notes.GetAllNotesByEntityId("entity-notes", colleague.Id, 2, new SearchPage(), "UTC")).Data);
+    }
+
+    [Fact]
+    public async Task Materials_AddListPathAndDelete_ForEntityAndCustomer()
+    {
+        using var scope = factory.Scope();
+        var owner = await AddUser(scope);
+        await AddUserEntity(scope, owner.Id, "entity-materials");
+        var customerId = await scope.Get<ICustomerService>().Add(NewCustomer("Jane"), owner.Id, owner.Id);
+        var materials = scope.Get<IMaterialService>();
+        Assert.True(await materials.Add(new MaterialVM { Material = File("plan.pdf", "p"), Description = "Care plan" }, "entity-materials", "m/plan.pdf", owner.Id, "Ann Lee"));
+        Assert.False(await materials.Add(new MaterialVM { Material = File("x.pdf", "x") }, "entity-materials", "m/x.pdf", "someone-else", "X"));
+        Assert.True(await materials.Add(new MaterialVM { Material = File("id.png", "i") }, customerId, "m/id.png", owner.Id, "Ann Lee"));
+        Assert.False(await materials.Add(new MaterialVM { Material = File("id.png", "i") }, Guid.NewGuid(), "m/id.png", owner.Id, "Ann Lee"));
+
+        var entityPage = await materials.GetEntityMaterials("entity-materials", owner.Id, "", "UTC", new SearchPage());
+        var entityMaterial = Assert.Single((List<MaterialDto>)entityPage.Data);
+        Assert.Equal(("plan.pdf", ".pdf", "Ann Lee", "Care plan"), (entityMaterial.Name, entityMaterial.FileExtension, entityMaterial.CreateBy, entityMaterial.Description));
+        var customerMaterial = Assert.Single((List<MaterialDto>)(await materials.GetCustomerMaterials(customerId, owner.Id, "", "UTC", false, new SearchPage())).Data);
+        Assert.Equal("m/plan.pdf", await materials.GetEntityMaterialPathById(entityMaterial.Id, "entity-materials", owner.Id));
+        Assert.Equal("m/id.png", await materials.GetCustomerMaterialPathById(customerMaterial.Id, customerId, owner.Id));
+        Assert.Null(await materials.GetCustomerMaterialPathById(entityMaterial.Id, customerId, owner.Id));
+        await Assert.ThrowsAsync<Exception>(() => materials.GetEntityMaterials("entity-materials", "someone-else", "", "UTC", new SearchPage()));
+
+        Assert.Equal("m/plan.pdf", await materials.Delete(entityMaterial.Id, "entity-materials", owner.Id));
+        var missing = await Assert.ThrowsAsync<Exception>(() => materials.Delete(entityMaterial.Id, "entity-materials", owner.Id));
+        Assert.Equal(ExceptionErrors.FileNotFound, missing.Message);
+        await Assert.ThrowsAsync<Exception>(() => materials.Delete(customerMaterial.Id, customerId, "someone-else"));
+        Assert.Equal("m/id.png", await materials.Delete(customerMaterial.Id, customerId, owner.Id));
+        Assert.Null((await materials.GetCustomerMaterials(customerId, owner.Id, "", "UTC", false, new SearchPage())).Data);
+    }
+
+    [Fact]
+    public async Task Attachments_WriteFindAndRemoveFiles()
+    {
+        using var scope = factory.Scope();
+        var owner = await AddUser(scope);
+        var folder = Path.Combine(Path.GetTempPath(), $"attachments-{Guid.NewGuid():N}");
+        var attachments = scope.Get<IAttachmentService>();
+        var imageId = await attachments.UploadUserImg(File("me.png", "image"), folder, owner.Id);
+        var docId = await attachments.AddAttachment(File("doc.txt", "document"), folder);
+
+        var image = await attachments.GetById(imageId);
+        Assert.EndsWith(".png", image.Path);
+        Assert.Equal("image", System.IO.File.ReadAllText(Path.Combine(folder, image.Path)));
+        var found = await attachments.GetByEntityId(owner.Id);
+        Assert.Equal((imageId, image.Path), (found.Id, found.Path));
+        var doc = await attachments.GetById(docId);
+        Assert.Null(doc.UserId);
+        Assert.NotEqual(image.Path, doc.Path);
+
+        await attachments.DeleteAttachment(doc, folder);
+        Assert.False(System.IO.File.Exists(Path.Combine(folder, doc.Path)));
+        Assert.Null(await attachments.GetById(docId));
+        Assert.False(await attachments.Delete(docId));
+        Assert.True(await attachments.Delete(imageId));
+        Assert.Null(await attachments.GetByEntityId(owner.Id));
+        var added = await attachments.Add(new Attachments { Path = "x.png" });
+        Assert.Equal("x.png", (await attachments.GetById(added)).Path);
+        Directory.Delete(folder, true);
+    }
+
+    [Fact]
+    public async Task Profile_SocialLinksImageAndCovers()
+    {
+        using var scope = factory.Scope();
+        var owner = await AddUser(scope);
+        var profile = scope.Get<IProfileService>();
+        Assert.True(await profile.AddNUpdateSocialLinks(new UserSocialLinksDto { WebLink = "a.org" }, owner.Id));
+        Assert.True(await profile.AddNUpdateSocialLinks(new UserSocialLinksDto { WebLink = "b.org", TwitterLink = "t" }, owner.Id));
+        var links = Assert.Single(scope.Get<ApplicationDbContext>().UserSocialLinks.Where(x => x.UserId == owner.Id));
+        Assert.Equal(("b.org", "t"), (links.WebLink, links.TwitterLink));
+
+        var folder = Path.Combine(Path.GetTempPath(), $"profile-{Guid.NewGuid():N}");
+        await profile.UpdateProfileImg(new ProfileImgVM { Photo = File("me.jpg", "face") }, folder, owner.Id);
+        var image = await scope.Get<IAttachmentService>().GetByEntityId(owner.Id);
+        Assert.Equal("face", System.IO.File.ReadAllText(Path.Combine(folder, "uploads", image.Path)));
+        await Assert.ThrowsAsync<Exception>(() => profile.UpdateProfileImg(new ProfileImgVM { Photo = File("x.jpg", "x") }, folder, "nobody"));
+        Directory.Delete(folder, true);
+
+        var db = scope.Get<ApplicationDbContext>();
+        db.CoverImages.AddRange(new CoverImages { ImageType = "Gradient", Path = "covers/g.png" }, new CoverImages { ImageType = "Solid", Color = "#fff", Path = "covers/s.png" });
+        await db.SaveChangesAsync();
+        var covers = profile.GetAllCoverImages().ToList();
+        Assert.Equal(["Gradient", "Texture", "Solid"], covers.Select(x => x.ImageType));
+        Assert.Empty(covers[1].Images);
+        var solid = Assert.Single(covers[2].Images);
+        Assert.Equal(("#fff", "http://localhost:5000/covers/s.png"), (solid.Color, solid.Path));
+
+        Assert.True(await profile.UpdateProfileCover(new ProfileCoverVM { CoverPhoto = solid.Id }, owner.Id));
+        Assert.True(await profile.UpdateProfileCover(new ProfileCoverVM { CoverPhoto = solid.Id }, owner.Id));
+        Assert.Equal(solid.Id, (await db.Users.AsNoTracking().SingleAsync(x => x.Id == owner.Id)).CoverImagesId);
+        await Assert.ThrowsAsync<Exception>(() => profile.UpdateProfileCover(new ProfileCoverVM { CoverPhoto = 999 }, owner.Id));
+    }
+}
