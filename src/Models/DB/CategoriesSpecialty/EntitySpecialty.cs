@@ -1,5 +1,6 @@
 using Models.DB.Clients;
 using Microsoft.EntityFrameworkCore;
+using Models.DB.Users;
 
 namespace Models.DB.CategoriesSpecialty;
 
@@ -11,4 +12,6 @@ public class EntitySpecialty
     public Guid? CustomerId { get; set; }
     [DeleteBehavior(DeleteBehavior.Cascade)]
     public Customer? Customer { get; set; }
+    public long? UserEntityId { get; set; }
+    public UserEntity? UserEntity { get; set; }
 }

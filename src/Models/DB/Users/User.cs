@@ -13,4 +13,6 @@ public class User : IdentityUser
     public CoverImages? CoverImages { get; set; }
     public string? FirstName { get; set; }
     public string? LastName { get; set; }
+    public int Status { get; set; }
+    public string? ParentId { get; set; }
 }
