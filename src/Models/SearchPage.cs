@@ -12,4 +12,11 @@ public class SearchPage
     public int FilterBy { get; set; }
     public object? Data { get; set; }
     public int Status { get; set; }
+    public decimal? Latitude { get; set; }
+    public decimal? Longitude { get; set; }
+    public string? SearchText { get; set; }
+    public int Page { get; set; } = 1;
+    public List<object>? Results { get; set; }
+    public int Total { get; set; }
+    public string? SurveyLink { get; set; }
 }

@@ -32,10 +32,10 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         return user;
     }
 
-    private static async Task<UserEntity> AddUserEntity(IServiceScope scope, string userId, string entityId)
+    private static async Task<UserEntity> AddUserEntity(IServiceScope scope, string userId)
     {
         var db = scope.Get<ApplicationDbContext>();
-        var entity = new UserEntity { UserId = userId, EntityId = entityId };
+        var entity = new UserEntity { UserId = userId, EntityId = (await AddUser(scope, "Office")).Id, CategoryId = (await AddCategory(scope, "Office")).Id };
         db.UserEntities.Add(entity);
         await db.SaveChangesAsync();
         return entity;
@@ -53,7 +53,7 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
     private static async Task<Category> AddCategory(IServiceScope scope, string name, params string[] specialties)
     {
         var db = scope.Get<ApplicationDbContext>();
-        var category = new Category { Name = name, Specialties = specialties.Select(x => new Specialty { Name = x }).ToList() };
+        var category = new Category { Name = name, Specialties = specialties.Select(x => new Specialty { Name = x, UserId = "admin" }).ToList() };
         db.Categories.Add(category);
         await db.SaveChangesAsync();
         return category;
@@ -222,10 +222,11 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Equal(0, (await customers.GetCustomerKPIs(owner.Id)).ActiveCustomers);
         var a = await customers.Add(NewCustomer("A"), owner.Id, owner.Id);
         await customers.Add(NewCustomer("B"), owner.Id, owner.Id);
+        var entity = await AddUserEntity(scope, owner.Id);
         var db = scope.Get<ApplicationDbContext>();
         db.CustomerSurveys.Add(new CustomerSurvey
         {
-            CustomerId = a,
+            CustomerId = a, UserEntityId = entity.Id,
             CustomerSurveyQuestions =
             [
                 new() { SurveyType = (int)SurveyType.RMTSurvey, Reviews = 5 }, new() { SurveyType = (int)SurveyType.RMTSurvey, Reviews = 3 },
@@ -373,12 +374,38 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
     }
 
     [Fact]
+    public async Task Trail_AddGetGroupedAndCheckCustomer()
+    {
+        using var scope = factory.Scope();
+        var owner = await AddUser(scope);
+        var referee = await AddUser(scope, "Rita", "Ref");
+        var id = await scope.Get<ICustomerService>().Add(NewCustomer("Jane"), owner.Id, owner.Id);
+        var trails = scope.Get<ITrailService>();
+        var old = DateTime.UtcNow.AddMonths(-3);
+        Assert.True(await trails.Add(new Trail { CustomerId = id, Type = (int)TrailTypes.Refer, ReferById = owner.Id, ReferToId = referee.Id, Title = "now" }));
+        await trails.Add(new Trail { CustomerId = id, Type = (int)TrailTypes.Refer, ReferById = owner.Id, Title = "old", Created_at = old, Date = old });
+        await trails.Add(new Trail { CustomerId = id, Type = (int)TrailTypes.Visit, ReferById = referee.Id, Title = "visit" });
+
+        var all = await trails.Get(id, [TrailTypes.Refer], true, new SearchPage(), owner.Id, "UTC");
+        var groups = Assert.IsType<Dictionary<string, List<TrailDto>>>(all.Data);
+        Assert.Equal(2, all.TotalCount);
+        Assert.Equal(("now", "Rita"), (groups["Today"].Single().Title, groups["Today"].Single().ReferToFirstName));
+        Assert.Equal("old", groups[old.ToString("MMM, yy")].Single().Title);
+        var own = await trails.Get(id, [TrailTypes.Refer, TrailTypes.Visit], false, new SearchPage(), referee.Id, "UTC");
+        Assert.Equal("visit", Assert.Single(((Dictionary<string, List<TrailDto>>)own.Data)["Today"]).Title);
+
+        Assert.True(trails.CheckCustomer(id, owner.Id));
+        Assert.True(trails.CheckCustomer(id, referee.Id));
+        Assert.False(trails.CheckCustomer(id, "stranger"));
+    }
+
+    [Fact]
     public async Task Notes_AddThreeFormsAndListByCustomerAndEntity()
     {
         using var scope = factory.Scope();
         var owner = await AddUser(scope, "Nora", "Writer");
         var colleague = await AddUser(scope);
-        var entity = await AddUserEntity(scope, owner.Id, "entity-notes");
+        var entity = await AddUserEntity(scope, owner.Id);
         var customerId = await scope.Get<ICustomerService>().Add(NewCustomer("Jane"), owner.Id, owner.Id);
         var notes = scope.Get<INotesService>();
         Assert.True(await notes.AddNotes(new NotesCustomerVM { CustomerId = customerId, Note = "mine", NoteType = 2 }, owner.Id, owner.Id));
@@ -393,9 +420,9 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Equal(2, (await notes.GetAllNotesByCustomerId(customerId, owner.Id, 2, true, new SearchPage(), "UTC")).TotalCount);
         Assert.Equal(1, (await notes.GetAllNotesByCustomerId(customerId, owner.Id, 1, false, new SearchPage(), "UTC")).TotalCount);
 
-        Assert.Equal("public", Assert.Single((NotesDto[])(await notes.GetAllNotesByEntityId("entity-notes", owner.Id, 1, new SearchPage(), "UTC")).Data).Note);
-        Assert.Equal("private", Assert.Single((NotesDto[])(await notes.GetAllNotesByEntityId("entity-notes", owner.Id, 2, new SearchPage(), "UTC")).Data).Note);
-        Assert.Null((await notes.GetAllNotesByEntityId("entity-notes", colleague.Id, 2, new SearchPage(), "UTC")).Data);
+        Assert.Equal("public", Assert.Single((NotesDto[])(await notes.GetAllNotesByEntityId(entity.EntityId, owner.Id, 1, new SearchPage(), "UTC")).Data).Note);
+        Assert.Equal("private", Assert.Single((NotesDto[])(await notes.GetAllNotesByEntityId(entity.EntityId, owner.Id, 2, new SearchPage(), "UTC")).Data).Note);
+        Assert.Null((await notes.GetAllNotesByEntityId(entity.EntityId, colleague.Id, 2, new SearchPage(), "UTC")).Data);
     }
 
     [Fact]
@@ -403,25 +430,25 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
     {
         using var scope = factory.Scope();
         var owner = await AddUser(scope);
-        await AddUserEntity(scope, owner.Id, "entity-materials");
+        var entityId = (await AddUserEntity(scope, owner.Id)).EntityId;
         var customerId = await scope.Get<ICustomerService>().Add(NewCustomer("Jane"), owner.Id, owner.Id);
         var materials = scope.Get<IMaterialService>();
-        Assert.True(await materials.Add(new MaterialVM { Material = File("plan.pdf", "p"), Description = "Care plan" }, "entity-materials", "m/plan.pdf", owner.Id, "Ann Lee"));
-        Assert.False(await materials.Add(new MaterialVM { Material = File("x.pdf", "x") }, "entity-materials", "m/x.pdf", "someone-else", "X"));
+        Assert.True(await materials.Add(new MaterialVM { Material = File("plan.pdf", "p"), Description = "Care plan" }, entityId, "m/plan.pdf", owner.Id, "Ann Lee"));
+        Assert.False(await materials.Add(new MaterialVM { Material = File("x.pdf", "x") }, entityId, "m/x.pdf", "someone-else", "X"));
         Assert.True(await materials.Add(new MaterialVM { Material = File("id.png", "i") }, customerId, "m/id.png", owner.Id, "Ann Lee"));
         Assert.False(await materials.Add(new MaterialVM { Material = File("id.png", "i") }, Guid.NewGuid(), "m/id.png", owner.Id, "Ann Lee"));
 
-        var entityPage = await materials.GetEntityMaterials("entity-materials", owner.Id, "", "UTC", new SearchPage());
+        var entityPage = await materials.GetEntityMaterials(entityId, owner.Id, "", "UTC", new SearchPage());
         var entityMaterial = Assert.Single((List<MaterialDto>)entityPage.Data);
         Assert.Equal(("plan.pdf", ".pdf", "Ann Lee", "Care plan"), (entityMaterial.Name, entityMaterial.FileExtension, entityMaterial.CreateBy, entityMaterial.Description));
         var customerMaterial = Assert.Single((List<MaterialDto>)(await materials.GetCustomerMaterials(customerId, owner.Id, "", "UTC", false, new SearchPage())).Data);
-        Assert.Equal("m/plan.pdf", await materials.GetEntityMaterialPathById(entityMaterial.Id, "entity-materials", owner.Id));
+        Assert.Equal("m/plan.pdf", await materials.GetEntityMaterialPathById(entityMaterial.Id, entityId, owner.Id));
         Assert.Equal("m/id.png", await materials.GetCustomerMaterialPathById(customerMaterial.Id, customerId, owner.Id));
         Assert.Null(await materials.GetCustomerMaterialPathById(entityMaterial.Id, customerId, owner.Id));
-        await Assert.ThrowsAsync<Exception>(() => materials.GetEntityMaterials("entity-materials", "someone-else", "", "UTC", new SearchPage()));
+        await Assert.ThrowsAsync<Exception>(() => materials.GetEntityMaterials(entityId, "someone-else", "", "UTC", new SearchPage()));
 
-        Assert.Equal("m/plan.pdf", await materials.Delete(entityMaterial.Id, "entity-materials", owner.Id));
-        var missing = await Assert.ThrowsAsync<Exception>(() => materials.Delete(entityMaterial.Id, "entity-materials", owner.Id));
+        Assert.Equal("m/plan.pdf", await materials.Delete(entityMaterial.Id, entityId, owner.Id));
+        var missing = await Assert.ThrowsAsync<Exception>(() => materials.Delete(entityMaterial.Id, entityId, owner.Id));
         Assert.Equal(ExceptionErrors.FileNotFound, missing.Message);
         await Assert.ThrowsAsync<Exception>(() => materials.Delete(customerMaterial.Id, customerId, "someone-else"));
         Assert.Equal("m/id.png", await materials.Delete(customerMaterial.Id, customerId, owner.Id));

@@ -1,4 +1,4 @@
-using Models.DB.Clients;
+using Models.DB.Users;
 
 namespace Models.DB;
 
@@ -6,8 +6,11 @@ public class InOutBound
 {
     public long Id { get; set; }
     public Guid CustomerId { get; set; }
-    public Customer? Customer { get; set; }
     public string? ReferById { get; set; }
     public string? ReferToId { get; set; }
     public DateTime Created_at { get; set; } = DateTime.UtcNow;
+    public Guid TenantId { get; set; }
+    public User? ReferBy { get; set; }
+    public User? ReferTo { get; set; }
+    public long? ReferToAddressId { get; set; }
 }

@@ -14,4 +14,5 @@ public class EntitySpecialty
     public Customer? Customer { get; set; }
     public long? UserEntityId { get; set; }
     public UserEntity? UserEntity { get; set; }
+    public bool IsLinkedToAddress { get; set; }
 }

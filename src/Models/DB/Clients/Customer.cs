@@ -13,7 +13,6 @@ public class Customer
     public string? Email { get; set; }
     public int? PreferredLanguage { get; set; }
     public bool IsReferred { get; set; }
-    public string UserId { get; set; }
     public string? MiddleName { get; set; }
     public string? ClientRefId { get; set; }
     public string? AddressLine1 { get; set; }
@@ -47,4 +46,5 @@ public class Customer
     public ICollection<Trail> Trails { get; set; } = [];
     public ICollection<Notes> Notes { get; set; } = [];
     public ICollection<Materials> Materials { get; set; } = [];
+    public string? UserId { get; set; }
 }
