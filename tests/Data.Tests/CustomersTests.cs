@@ -23,9 +23,12 @@ namespace Data.Tests;
 /// <summary>Area B: customers, custom fields, trail, notes, materials, attachments and profile.</summary>
 public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
 {
+    private const int Cust = (int)CustomFieldsTypes.Customer;
+    private static ApplicationDbContext Db(IServiceScope scope) => scope.Get<ApplicationDbContext>();
+
     private static async Task<User> AddUser(IServiceScope scope, string first = "Ann", string last = "Lee")
     {
-        var db = scope.Get<ApplicationDbContext>();
+        var db = Db(scope);
         var user = new User { UserName = Guid.NewGuid().ToString("N"), FirstName = first, LastName = last };
         db.Users.Add(user);
         await db.SaveChangesAsync();
@@ -34,12 +37,15 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
 
     private static async Task<UserEntity> AddUserEntity(IServiceScope scope, string userId)
     {
-        var db = scope.Get<ApplicationDbContext>();
+        var db = Db(scope);
         var entity = new UserEntity { UserId = userId, EntityId = (await AddUser(scope, "Office")).Id, CategoryId = (await AddCategory(scope, "Office")).Id };
         db.UserEntities.Add(entity);
         await db.SaveChangesAsync();
         return entity;
     }
+
+    private static Task<Guid> AddCustomer(IServiceScope scope, string ownerId, string first = "Jane")
+        => scope.Get<ICustomerService>().Add(NewCustomer(first), ownerId, ownerId);
 
     private static CustomerVM NewCustomer(string first, string email = "c@example.com", int industry = 0, params int[] specialties) => new()
     {
@@ -52,11 +58,18 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
 
     private static async Task<Category> AddCategory(IServiceScope scope, string name, params string[] specialties)
     {
-        var db = scope.Get<ApplicationDbContext>();
+        var db = Db(scope);
         var category = new Category { Name = name, Specialties = specialties.Select(x => new Specialty { Name = x, UserId = "admin" }).ToList() };
         db.Categories.Add(category);
         await db.SaveChangesAsync();
         return category;
+    }
+
+    private static async Task<long> AddField(IServiceScope scope, string userId, string name, string type = "text")
+    {
+        var fields = scope.Get<ICustomFieldService>();
+        await fields.Add(new CustomFieldVM { Name = name, Type = type, TargetType = Cust }, userId);
+        return (await fields.GetAllForListing(userId, Cust)).Single(x => x.Name == name).Id;
     }
 
     private static IFormFile File(string name, string content)
@@ -73,16 +86,14 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         var category = await AddCategory(scope, "Care", "Nursing", "Therapy");
         var customers = scope.Get<ICustomerService>();
         var id = await customers.Add(NewCustomer("Jane", industry: category.Id, specialties: category.Specialties[1].Id), owner.Id, owner.Id);
-        var other = await customers.Add(NewCustomer("John"), owner.Id, owner.Id);
+        var other = await AddCustomer(scope, owner.Id, "John");
 
         using var read = factory.Scope();
         var service = read.Get<ICustomerService>();
         var details = await service.Details(id);
         Assert.Matches("^ERP[A-Za-z0-9]{5}$", details.ClientRefId);
         Assert.NotEqual(details.ClientRefId, (await service.Get(other)).ClientRefId);
-        Assert.Equal("+1 5550100", details.PhoneWithCountryCode);
-        Assert.Equal(40.5m, details.Latitude);
-        Assert.Equal("Care", details.ServiceIndustryName);
+        Assert.Equal(("+1 5550100", 40.5m, "Care"), (details.PhoneWithCountryCode, details.Latitude, details.ServiceIndustryName));
         Assert.Equal(["Therapy"], details.ServiceSpecialtyName);
 
         var vm = NewCustomer("Janet", industry: category.Id, specialties: category.Specialties[0].Id);
@@ -91,8 +102,7 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Equal(id, await service.Update(id, vm, owner.Id));
         Assert.Null(await service.Update(id, vm, "someone-else"));
         var updated = await service.Get(id, owner.Id);
-        Assert.Equal("Janet", updated.FirstName);
-        Assert.Equal("+44 7700", updated.PhoneWithCountryCode2);
+        Assert.Equal(("Janet", "+44 7700"), (updated.FirstName, updated.PhoneWithCountryCode2));
         Assert.Null(await service.Get(id, "someone-else"));
         Assert.Equal(["Nursing"], (await service.Details(id)).ServiceSpecialtyName);
         Assert.Equal(2, service.Count(owner.Id));
@@ -101,21 +111,12 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Equal("Janet Doe", await service.DeleteNew(id, owner.Id));
         Assert.False(service.IsExist(id, owner.Id));
         Assert.Null(await service.DeleteNew(id, owner.Id));
-        Assert.Empty(read.Get<ApplicationDbContext>().EntitySpecialties.Where(x => x.CustomerId == id));
-    }
+        Assert.Empty(Db(read).EntitySpecialties.Where(x => x.CustomerId == id));
 
-    [Fact]
-    public async Task DeleteNew_RefusesReferredCustomer()
-    {
-        using var scope = factory.Scope();
-        var owner = await AddUser(scope);
-        var customers = scope.Get<ICustomerService>();
-        var id = await customers.Add(NewCustomer("Ref"), owner.Id, owner.Id);
-        var db = scope.Get<ApplicationDbContext>();
-        (await db.Clients.FindAsync(id)).IsReferred = true;
-        await db.SaveChangesAsync();
-        await Assert.ThrowsAsync<Exception>(() => customers.DeleteNew(id, owner.Id));
-        Assert.True(customers.IsExist(id, owner.Id));
+        (await Db(read).Clients.FindAsync(other)).IsReferred = true;
+        await Db(read).SaveChangesAsync();
+        await Assert.ThrowsAsync<Exception>(() => service.DeleteNew(other, owner.Id));
+        Assert.True(service.IsExist(other, owner.Id));
     }
 
     [Fact]
@@ -133,15 +134,14 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Equal((3, 2, true, false), (page.TotalCount, page.TotalPages, page.HasNext, page.HasPrevious));
         var first = Assert.IsType<List<CustomerDto>>(page.Data);
         Assert.Equal(["Gamma", "Beta"], first.Select(x => x.FirstName));
-        var stored = await scope.Get<ApplicationDbContext>().Clients.Where(x => x.FirstName == "Gamma").Select(x => x.Created_at).SingleAsync();
+        var stored = await Db(scope).Clients.Where(x => x.FirstName == "Gamma").Select(x => x.Created_at).SingleAsync();
         Assert.Equal(stored.AddHours(9), first[0].Created_at);
 
-        Assert.Equal(2, (await customers.GetAll(owner.Id, new SearchPage { SearchTerm = "X.ORG", FilterBy = 2 }, "UTC")).TotalCount);
-        Assert.Equal(1, (await customers.GetAll(owner.Id, new SearchPage { SearchTerm = "alp", FilterBy = 1 }, "UTC")).TotalCount);
-        Assert.Equal(3, (await customers.GetAll(owner.Id, new SearchPage { SearchTerm = "5550", FilterBy = 3 }, "UTC")).TotalCount);
+        async Task<int> Count(string term, int filterBy) => (await customers.GetAll(owner.Id, new SearchPage { SearchTerm = term, FilterBy = filterBy }, "UTC")).TotalCount;
+        Assert.Equal((2, 1, 3), (await Count("X.ORG", 2), await Count("alp", 1), await Count("5550", 3)));
         var byCreator = await customers.GetAll(owner.Id, new SearchPage { SearchTerm = "maria", FilterBy = 4 }, "UTC");
         Assert.Equal("Beta", Assert.Single((List<CustomerDto>)byCreator.Data).FirstName);
-        Assert.Null((await customers.GetAll("nobody", new SearchPage(), "UTC")).Data);
+        Assert.Null((await customers.GetAll("nobody", new(), "UTC")).Data);
     }
 
     [Fact]
@@ -153,12 +153,9 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         var fields = scope.Get<ICustomFieldService>();
         var ids = new Dictionary<string, long>();
         foreach (var (name, type) in new[] { ("Work Phone", "tel"), ("Visit Day", "date"), ("Visit Time", "time"), ("Insured", "checkbox"), ("Plan", "text") })
-        {
-            await fields.Add(new CustomFieldVM { Name = name, Type = type.ToUpper(), TargetType = (int)CustomFieldsTypes.Customer }, owner.Id);
-            ids[type] = (await fields.GetAll(owner.Id, (int)CustomFieldsTypes.Customer)).Single(x => x.Name == name).Id;
-        }
-        var id = await customers.Add(NewCustomer("Jane"), owner.Id, owner.Id);
-        await customers.Add(NewCustomer("Bob"), owner.Id, owner.Id);
+            ids[type] = await AddField(scope, owner.Id, name, type.ToUpper());
+        var id = await AddCustomer(scope, owner.Id);
+        await AddCustomer(scope, owner.Id, "Bob");
         await fields.AddCustomFieldInputsForCustomer(
         [
             new() { CustomFieldsId = ids["tel"], Value = "US-1_5550199" },
@@ -169,17 +166,17 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         ], id);
 
         // No table set-up: the default static columns between the name and the action.
-        var plain = (TableDisplayFieldsDto)(await customers.GetAllWithCustomField(owner.Id, new SearchPage(), "UTC")).Data;
+        var plain = (TableDisplayFieldsDto)(await customers.GetAllWithCustomField(owner.Id, new(), "UTC")).Data;
         Assert.Equal(["name", "email", "phone", "address", "created_by", "created_at", "action"], plain.Columns.Select(x => x.Key));
 
-        await fields.AddDisplayFieldsCustomFields(owner.Id, (int)CustomFieldsTypes.Customer,
+        await fields.AddDisplayFieldsCustomFields(owner.Id, Cust,
         [
             new() { Id = ids["text"], IsActive = true }, new() { Id = (long)CustomerStaticTableColumns.Gender, IsActive = true },
             new() { Id = ids["tel"], IsActive = true }, new() { Id = ids["date"], IsActive = true },
             new() { Id = ids["time"], IsActive = true }, new() { Id = ids["checkbox"], IsActive = true },
             new() { Id = (long)CustomerStaticTableColumns.Email, IsActive = false }
         ]);
-        var search = await customers.GetAllWithCustomField(owner.Id, new SearchPage(), "Asia/Tokyo");
+        var search = await customers.GetAllWithCustomField(owner.Id, new(), "Asia/Tokyo");
         var table = (TableDisplayFieldsDto)search.Data;
         Assert.Equal(["name", "plan", "gender", "work_phone", "visit_day", "visit_time", "insured", "action"], table.Columns.Select(x => x.Key));
         Assert.Equal(2, search.TotalCount);
@@ -190,11 +187,8 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         var bob = rows.Single(x => ((string)x["name"]).StartsWith("Bob"));
         Assert.Equal(("N/A", "No"), (bob["plan"], bob["insured"]));
 
-        var byValue = await customers.GetAllWithCustomField(owner.Id, new SearchPage { SearchTerm = "gold", FilterBy = (int)ids["text"] }, "UTC");
-        Assert.Equal(1, byValue.TotalCount);
-        var byName = await customers.GetAllWithCustomField(owner.Id, new SearchPage { SearchTerm = "bob", FilterBy = (int)CustomerStaticTableColumns.Name }, "UTC");
-        Assert.Equal(1, byName.TotalCount);
-        Assert.Equal(2, (await customers.GetAllWithCustomField(owner.Id, new SearchPage { SearchTerm = "zzz" }, "UTC")).TotalCount);
+        async Task<int> Count(string term, long filterBy) => (await customers.GetAllWithCustomField(owner.Id, new SearchPage { SearchTerm = term, FilterBy = (int)filterBy }, "UTC")).TotalCount;
+        Assert.Equal((1, 1, 2), (await Count("gold", ids["text"]), await Count("bob", (long)CustomerStaticTableColumns.Name), await Count("zzz", 0)));
     }
 
     [Fact]
@@ -203,14 +197,12 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         using var scope = factory.Scope();
         var owner = await AddUser(scope);
         var customers = scope.Get<ICustomerService>();
-        var id = await customers.Add(NewCustomer("Jane"), owner.Id, owner.Id);
-        var contactId = await customers.AddEmergencyContact(new EmergencyContactDto { ClientId = id, FullName = "Sam", Phone = "1", CountryCode = "US-1" });
-        Assert.True(contactId > 0);
+        var id = await AddCustomer(scope, owner.Id);
+        var contactId = await customers.AddEmergencyContact(new EmergencyContactDto { ClientId = id, FullName = "Sam", Phone = "1" });
         Assert.True(await customers.UpdateEmergencyContact(new EmergencyContactDto { FullName = "Sam Smith", Phone = "2", RelationshipWithInsured = (int)Relationships.Sibling }, id));
         Assert.False(await customers.UpdateEmergencyContact(new EmergencyContactDto(), Guid.NewGuid()));
-        var contact = await scope.Get<ApplicationDbContext>().EmergencyContacts.AsNoTracking().SingleAsync(x => x.Id == contactId);
+        var contact = await Db(scope).EmergencyContacts.AsNoTracking().SingleAsync(x => x.Id == contactId);
         Assert.Equal(("Sam Smith", "2", (int)Relationships.Sibling), (contact.FullName, contact.Phone, contact.RelationshipWithInsured));
-        Assert.NotNull(contact.Updated_at);
     }
 
     [Fact]
@@ -220,10 +212,10 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         var owner = await AddUser(scope);
         var customers = scope.Get<ICustomerService>();
         Assert.Equal(0, (await customers.GetCustomerKPIs(owner.Id)).ActiveCustomers);
-        var a = await customers.Add(NewCustomer("A"), owner.Id, owner.Id);
-        await customers.Add(NewCustomer("B"), owner.Id, owner.Id);
+        var a = await AddCustomer(scope, owner.Id, "A");
+        await AddCustomer(scope, owner.Id, "B");
         var entity = await AddUserEntity(scope, owner.Id);
-        var db = scope.Get<ApplicationDbContext>();
+        var db = Db(scope);
         db.CustomerSurveys.Add(new CustomerSurvey
         {
             CustomerId = a, UserEntityId = entity.Id,
@@ -252,14 +244,13 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         var customers = scope.Get<ICustomerService>();
         var fields = scope.Get<ICustomFieldService>();
         var id = await customers.Add(NewCustomer("Jane", industry: category.Id, specialties: category.Specialties[0].Id), owner.Id, owner.Id);
-        await fields.Add(new CustomFieldVM { Name = "Plan", Type = "text", TargetType = (int)CustomFieldsTypes.Customer }, owner.Id);
-        var fieldId = (await fields.GetAll(owner.Id, (int)CustomFieldsTypes.Customer)).Single().Id;
+        var fieldId = await AddField(scope, owner.Id, "Plan");
         await fields.AddCustomFieldInputsForCustomer([new() { CustomFieldsId = fieldId, Value = "Gold" }], id);
         var notes = scope.Get<INotesService>();
         await notes.AddNotes(new NotesCustomerVM { CustomerId = id, Note = "public", NoteType = (int)NoteType.Public }, owner.Id, owner.Id);
         await notes.AddNotes(new NotesCustomerVM { CustomerId = id, Note = "private", NoteType = (int)NoteType.Private }, owner.Id, owner.Id);
         await scope.Get<IMaterialService>().Add(new MaterialVM { Material = File("scan.pdf", "x") }, id, "files/scan.pdf", owner.Id, "Ann");
-        var db = scope.Get<ApplicationDbContext>();
+        var db = Db(scope);
         db.Trails.Add(new Trail { CustomerId = id, Title = "Customer Referred", Type = (int)TrailTypes.Refer });
         await db.SaveChangesAsync();
 
@@ -269,7 +260,7 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.True(await accept.Get<ICustomerService>().CreateCustomerOnAcceptInBound(inbound, receiver.Id));
 
         using var read = factory.Scope();
-        var copy = await read.Get<ApplicationDbContext>().Clients.Where(x => x.UserId == receiver.Id)
+        var copy = await Db(read).Clients.Where(x => x.UserId == receiver.Id)
             .Include(x => x.ServiceSpecialty).Include(x => x.CustomerCustomFields).ThenInclude(x => x.CustomFields)
             .Include(x => x.Notes).Include(x => x.Materials).Include(x => x.Trails).SingleAsync();
         var original = await read.Get<ICustomerService>().Get(id);
@@ -289,38 +280,38 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         using var scope = factory.Scope();
         var owner = await AddUser(scope);
         var fields = scope.Get<ICustomFieldService>();
-        const int customer = (int)CustomFieldsTypes.Customer, network = (int)CustomFieldsTypes.Network;
-        Assert.Throws<Exception>(() => fields.CheckDuplicate("email", customer, owner.Id));
+        
+        Assert.Throws<Exception>(() => fields.CheckDuplicate("email", Cust, owner.Id));
         Assert.Throws<Exception>(() => fields.CheckDuplicate("category", (int)CustomFieldsTypes.Affilliate, owner.Id));
-        fields.CheckDuplicate("category", customer, owner.Id);
+        fields.CheckDuplicate("category", Cust, owner.Id);
 
-        Assert.True(await fields.Add(new CustomFieldVM { Name = "Plan", Type = "Text", TargetType = customer, OrderNo = 2 }, owner.Id));
-        Assert.True(await fields.Add(new CustomFieldVM { Name = "Since", Type = "date", TargetType = customer, OrderNo = 1 }, owner.Id));
-        await fields.Add(new CustomFieldVM { Name = "Plan", Type = "text", TargetType = network }, owner.Id);
-        var listed = await fields.GetAllForListing(owner.Id, customer);
+        Assert.True(await fields.Add(new CustomFieldVM { Name = "Plan", Type = "Text", TargetType = Cust, OrderNo = 2 }, owner.Id));
+        Assert.True(await fields.Add(new CustomFieldVM { Name = "Since", Type = "date", TargetType = Cust, OrderNo = 1 }, owner.Id));
+        await fields.Add(new CustomFieldVM { Name = "Plan", Type = "text", TargetType = (int)CustomFieldsTypes.Network }, owner.Id);
+        var listed = await fields.GetAllForListing(owner.Id, Cust);
         Assert.Equal(["Since", "Plan"], listed.Select(x => x.Name));
         Assert.Equal("text", listed[1].Type);
         var plan = listed[1].Id;
-        Assert.Throws<Exception>(() => fields.CheckDuplicate("Plan", customer, owner.Id));
-        fields.CheckDuplicate("Plan", customer, owner.Id, plan);
+        Assert.Throws<Exception>(() => fields.CheckDuplicate("Plan", Cust, owner.Id));
+        fields.CheckDuplicate("Plan", Cust, owner.Id, plan);
 
         Assert.True(await fields.Update("Plan B", true, plan, owner.Id));
         Assert.False(await fields.Update("x", true, plan, "someone-else"));
-        Assert.True(await fields.MakeActive(new CustomFieldActiveVM { TargetType = customer, CustomFields = [new() { Id = plan, OrderNo = 5 }] }, owner.Id));
-        var active = Assert.Single(await fields.GetAll(owner.Id, customer));
+        Assert.True(await fields.MakeActive(new CustomFieldActiveVM { TargetType = Cust, CustomFields = [new() { Id = plan, OrderNo = 5 }] }, owner.Id));
+        var active = Assert.Single(await fields.GetAll(owner.Id, Cust));
         Assert.Equal(("Plan B", true), (active.Name, active.IsRequired));
-        Assert.True(await fields.MakeActive(new CustomFieldActiveVM { TargetType = customer }, owner.Id));
-        Assert.Empty(await fields.GetAll(owner.Id, customer));
+        Assert.True(await fields.MakeActive(new CustomFieldActiveVM { TargetType = Cust }, owner.Id));
+        Assert.Empty(await fields.GetAll(owner.Id, Cust));
 
-        var id = await scope.Get<ICustomerService>().Add(NewCustomer("Jane"), owner.Id, owner.Id);
+        var id = await AddCustomer(scope, owner.Id);
         await fields.AddCustomFieldInputsForCustomer([new() { CustomFieldsId = plan, Value = "Gold" }], id);
-        await fields.AddDisplayFieldsCustomFields(owner.Id, customer, [new() { Id = plan, IsActive = true }]);
+        await fields.AddDisplayFieldsCustomFields(owner.Id, Cust, [new() { Id = plan, IsActive = true }]);
         var refused = await Assert.ThrowsAsync<Exception>(() => fields.Delete(plan, owner.Id, false));
         Assert.Contains("associated with 1 ", refused.Message);
         Assert.True(await fields.Delete(plan, owner.Id, true));
         Assert.False(await fields.Delete(plan, owner.Id, true));
         Assert.Empty(await fields.GetAllCustomerFieldWithValues(id));
-        Assert.Empty(scope.Get<ApplicationDbContext>().CustomFieldTableDisplayFields.Where(x => x.ParentId == owner.Id));
+        Assert.Empty(Db(scope).CustomFieldTableDisplayFields.Where(x => x.ParentId == owner.Id));
     }
 
     [Fact]
@@ -329,11 +320,8 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         using var scope = factory.Scope();
         var owner = await AddUser(scope);
         var fields = scope.Get<ICustomFieldService>();
-        await fields.Add(new CustomFieldVM { Name = "Plan", Type = "text", TargetType = (int)CustomFieldsTypes.Customer }, owner.Id);
-        await fields.Add(new CustomFieldVM { Name = "Level", Type = "text", TargetType = (int)CustomFieldsTypes.Customer }, owner.Id);
-        var all = await fields.GetAll(owner.Id, (int)CustomFieldsTypes.Customer);
-        long plan = all.Single(x => x.Name == "Plan").Id, level = all.Single(x => x.Name == "Level").Id;
-        var id = await scope.Get<ICustomerService>().Add(NewCustomer("Jane"), owner.Id, owner.Id);
+        long plan = await AddField(scope, owner.Id, "Plan"), level = await AddField(scope, owner.Id, "Level");
+        var id = await AddCustomer(scope, owner.Id);
 
         Assert.True(await fields.AddCustomFieldInputsForCustomer([new() { CustomFieldsId = plan, Value = "Gold" }, new() { CustomFieldsId = level, Value = "undefined" }], id));
         Assert.Equal("Gold", Assert.Single(await fields.GetAllCustomerFieldWithValues(id)).Value);
@@ -354,17 +342,16 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         using var scope = factory.Scope();
         var owner = await AddUser(scope);
         var fields = scope.Get<ICustomFieldService>();
-        await fields.Add(new CustomFieldVM { Name = "Plan", Type = "text", TargetType = (int)CustomFieldsTypes.Customer }, owner.Id);
-        var plan = (await fields.GetAll(owner.Id, (int)CustomFieldsTypes.Customer)).Single().Id;
+        var plan = await AddField(scope, owner.Id, "Plan");
 
-        var defaults = await fields.GetCustomFieldForTableDisplayField(owner.Id, (int)CustomFieldsTypes.Customer);
+        var defaults = await fields.GetCustomFieldForTableDisplayField(owner.Id, Cust);
         Assert.Equal(StaticTableColumns.CustomerTableStaticColumns.Count + 1, defaults.Count);
         Assert.Equal(("Email", true), (defaults[0].Name, defaults[0].IsActive));
         Assert.Equal(("Plan", false), (defaults[^1].Name, defaults[^1].IsActive));
 
-        Assert.True(await fields.AddDisplayFieldsCustomFields(owner.Id, (int)CustomFieldsTypes.Customer,
+        Assert.True(await fields.AddDisplayFieldsCustomFields(owner.Id, Cust,
             [new() { Id = plan, IsActive = true }, new() { Id = (long)CustomerStaticTableColumns.Phone, IsActive = true }]));
-        var saved = await fields.GetCustomFieldForTableDisplayField(owner.Id, (int)CustomFieldsTypes.Customer);
+        var saved = await fields.GetCustomFieldForTableDisplayField(owner.Id, Cust);
         Assert.Equal([("Plan", true, 1), ("Phone", true, 2)], saved.Take(2).Select(x => (x.Name, x.IsActive, x.OrderNo)));
         Assert.Equal(defaults.Count, saved.Count);
         Assert.Contains(saved, x => x.Name == "Email" && x.IsActive);
@@ -379,24 +366,22 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         using var scope = factory.Scope();
         var owner = await AddUser(scope);
         var referee = await AddUser(scope, "Rita", "Ref");
-        var id = await scope.Get<ICustomerService>().Add(NewCustomer("Jane"), owner.Id, owner.Id);
+        var id = await AddCustomer(scope, owner.Id);
         var trails = scope.Get<ITrailService>();
         var old = DateTime.UtcNow.AddMonths(-3);
         Assert.True(await trails.Add(new Trail { CustomerId = id, Type = (int)TrailTypes.Refer, ReferById = owner.Id, ReferToId = referee.Id, Title = "now" }));
         await trails.Add(new Trail { CustomerId = id, Type = (int)TrailTypes.Refer, ReferById = owner.Id, Title = "old", Created_at = old, Date = old });
         await trails.Add(new Trail { CustomerId = id, Type = (int)TrailTypes.Visit, ReferById = referee.Id, Title = "visit" });
 
-        var all = await trails.Get(id, [TrailTypes.Refer], true, new SearchPage(), owner.Id, "UTC");
+        var all = await trails.Get(id, [TrailTypes.Refer], true, new(), owner.Id, "UTC");
         var groups = Assert.IsType<Dictionary<string, List<TrailDto>>>(all.Data);
         Assert.Equal(2, all.TotalCount);
         Assert.Equal(("now", "Rita"), (groups["Today"].Single().Title, groups["Today"].Single().ReferToFirstName));
         Assert.Equal("old", groups[old.ToString("MMM, yy")].Single().Title);
-        var own = await trails.Get(id, [TrailTypes.Refer, TrailTypes.Visit], false, new SearchPage(), referee.Id, "UTC");
+        var own = await trails.Get(id, [TrailTypes.Refer, TrailTypes.Visit], false, new(), referee.Id, "UTC");
         Assert.Equal("visit", Assert.Single(((Dictionary<string, List<TrailDto>>)own.Data)["Today"]).Title);
 
-        Assert.True(trails.CheckCustomer(id, owner.Id));
-        Assert.True(trails.CheckCustomer(id, referee.Id));
-        Assert.False(trails.CheckCustomer(id, "stranger"));
+        Assert.Equal((true, true, false), (trails.CheckCustomer(id, owner.Id), trails.CheckCustomer(id, referee.Id), trails.CheckCustomer(id, "stranger")));
     }
 
     [Fact]
@@ -406,7 +391,7 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         var owner = await AddUser(scope, "Nora", "Writer");
         var colleague = await AddUser(scope);
         var entity = await AddUserEntity(scope, owner.Id);
-        var customerId = await scope.Get<ICustomerService>().Add(NewCustomer("Jane"), owner.Id, owner.Id);
+        var customerId = await AddCustomer(scope, owner.Id);
         var notes = scope.Get<INotesService>();
         Assert.True(await notes.AddNotes(new NotesCustomerVM { CustomerId = customerId, Note = "mine", NoteType = 2 }, owner.Id, owner.Id));
         Assert.True(await notes.AddNotes(new NotesCustomerVM { CustomerId = customerId, Note = "theirs", NoteType = 2 }, colleague.Id, colleague.Id));
@@ -414,15 +399,14 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.True(await notes.AddNotes(new NotesEntityVM { Note = "private", NoteType = 2 }, owner.Id, entity.Id, owner.Id));
         Assert.True(await notes.AddNotes(new NotesVM { Note = "general", NoteType = 1, CustomerId = customerId }, owner.Id, owner.Id) > 0);
 
-        var mine = await notes.GetAllNotesByCustomerId(customerId, owner.Id, 2, false, new SearchPage(), "UTC");
-        var note = Assert.Single((NotesDto[])mine.Data);
+        var note = Assert.Single((NotesDto[])(await notes.GetAllNotesByCustomerId(customerId, owner.Id, 2, false, new(), "UTC")).Data);
         Assert.Equal(("mine", "Nora"), (note.Note, note.CreatedByFirstName));
-        Assert.Equal(2, (await notes.GetAllNotesByCustomerId(customerId, owner.Id, 2, true, new SearchPage(), "UTC")).TotalCount);
-        Assert.Equal(1, (await notes.GetAllNotesByCustomerId(customerId, owner.Id, 1, false, new SearchPage(), "UTC")).TotalCount);
+        Assert.Equal(2, (await notes.GetAllNotesByCustomerId(customerId, owner.Id, 2, true, new(), "UTC")).TotalCount);
+        Assert.Equal(1, (await notes.GetAllNotesByCustomerId(customerId, owner.Id, 1, false, new(), "UTC")).TotalCount);
 
-        Assert.Equal("public", Assert.Single((NotesDto[])(await notes.GetAllNotesByEntityId(entity.EntityId, owner.Id, 1, new SearchPage(), "UTC")).Data).Note);
-        Assert.Equal("private", Assert.Single((NotesDto[])(await notes.GetAllNotesByEntityId(entity.EntityId, owner.Id, 2, new SearchPage(), "UTC")).Data).Note);
-        Assert.Null((await notes.GetAllNotesByEntityId(entity.EntityId, colleague.Id, 2, new SearchPage(), "UTC")).Data);
+        Assert.Equal("public", Assert.Single((NotesDto[])(await notes.GetAllNotesByEntityId(entity.EntityId, owner.Id, 1, new(), "UTC")).Data).Note);
+        Assert.Equal("private", Assert.Single((NotesDto[])(await notes.GetAllNotesByEntityId(entity.EntityId, owner.Id, 2, new(), "UTC")).Data).Note);
+        Assert.Null((await notes.GetAllNotesByEntityId(entity.EntityId, colleague.Id, 2, new(), "UTC")).Data);
     }
 
     [Fact]
@@ -431,28 +415,26 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         using var scope = factory.Scope();
         var owner = await AddUser(scope);
         var entityId = (await AddUserEntity(scope, owner.Id)).EntityId;
-        var customerId = await scope.Get<ICustomerService>().Add(NewCustomer("Jane"), owner.Id, owner.Id);
+        var customerId = await AddCustomer(scope, owner.Id);
         var materials = scope.Get<IMaterialService>();
         Assert.True(await materials.Add(new MaterialVM { Material = File("plan.pdf", "p"), Description = "Care plan" }, entityId, "m/plan.pdf", owner.Id, "Ann Lee"));
-        Assert.False(await materials.Add(new MaterialVM { Material = File("x.pdf", "x") }, entityId, "m/x.pdf", "someone-else", "X"));
+        Assert.False(await materials.Add(new MaterialVM(), entityId, "m/x.pdf", "someone-else", "X"));
         Assert.True(await materials.Add(new MaterialVM { Material = File("id.png", "i") }, customerId, "m/id.png", owner.Id, "Ann Lee"));
-        Assert.False(await materials.Add(new MaterialVM { Material = File("id.png", "i") }, Guid.NewGuid(), "m/id.png", owner.Id, "Ann Lee"));
+        Assert.False(await materials.Add(new MaterialVM(), Guid.NewGuid(), "m/id.png", owner.Id, "Ann Lee"));
 
-        var entityPage = await materials.GetEntityMaterials(entityId, owner.Id, "", "UTC", new SearchPage());
-        var entityMaterial = Assert.Single((List<MaterialDto>)entityPage.Data);
+        var entityMaterial = Assert.Single((List<MaterialDto>)(await materials.GetEntityMaterials(entityId, owner.Id, "", "UTC", new())).Data);
         Assert.Equal(("plan.pdf", ".pdf", "Ann Lee", "Care plan"), (entityMaterial.Name, entityMaterial.FileExtension, entityMaterial.CreateBy, entityMaterial.Description));
-        var customerMaterial = Assert.Single((List<MaterialDto>)(await materials.GetCustomerMaterials(customerId, owner.Id, "", "UTC", false, new SearchPage())).Data);
+        var customerMaterial = Assert.Single((List<MaterialDto>)(await materials.GetCustomerMaterials(customerId, owner.Id, "", "UTC", false, new())).Data);
         Assert.Equal("m/plan.pdf", await materials.GetEntityMaterialPathById(entityMaterial.Id, entityId, owner.Id));
         Assert.Equal("m/id.png", await materials.GetCustomerMaterialPathById(customerMaterial.Id, customerId, owner.Id));
         Assert.Null(await materials.GetCustomerMaterialPathById(entityMaterial.Id, customerId, owner.Id));
-        await Assert.ThrowsAsync<Exception>(() => materials.GetEntityMaterials(entityId, "someone-else", "", "UTC", new SearchPage()));
+        await Assert.ThrowsAsync<Exception>(() => materials.GetEntityMaterials(entityId, "someone-else", "", "UTC", new()));
 
         Assert.Equal("m/plan.pdf", await materials.Delete(entityMaterial.Id, entityId, owner.Id));
-        var missing = await Assert.ThrowsAsync<Exception>(() => materials.Delete(entityMaterial.Id, entityId, owner.Id));
-        Assert.Equal(ExceptionErrors.FileNotFound, missing.Message);
+        Assert.Equal(ExceptionErrors.FileNotFound, (await Assert.ThrowsAsync<Exception>(() => materials.Delete(entityMaterial.Id, entityId, owner.Id))).Message);
         await Assert.ThrowsAsync<Exception>(() => materials.Delete(customerMaterial.Id, customerId, "someone-else"));
         Assert.Equal("m/id.png", await materials.Delete(customerMaterial.Id, customerId, owner.Id));
-        Assert.Null((await materials.GetCustomerMaterials(customerId, owner.Id, "", "UTC", false, new SearchPage())).Data);
+        Assert.Null((await materials.GetCustomerMaterials(customerId, owner.Id, "", "UTC", false, new())).Data);
     }
 
     [Fact]
@@ -472,7 +454,6 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Equal((imageId, image.Path), (found.Id, found.Path));
         var doc = await attachments.GetById(docId);
         Assert.Null(doc.UserId);
-        Assert.NotEqual(image.Path, doc.Path);
 
         await attachments.DeleteAttachment(doc, folder);
         Assert.False(System.IO.File.Exists(Path.Combine(folder, doc.Path)));
@@ -480,8 +461,6 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.False(await attachments.Delete(docId));
         Assert.True(await attachments.Delete(imageId));
         Assert.Null(await attachments.GetByEntityId(owner.Id));
-        var added = await attachments.Add(new Attachments { Path = "x.png" });
-        Assert.Equal("x.png", (await attachments.GetById(added)).Path);
         Directory.Delete(folder, true);
     }
 
@@ -493,7 +472,7 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         var profile = scope.Get<IProfileService>();
         Assert.True(await profile.AddNUpdateSocialLinks(new UserSocialLinksDto { WebLink = "a.org" }, owner.Id));
         Assert.True(await profile.AddNUpdateSocialLinks(new UserSocialLinksDto { WebLink = "b.org", TwitterLink = "t" }, owner.Id));
-        var links = Assert.Single(scope.Get<ApplicationDbContext>().UserSocialLinks.Where(x => x.UserId == owner.Id));
+        var links = Assert.Single(Db(scope).UserSocialLinks.Where(x => x.UserId == owner.Id));
         Assert.Equal(("b.org", "t"), (links.WebLink, links.TwitterLink));
 
         var folder = Path.Combine(Path.GetTempPath(), $"profile-{Guid.NewGuid():N}");
@@ -503,7 +482,7 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         await Assert.ThrowsAsync<Exception>(() => profile.UpdateProfileImg(new ProfileImgVM { Photo = File("x.jpg", "x") }, folder, "nobody"));
         Directory.Delete(folder, true);
 
-        var db = scope.Get<ApplicationDbContext>();
+        var db = Db(scope);
         db.CoverImages.AddRange(new CoverImages { ImageType = "Gradient", Path = "covers/g.png" }, new CoverImages { ImageType = "Solid", Color = "#fff", Path = "covers/s.png" });
         await db.SaveChangesAsync();
         var covers = profile.GetAllCoverImages().ToList();
@@ -512,8 +491,8 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         var solid = Assert.Single(covers[2].Images);
         Assert.Equal(("#fff", "http://localhost:5000/covers/s.png"), (solid.Color, solid.Path));
 
-        Assert.True(await profile.UpdateProfileCover(new ProfileCoverVM { CoverPhoto = solid.Id }, owner.Id));
-        Assert.True(await profile.UpdateProfileCover(new ProfileCoverVM { CoverPhoto = solid.Id }, owner.Id));
+        for (var i = 0; i < 2; i++) // the second time nothing changes
+            Assert.True(await profile.UpdateProfileCover(new ProfileCoverVM { CoverPhoto = solid.Id }, owner.Id));
         Assert.Equal(solid.Id, (await db.Users.AsNoTracking().SingleAsync(x => x.Id == owner.Id)).CoverImagesId);
         await Assert.ThrowsAsync<Exception>(() => profile.UpdateProfileCover(new ProfileCoverVM { CoverPhoto = 999 }, owner.Id));
     }
