@@ -3,3 +3,4 @@ global using UserEntityType = Data.Utility.Constants.EntityTypes;
 global using EntityType = Data.Utility.Constants.EntityTypes;
 global using AccountStatus = Data.Utility.Constants.UserStatus;
 global using SurveyTypes = Data.Utility.Constants.SurveyType;
+global using EntityStatus = Data.Utility.Constants.UserStatus;

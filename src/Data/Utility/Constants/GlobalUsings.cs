@@ -1,2 +1,0 @@
-// An entity's status is the status of its user account.
-global using EntityStatus = Data.Utility.Constants.UserStatus;
