@@ -3,3 +3,5 @@ global using UserEntityType = Data.Utility.Constants.EntityTypes;
 global using EntityType = Data.Utility.Constants.EntityTypes;
 global using AccountStatus = Data.Utility.Constants.UserStatus;
 global using SurveyTypes = Data.Utility.Constants.SurveyType;
+global using EntityStatus = Data.Utility.Constants.UserStatus;
+global using CustomFieldTargetType = Data.Utility.Constants.CustomFieldsTypes;
