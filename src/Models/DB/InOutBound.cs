@@ -6,6 +6,7 @@ namespace Models.DB;
 public class InOutBound
 {
     public long Id { get; set; }
+    public Guid CustomerId { get; set; }
     public string? ReferById { get; set; }
     public string? ReferToId { get; set; }
     public DateTime Created_at { get; set; } = DateTime.UtcNow;
@@ -13,7 +14,6 @@ public class InOutBound
     public User? ReferBy { get; set; }
     public User? ReferTo { get; set; }
     public long? ReferToAddressId { get; set; }
-    public Guid CustomerId { get; set; }
     public Customer? Customer { get; set; }
     public string? ParentEntityId { get; set; }
     public long? AssignToId { get; set; }

@@ -1,3 +1,6 @@
+using Models.DB.Clients;
+using Models.DB.Users;
+
 namespace Models.DB.Customers;
 
 public class Trail
@@ -12,4 +15,9 @@ public class Trail
     public int Status { get; set; }
     public string? Comments { get; set; }
     public string? Notes { get; set; }
+    public Customer? Customer { get; set; }
+    public User? ReferBy { get; set; }
+    public User? ReferTo { get; set; }
+    public DateTime? Date { get; set; }
+    public DateTime Created_at { get; set; } = DateTime.UtcNow;
 }

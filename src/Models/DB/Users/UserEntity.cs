@@ -7,8 +7,8 @@ public class UserEntity
 {
     public long Id { get; set; }
     public string? UserId { get; set; }
-    public User? User { get; set; }
     public string? EntityId { get; set; }
+    public User? User { get; set; }
     public User? Entity { get; set; }
     public int CategoryId { get; set; }
     public Category? Category { get; set; }

@@ -9,8 +9,8 @@ public class CustomerKPIsDto
     public double AvgCustomerSatisfication { get; set; }
     public double LikelihoodRecommendReferral { get; set; }
     public double LikelihoodReturnProvider { get; set; }
-    public string LeadSourceBreakdown { get; set; }
-    public string PreferredContactMethod { get; set; }
-    public string LanguagePreference { get; set; }
     public double ProviderServiceSatisfication { get; set; }
+    public string LeadSourceBreakdown { get; set; } = string.Empty;
+    public string PreferredContactMethod { get; set; } = string.Empty;
+    public string LanguagePreference { get; set; } = string.Empty;
 }
