@@ -232,6 +232,7 @@ public class ReferralsTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Equal(2, all.TotalCount);
         Assert.Equal("Acme Care", list[0].ReferBy.FirstName);
         Assert.Equal("Admin", list[0].ReferBy.Category.Name);
+        Assert.Equal(new[] { "Expired", "Pending" }, list.Select(x => x.EnumStatusModel.Name).Order());
         Assert.Equal((int)BoundStatus.Expired, read.Get<ApplicationDbContext>().InOutBounds.Find(first[0].Id).Status);
 
         Assert.Equal(1, (await refer.GetAllInBound(net.Entities[0], net.Admin, new SearchPage { SearchTerm = "dora", FilterBy = 1 }, "")).TotalCount);
