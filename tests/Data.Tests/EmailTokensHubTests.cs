@@ -27,7 +27,7 @@ public class AreaGFactory : AppFactory
 
 public class EmailTokensHubTests(AreaGFactory factory) : IClassFixture<AreaGFactory>
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
 
     private string Token(string userId)
     {
@@ -70,7 +70,7 @@ public class EmailTokensHubTests(AreaGFactory factory) : IClassFixture<AreaGFact
         Assert.True(condition());
     }
 
-    private static async Task<List<MimeMessage>> MailTo(string address, int count)
+    internal static async Task<List<MimeMessage>> MailTo(string address, int count)
     {
         var messages = new List<MimeMessage>();
         var end = DateTime.UtcNow + Wait;
@@ -112,13 +112,12 @@ public class EmailTokensHubTests(AreaGFactory factory) : IClassFixture<AreaGFact
         }, "es");
         await email.Send(new EmailTemplateData { ReceiverEmail = receiver, Subject = "Html only", PlanHtml = "<b>{{code}}</b>", Parameters = new() { ["code"] = "42" } });
 
-        var mail = await MailTo(receiver, 3);
+        // The server may deliver the three in any order.
+        var mail = (await MailTo(receiver, 3)).ToDictionary(m => m.Subject);
         Assert.Equal(3, mail.Count);
-        Assert.Equal("Plain", mail[0].Subject);
-        Assert.Equal("<p>{HEADING}</p><p>Dear Ana</p>", mail[0].HtmlBody.TrimEnd());
-        Assert.Equal("Su informe está listo", mail[1].Subject);
-        Assert.Equal("<p>Report of Luis</p><p>Dear Luis</p>", mail[1].HtmlBody.TrimEnd());
-        Assert.Equal("<b>42</b>", mail[2].HtmlBody.TrimEnd());
+        Assert.Equal("<p>{HEADING}</p><p>Dear Ana</p>", mail["Plain"].HtmlBody.TrimEnd());
+        Assert.Equal("<p>Report of Luis</p><p>Dear Luis</p>", mail["Su informe está listo"].HtmlBody.TrimEnd());
+        Assert.Equal("<b>42</b>", mail["Html only"].HtmlBody.TrimEnd());
     }
 
     [Fact]

@@ -260,18 +260,7 @@ public class ReportsAndStorageTests(ReportsFactory factory) : IClassFixture<Repo
         Assert.True(await reports.SendReportGenerationEmail(Guid.Parse(user.Id), "Weekly-2026.csv", ["Network", "InboundReferral"], "March 4, 2026"));
         Assert.False(await reports.SendReportGenerationEmail(Guid.NewGuid(), "Weekly-2026.csv", ["Network"], "March 4, 2026"));
 
-        MimeMessage mail = null;
-        for (var end = DateTime.UtcNow.AddSeconds(10); mail == null && DateTime.UtcNow < end; await Task.Delay(100))
-        {
-            await using var stream = new FileStream(AreaGFactory.Mailbox, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            var parser = new MimeParser(stream, MimeFormat.Mbox);
-            while (!parser.IsEndOfStream && mail == null)
-            {
-                var message = await parser.ParseMessageAsync();
-                if (message.To.Mailboxes.Any(m => m.Address == user.Email)) mail = message;
-            }
-        }
-        Assert.NotNull(mail);
+        var mail = Assert.Single(await EmailTokensHubTests.MailTo(user.Email, 1));
         Assert.Equal("Your dashboard report is ready", mail.Subject);
         foreach (var expected in new[] { "Rita Gomes", "Weekly-2026.csv", "Network, InboundReferral", "March 4, 2026" })
             Assert.Contains(expected, mail.HtmlBody);
