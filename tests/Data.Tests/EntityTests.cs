@@ -350,6 +350,7 @@ public class EntityTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Null(service.GetUserEntityId(office.user.Id, "other"));
         Assert.Equal(provider.id, service.GetUserEntityId(provider.user.Id));
         Assert.Equal(office.user.Id, service.GetUserEntityIdById((int)office.id));
+        Assert.Equal("admin@example.com", service.GetUserEntityEmailById((int)office.id));
         Assert.True(service.IsExistEntity(office.user.Id, admin));
         Assert.Equal(2, service.Count(admin));
         Assert.Equal("#123456", await service.GetColorCodeForEntity(office.user.Id));
