@@ -65,11 +65,9 @@ public class MappingProfile : Profile
             .ForMember(d => d.EntityId, o => o.MapFrom(s => s.Id));
         CreateMap<EntityRequest, EntityRequestDto>();
         CreateMap<EntityRequest, RequestDto>();
-        CreateMap<Notes, NotesDto>();
         CreateMap<User, UserBasicDetails>();
         CreateMap<InOutBound, InOutBoundDto>();
         CreateMap<User, InOutBoundUserDto>();
-        CreateMap<Customer, CustomerDto>();
         CreateMap<UserEntity, ReferralEntityDetails>();
         CreateMap<Specialty, SpecialtyReferralDto>();
     }
