@@ -22,7 +22,7 @@ builder.Services.AddDbContext<ApplicationDbContext>((services, options) =>
 builder.Services.AddIdentityCore<User>().AddRoles<Role>().AddEntityFrameworkStores<ApplicationDbContext>();
 builder.Services.AddAutoMapper(_ => { }, typeof(MappingProfile).Assembly);
 builder.Services.AddLocalization(options => options.ResourcesPath = "Resources");
-builder.Services.AddSignalR();
+builder.Services.AddSignalR(options => options.DisableImplicitFromServicesParameters = true);
 builder.Services.Configure<GCSConfigOptions>(builder.Configuration.GetSection("GCSConfigOptions"));
 builder.Services.AddSingleton<MimeTypeResolver>();
 // JWT bearer with the key, issuer and audience JwtService signs with; the hub reads the token from access_token.

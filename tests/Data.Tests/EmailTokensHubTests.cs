@@ -174,7 +174,7 @@ public class EmailTokensHubTests(AreaGFactory factory) : IClassFixture<AreaGFact
         for (var type = 0; type <= 5; type++) await hub.TotalPendingRequests([userA], 10 + type, type);
         await hub.EntityAcceptInvitation([userA]);
         await hub.OnChangeRequestStatus([userA]);
-        await hub.SendNotification([userB], "fence");
+        await a.InvokeAsync("SendNotification", new[] { userB }, "fence");  // a client invokes a list-taking method
 
         string[] expected = ["SendMsg:hello", "TotalPendingRequests:10", "TotalLocationPendingRequests:11", "TotalCategoryPendingRequests:12",
             "TotalOrganizationPendingRequests:13", "TotalEntityPendingRequests:14", "OnEntityAcceptInvitation:True", "OnChangeRequestStatus:True"];
