@@ -227,7 +227,9 @@ public class EntityTests(AppFactory factory) : IClassFixture<AppFactory>
         var wide = await service.MapListing(admin, false, null, new MapSearchPage { Latitude = Lat, Longitude = Lng, FilterDistance = 100, SearchText = "Far" });
         Assert.Equal("Far", Assert.Single(wide.Mappers).FirstName);
         var bySpecialty = await service.MapListing(admin, false, null, new MapSearchPage { Latitude = Lat, Longitude = Lng, Specilaties = $"{vision}" });
-        Assert.Equal("Office03", Assert.Single(bySpecialty.Mappers).FirstName);
+        var marker = Assert.Single(bySpecialty.Mappers);
+        Assert.Equal("Office03", marker.FirstName);
+        Assert.Equal(["Vision"], marker.Categories.EntitySpecialty);
         var none = await service.MapListing(admin, false, null, new MapSearchPage { Latitude = Lat, Longitude = Lng, EntityType = (int)EntityTypes.ServiceProvider });
         Assert.Equal(0, none.Total);
         Assert.Empty(none.Mappers);

@@ -118,13 +118,14 @@ namespace Data.Services.Implementation
 
                 var ids = recordsWithDistance.Select(x => x.Id);
                 var records = UnitOfWork.UserEntity.Include(x => ids.Contains(x.Id), x => x.CreatedBy, x => x.Category, x => x.EntityLink,
-                                                                                    x => x.Entity, x => x.Entity.EntitySpecialty,
+                                                                                    x => x.Entity,
                                                                                     x => x.EntityAddresses, x => x.CustomerSurvey,
-                                                                                    x => x.SPLinkedEntityAddresses);
+                                                                                    x => x.SPLinkedEntityAddresses)
+                                                    .Include(x => x.EntitySpecialties).ThenInclude(x => x.Specialty);
 
                 results = new MapSearchPage
                 {
-                    Mappers = records.ToList().OrderBy(x => ids.ToList().IndexOf(x.Id)).Select(item => GetEntityNServiceProviderForMap(item, userId, item.Entity.EntitySpecialty)).ToList(),
+                    Mappers = records.ToList().OrderBy(x => ids.ToList().IndexOf(x.Id)).Select(item => GetEntityNServiceProviderForMap(item, userId, item.EntitySpecialties)).ToList(),
                     Total = total,
                     MapDisplayPerPage = PageSize.MapDisplayPerPage
                 };
