@@ -476,8 +476,9 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Equal(("b.org", "t"), (links.WebLink, links.TwitterLink));
 
         var folder = Path.Combine(Path.GetTempPath(), $"profile-{Guid.NewGuid():N}");
-        await profile.UpdateProfileImg(new ProfileImgVM { Photo = File("me.jpg", "face") }, folder, owner.Id);
+        Assert.True(await profile.UpdateProfileImg(new ProfileImgVM { Photo = File("me.jpg", "face") }, folder, owner.Id));
         var image = await scope.Get<IAttachmentService>().GetByEntityId(owner.Id);
+        Assert.Equal(image.Path, (await Db(scope).Users.AsNoTracking().SingleAsync(x => x.Id == owner.Id)).ProfileImage);
         Assert.Equal("face", System.IO.File.ReadAllText(Path.Combine(folder, "uploads", image.Path)));
         await Assert.ThrowsAsync<Exception>(() => profile.UpdateProfileImg(new ProfileImgVM { Photo = File("x.jpg", "x") }, folder, "nobody"));
         Directory.Delete(folder, true);

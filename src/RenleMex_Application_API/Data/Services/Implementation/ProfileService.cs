@@ -106,6 +106,7 @@ namespace Data.Services.Implementation
                 Path = fileName,
                 UserId = userId
             });
+            user.ProfileImage = fileName;
             return await UnitOfWork.SaveChangesAsync();
         }
 
