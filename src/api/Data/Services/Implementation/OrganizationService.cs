@@ -157,7 +157,6 @@ namespace Data.Services.Implementation
         {
             var organization = await UnitOfWork.Organization.Get(x => x.UserId.Equals(userId) && x.Id == id);
             if (organization == null) return false;
-            UnitOfWork.EntitySpecialty.DeleteRange((await UnitOfWork.EntitySpecialty.GetAll(x => x.UserEntityId == organization.Id)).ToArray());
             UnitOfWork.Organization.Delete(organization);
             return await UnitOfWork.SaveChangesAsync();
         }
