@@ -79,12 +79,16 @@ public class EmailTokensHubTests(AreaGFactory factory) : IClassFixture<AreaGFact
             messages.Clear();
             await using var stream = new FileStream(AreaGFactory.Mailbox, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             var parser = new MimeParser(stream, MimeFormat.Mbox);
-            while (!parser.IsEndOfStream)
+            try
             {
-                var message = await parser.ParseMessageAsync();
-                if (message.To.Mailboxes.Any(m => m.Address == address)) messages.Add(message);
+                while (!parser.IsEndOfStream)
+                {
+                    var message = await parser.ParseMessageAsync();
+                    if (message.To.Mailboxes.Any(m => m.Address == address)) messages.Add(message);
+                }
+                if (messages.Count >= count) break;
             }
-            if (messages.Count >= count) break;
+            catch (FormatException) { } // a message is still being written: read again
             await Task.Delay(100);
         } while (DateTime.UtcNow < end);
         return messages;
