@@ -115,6 +115,18 @@ public class ReferralsTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Equal(new[] { 3, 5, 5 }, Statuses(defined));
         var (_, driven) = await Refer(scope, net, (int)ReferralPathType.Driven, net.Entities);
         Assert.Equal(new[] { 5, 5, 5 }, Statuses(driven));
+        var (drivenSaved, _, drivenSingle, drivenId) = await scope.Get<IReferService>().Add(ToEntities(await AddCustomer(scope, net.Admin), 2, net.Entities), net.Admin, net.Admin, net.TenantId);
+        Assert.Equal((true, false, 0L), (drivenSaved, drivenSingle, drivenId));
+
+        var mixed = ToEntities(await AddCustomer(scope, net.Admin), 2, net.Entities[0], net.Entities[1]);
+        mixed.EntitiesIdAddress[0].ServiceProviders = [new() { Id = net.Entities[2] }];
+        var (_, mixedGroup, _, _) = await scope.Get<IReferService>().Add(mixed, net.Admin, net.Admin, net.TenantId);
+        Assert.Equal((int)BoundStatus.AssignedToAdmin, (await Referrals(scope, mixedGroup)).Single(x => x.ReferToId == net.Entities[1]).Status);
+
+        var nobody = await AddCustomer(scope, net.Admin);
+        Assert.False((await scope.Get<IReferService>().Add(new CustomerReferVM { CustomerId = nobody, AdminId = ["null"] }, net.Admin, net.Admin, net.TenantId)).Item1);
+        Assert.False(scope.Get<ApplicationDbContext>().InOutBounds.Any(x => x.CustomerId == nobody));
+        Assert.False(scope.Get<ApplicationDbContext>().Clients.Single(x => x.Id == nobody).IsReferred);
 
         var customerId = await AddCustomer(scope, net.Entities[0]);
         var toAdmin = new CustomerReferVM { CustomerId = customerId, AdminId = [net.Admin] };
@@ -182,6 +194,7 @@ public class ReferralsTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Equal(new[] { 10, 3, 5 }, Statuses(await Referrals(act, completedGroup)));
         var completed = await act.Get<IReferService>().GetCustomerReferralsCompleted(three[0].Id);
         Assert.Equal(("Carl Client", net.UserEntityIds[0], 1), (completed.CustomerName, completed.UserEntityId, completed.CustomerLanguage.Value));
+        Assert.Null(await act.Get<IReferService>().GetCustomerReferralsCompleted(three[1].Id));
     }
 
     [Fact]
@@ -216,6 +229,8 @@ public class ReferralsTests(AppFactory factory) : IClassFixture<AppFactory>
         using var scope = factory.Scope();
         var net = await AddNetwork(scope, 2);
         var (_, first) = await Refer(scope, net, 1, net.Entities[0]);
+        var (_, accepted) = await Refer(scope, net, 1, net.Entities[1]);
+        await Change(scope, accepted[0].Id, BoundStatus.Accepted, net.Entities[1]);
         var customerId = await AddCustomer(scope, net.Admin, "Dora");
         var vm = ToEntities(customerId, 1, net.Entities[0]);
         vm.CustomerNotes = "knee pain";
@@ -223,6 +238,7 @@ public class ReferralsTests(AppFactory factory) : IClassFixture<AppFactory>
         await Refer(scope, net, 1, net.Entities[1], net.Entities[0]); // waits for the first, so not listed for entity 0
         var db = scope.Get<ApplicationDbContext>();
         db.InOutBounds.Find(first[0].Id).Created_at = DateTime.UtcNow.AddHours(-73);
+        db.InOutBounds.Find(accepted[0].Id).Created_at = DateTime.UtcNow.AddHours(-73);
         await db.SaveChangesAsync();
 
         using var read = factory.Scope();
@@ -234,6 +250,8 @@ public class ReferralsTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Equal("Admin", list[0].ReferBy.Category.Name);
         Assert.Equal(new[] { "Expired", "Pending" }, list.Select(x => x.EnumStatusModel.Name).Order());
         Assert.Equal((int)BoundStatus.Expired, read.Get<ApplicationDbContext>().InOutBounds.Find(first[0].Id).Status);
+        await refer.GetAllInBound(net.Entities[1], net.Admin, new SearchPage(), "");
+        Assert.Equal((int)BoundStatus.Accepted, read.Get<ApplicationDbContext>().InOutBounds.Find(accepted[0].Id).Status);
 
         Assert.Equal(1, (await refer.GetAllInBound(net.Entities[0], net.Admin, new SearchPage { SearchTerm = "dora", FilterBy = 1 }, "")).TotalCount);
         Assert.Equal(1, (await refer.GetAllInBound(net.Entities[0], net.Admin, new SearchPage { SearchTerm = "KNEE", FilterBy = 4 }, "")).TotalCount);
@@ -281,9 +299,9 @@ public class ReferralsTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Equal(5, refer.CountIOBoundsOfEntity(net.Admin, BoundType.OutBound));
 
         var inbound = refer.GetInboundKPIs(net.Entities[0]);
-        Assert.Equal((3, 1, 1, 1), (inbound.TotalCount, inbound.PendingReferrals, inbound.AcceptanceRate, inbound.ServiceCompleted));
+        Assert.Equal((3, 1, 1, 1, 33), (inbound.TotalCount, inbound.PendingReferrals, inbound.AcceptanceRate, inbound.ServiceCompleted, (int)inbound.ServiceCompletedPercentage));
         var outbound = refer.GetOutboundKPIs(net.Admin, DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(1));
-        Assert.Equal((5, 2, 1, 1), (outbound.TotalCount, outbound.PendingReferrals, outbound.AcceptanceRate, outbound.ServiceCompletedCount));
+        Assert.Equal((5, 2, 1, 1, 20.0), (outbound.TotalCount, outbound.PendingReferrals, outbound.AcceptanceRate, outbound.ServiceCompletedCount, outbound.ServiceCompletedPercentage));
         Assert.Equal(0, refer.GetOutboundKPIs(net.Admin, DateTime.UtcNow.AddDays(-3), DateTime.UtcNow.AddDays(-2)).TotalCount);
 
         read.Get<IDashboardService>().Get(net.Admin);
@@ -333,6 +351,10 @@ public class ReferralsTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Equal(1, vm.PathType);
         Assert.Equal(net.Entities, vm.EntitiesIdAddress.Select(x => x.Id));
         Assert.Null(await refer.Reinitiate(Guid.NewGuid(), net.Admin));
+        var withProvider = ToEntities(await AddCustomer(scope, net.Admin), 1, net.Entities[0]);
+        withProvider.EntitiesIdAddress[0].ServiceProviders = [new() { Id = net.Entities[1] }];
+        var (_, providerGroup, _, _) = await scope.Get<IReferService>().Add(withProvider, net.Admin, net.Admin, net.TenantId);
+        Assert.Equal(net.Entities[0], Assert.Single((await refer.Reinitiate(providerGroup, net.Admin)).EntitiesIdAddress).Id);
 
         await refer.MarkDoneReinitiated(group);
         Assert.All(await Referrals(act, group), x => Assert.True(x.IsReinitiate));

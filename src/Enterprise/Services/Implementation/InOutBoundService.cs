@@ -53,7 +53,7 @@ namespace Data.Services.Implementation
             var groupId = Guid.NewGuid();
             var result = false;
             long referralId = 0;
-            InOutBound singleReferralData = new InOutBound();
+            InOutBound? singleReferralData = null;
 
             if(vm.EntitiesIdAddress?.Any() == true)
             {   
@@ -62,10 +62,10 @@ namespace Data.Services.Implementation
                 {
                     if (entityAddress.ServiceProviders?.Any() == true)
                     {
-                        anyMoreThanOneReferTo = entityAddress.ServiceProviders.Count() > 1;
+                        var anyMoreThanOneProvider = entityAddress.ServiceProviders.Count() > 1;
                         foreach (var (serviceProvider, childIndex) in entityAddress.ServiceProviders.Select((val, i) => (val, i)))
                         {
-                            var status = GetStatusOnReferralPathType(anyMoreThanOneReferTo,
+                            var status = GetStatusOnReferralPathType(anyMoreThanOneProvider,
                                 vm.PathType,
                                 childIndex);
 
@@ -87,7 +87,7 @@ namespace Data.Services.Implementation
                             };
                             UnitOfWork.InOutBound.Add(def);
 
-                            if (!anyMoreThanOneReferTo || (vm.PathType == 1 && parentIndex == 0))
+                            if (!anyMoreThanOneProvider || (vm.PathType == 1 && parentIndex == 0))
                             {
                                 singleReferralData = def;
                             }
@@ -163,8 +163,8 @@ namespace Data.Services.Implementation
 
             if (vm.AdminId?.Any() == true && 
                         (vm.AdminId != null && 
-                        !vm.AdminId.Equals("null") && 
-                        !vm.AdminId.Equals("undefined")))
+                        !vm.AdminId[0].Equals("null") && 
+                        !vm.AdminId[0].Equals("undefined")))
             {
                 // This function is not for tenant admin referral
                 // when tenant admin want to take service for an employee
@@ -221,7 +221,7 @@ namespace Data.Services.Implementation
 
             if (!result)
             {   
-                if (customer != null)
+                if (customer != null && vm.EntitiesIdAddress?.Any() == true)
                 {
                     customer.IsReferred = true;
                 }
@@ -271,7 +271,7 @@ namespace Data.Services.Implementation
                     if (obj.Key != null)
                     {
                         var serList = obj.Select(x => x).ToArray();
-                        var parentObj = new CustomerReferEntityAddressDto();
+                        var parentObj = new CustomerReferEntityAddressDto { Id = obj.Key };
 
                         var ser = new List<CustomerReferServiceProviderAddressDto>();
                         if (serList.Any())
@@ -340,8 +340,7 @@ namespace Data.Services.Implementation
                 x.Status != (int)BoundStatus.CancelledByAdmin && // Exclude status 4
                 x.Status != (int)BoundStatus.AssignedToAdmin &&      // Exclude status 5
                 x.ReferToId.Equals(userId) &&            // Filter for inbound referrals targeted at this user
-                ((fromDate == null && toDate == null) || 
-                (x.Created_at >= fromDate && x.Created_at <= toDate)) // Filter by date range
+                ((fromDate == null || x.Created_at >= fromDate) && (toDate == null || x.Created_at <= toDate)) // Filter by date range
             );
 
             // Construct the KPI DTO
@@ -364,7 +363,7 @@ namespace Data.Services.Implementation
 
                 ServiceCompletedPercentage = query.Where(x => x.Status == (int)BoundStatus.Completed)
                        .Any() ? query.Where(x => x.Status == (int)BoundStatus.Completed)
-                       .Average(x => x.Status) : 0
+                       .Count() * 100.0 / query.Count() : 0
             };
 
             return kpiDto;
@@ -457,7 +456,7 @@ namespace Data.Services.Implementation
                             .ToListAsync();
 
             // Handle Referral more than 72 hours
-            var isExpired = allInBound.Where(x => x.Created_at.AddHours(72) < DateTime.UtcNow)
+            var isExpired = allInBound.Where(x => x.Status == (int)BoundStatus.Pending && x.Created_at.AddHours(72) < DateTime.UtcNow)
                     .ToArray();
 
             foreach (var obj in isExpired)
@@ -567,8 +566,7 @@ namespace Data.Services.Implementation
             var query = UnitOfWork.InOutBound.GetQueryable(x =>
                 x.Status != (int)BoundStatus.CancelledByAdmin && // Exclude status 4
                 x.ReferById.Equals(userId) && 
-                ((fromDate == null && toDate == null) || 
-                (x.Created_at >= fromDate && x.Created_at <= toDate))
+                ((fromDate == null || x.Created_at >= fromDate) && (toDate == null || x.Created_at <= toDate))
             );
 
             // Construct the KPI DTO
@@ -598,7 +596,7 @@ namespace Data.Services.Implementation
 
                 ServiceCompletedPercentage = query.Where(x => x.Status == (int)BoundStatus.Completed)
                        .Any() ? query.Where(x => x.Status == (int)BoundStatus.Completed)
-                       .Average(x => x.Status) : 0
+                       .Count() * 100.0 / query.Count() : 0
             };
 
             return kpiDto;
@@ -1010,6 +1008,10 @@ namespace Data.Services.Implementation
                                     .Include(x => x.Customer)
                                     .Include(x => x.ReferTo)
                                     .FirstOrDefaultAsync();
+            if (query == null)
+            {
+                return null;
+            }
 
             var userEntityId = await UnitOfWork.UserEntity.
                 GetQueryable(x => x.EntityId == query.ReferToId).Select(x => x.Id).FirstOrDefaultAsync();
