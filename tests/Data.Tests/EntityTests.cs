@@ -6,6 +6,7 @@ using Database;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Models;
+using Models.DB;
 using Models.DB.CategoriesSpecialty;
 using Models.DB.Users;
 using Models.Dto.User;
@@ -88,6 +89,8 @@ public class EntityTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Equal("Office", (await service.GetLinkedEntityNameForSP(provider.user.Id)).Trim());
         // A provider has no addresses of its own.
         Assert.Empty(await service.GetAllUserAddresses(provider.id));
+        // Addresses that can't be read are an error, not an office without addresses.
+        await Assert.ThrowsAnyAsync<Exception>(async () => await service.Add(new EntityVM { EntityType = (int)EntityTypes.Entity, CategoryId = category.Id }, "[{", admin, (await NewUser(scope, "Bad")).Id, admin));
     }
 
     [Fact]
@@ -130,6 +133,7 @@ public class EntityTests(AppFactory factory) : IClassFixture<AppFactory>
             Assert.Equal((true, office.id), await write.Get<IEntityService>().Update(update, null, admin, office.user.Id));
             Assert.True(await write.Get<IEntityService>().UpdateProfile(new ProfileVM { Latitude = "40.5", Longitude = "-74.25" }, office.user.Id));
             Assert.False(await write.Get<IEntityService>().UpdateProfile(new ProfileVM(), "nobody"));
+            Assert.False(await write.Get<IEntityService>().UpdateProfile(new ProfileVM { Latitude = "1", Longitude = "2" }, provider.user.Id));
             // A provider's registration replaces its links with the addresses and specialties given.
             var relink = new EntityVM { EntityType = (int)EntityTypes.ServiceProvider, CategoryId = category.Id, LinkEntityId = office.user.Id,
                 LinkEntityAddressSpecialty = [JsonSerializer.Serialize(new SPEntityAddressSpecialtyVM { LinkEntityAddressId = keep, SpecialtyId = [vision] })] };
@@ -137,11 +141,18 @@ public class EntityTests(AppFactory factory) : IClassFixture<AppFactory>
         }
         using var check = factory.Scope();
         var db = check.Get<ApplicationDbContext>();
-        Assert.Equal("888", db.UserEntities.Single(x => x.Id == office.id).Phone);
+        Assert.Equal(("888", admin), (db.UserEntities.Single(x => x.Id == office.id).Phone, db.UserEntities.Single(x => x.Id == office.id).CreatedById));
         Assert.Equal(-74.25m, db.EntityAddresses.Single(x => x.UserEntityId == office.id && x.Index == 0).Longitude);
         var link = db.SPLinkedEntityAddresses.Include(x => x.SPLinkedEntityAddressSpecialties).ThenInclude(x => x.ServiceProviderSpecialty).Single(x => x.ServiceProviderId == provider.id);
         Assert.Equal((keep, vision), (link.EntityAddressId, Assert.Single(link.SPLinkedEntityAddressSpecialties).ServiceProviderSpecialty.SpecialtyId));
         Assert.Equal([vision], db.EntitySpecialties.Where(x => x.UserEntityId == provider.id).Select(x => x.SpecialtyId));
+
+        // Registering the office again with no addresses removes its addresses with the links and referrals that rest on them.
+        db.InOutBounds.Add(new InOutBound { ReferToAddressId = keep, ReferToId = office.user.Id, Customer = new() { FirstName = "Jane" } });
+        await db.SaveChangesAsync();
+        await check.Get<EntityService>().CompleteEntityRegistration(admin, office.user.Id, vm, "[]");
+        Assert.False(db.InOutBounds.Any(x => x.ReferToAddressId == keep));
+        Assert.Empty(db.EntitySpecialties.Where(x => x.UserEntityId == provider.id));
     }
 
     [Fact]
@@ -198,6 +209,11 @@ public class EntityTests(AppFactory factory) : IClassFixture<AppFactory>
         var map = await service.GetMapKPIs(admin);
         Assert.Equal((2, 1), (map.ActiveEntities, map.ActiveProviders));
         Assert.Equal((2, 2, 2), (map.TotalStates, map.TotalCounties, map.TotalCities));
+
+        // Nested owning A in turn closes a cycle: each link is followed once.
+        scope.Get<ApplicationDbContext>().UserEntities.Add(new UserEntity { UserId = nested.user.Id, EntityId = a.user.Id, CategoryId = category.Id, EntityType = (int)EntityTypes.Entity });
+        await scope.Get<ApplicationDbContext>().SaveChangesAsync();
+        Assert.Equal(3, (await Task.Run(() => service.GetMapKPIs(admin)).WaitAsync(TimeSpan.FromSeconds(30))).ActiveEntities);
     }
 
     [Fact]
@@ -286,8 +302,9 @@ public class EntityTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Equal("Zeta", first.FirstName); // active before pending
         Assert.Equal(["Provider"], first.EntityServiceProviders);
 
-        var byName = await service.EntityList(admin, (int)EntityTypes.Entity, null, null, new SearchPage { SearchTerm = "alp", FilterBy = (int)SearchType.Business }, "UTC", false);
+        var byName = await service.EntityList(admin, (int)EntityTypes.Entity, null, null, new SearchPage { SearchTerm = "Alp", FilterBy = (int)SearchType.Business }, "UTC", false);
         Assert.Equal("Alpha", Assert.Single((List<UserEntityBasicDetails>)byName.Data).FirstName);
+        Assert.Equal("https://ui-avatars.com/api/?name=Alpha&size=330", Assert.Single((List<UserEntityBasicDetails>)byName.Data).ProfileImage);
 
         var providers = await service.EntityList(admin, (int)EntityTypes.ServiceProvider, (int)UserStatus.Active, null, new SearchPage(), "UTC", false);
         var provider = Assert.Single((List<UserEntityBasicDetails>)providers.Data);

@@ -231,6 +231,13 @@ namespace Data.Services.Implementation
                                         .ToArray();
                                     if (linkedAddress.Any())
                                         UnitOfWork.SPLinkedEntityAddress.DeleteRange(linkedAddress);
+                                    foreach (var item in linkedAddress)
+                                    {
+                                        var serviceProviderSpecialties = UnitOfWork.SPLinkedEntityAddressSpecialty.GetQueryable(x => x.SPLinkedEntityAddressId == item.Id).Include(x => x.ServiceProviderSpecialty).ToArray();
+                                        UnitOfWork.EntitySpecialty.DeleteRange(serviceProviderSpecialties.Select(x => x.ServiceProviderSpecialty).ToArray());
+                                        UnitOfWork.SPLinkedEntityAddressSpecialty.DeleteRange(serviceProviderSpecialties);
+                                    }
+                                    UnitOfWork.InOutBound.DeleteRange(UnitOfWork.InOutBound.GetQueryable(x => x.ReferToAddressId == address.Id).ToArray());
                                     //Remove Address
                                     UnitOfWork.EntityAddress.Delete(address);
                                 }

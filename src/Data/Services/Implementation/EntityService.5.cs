@@ -50,19 +50,19 @@ public partial class EntityService : BaseService, IEntityService
           {
               // Search by business name
               case (int)SearchType.Business:
-                  users = users.Where(x => x.Entity != null && x.Entity.FirstName.ToLower().Contains(search.SearchTerm) ||
-                                      (x.Entity != null && (x.Entity.LastName != null && x.Entity.LastName.ToLower().Contains(search.SearchTerm))));
+                  users = users.Where(x => x.Entity != null && x.Entity.FirstName.ToLower().Contains(search.SearchTerm.ToLower()) ||
+                                      (x.Entity != null && (x.Entity.LastName != null && x.Entity.LastName.ToLower().Contains(search.SearchTerm.ToLower()))));
                   break;
 
               // Search by business Email
               case (int)SearchType.Email:
-                  users = users.Where(x => x.Entity != null && x.Entity.Email.ToLower().Contains(search.SearchTerm));
+                  users = users.Where(x => x.Entity != null && x.Entity.Email.ToLower().Contains(search.SearchTerm.ToLower()));
                   break;
 
               // Search by Address
               case (int)SearchType.Address:
-                  users = users.Where(x => x.EntityAddresses.Any(x => x.AddressLine1.ToLower().Contains(search.SearchTerm))
-                                      || x.EntityAddresses.Any(x => x.AddressLine2 != null && x.AddressLine2.ToLower().Contains(search.SearchTerm)));
+                  users = users.Where(x => x.EntityAddresses.Any(x => x.AddressLine1.ToLower().Contains(search.SearchTerm.ToLower()))
+                                      || x.EntityAddresses.Any(x => x.AddressLine2 != null && x.AddressLine2.ToLower().Contains(search.SearchTerm.ToLower())));
                   break;
           }
       }
@@ -142,7 +142,7 @@ public partial class EntityService : BaseService, IEntityService
               var address = spLinkedEntityAddress.FirstOrDefault(x => x.ServiceProviderId == item.Id)?.EntityAddress;
               if (address != null)
               {
-                  basicFields.AddressLine1 = address?.AddressLine1 ?? "hello";
+                  basicFields.AddressLine1 = address?.AddressLine1;
                   basicFields.AddressLine2 = address?.AddressLine2;
                   basicFields.Latitude = address?.Latitude;
                   basicFields.Longitude = address?.Longitude;
@@ -160,7 +160,7 @@ public partial class EntityService : BaseService, IEntityService
               var name = item.EntityType == (int)EntityType.Business ? item?.Entity?.FirstName?.Replace(" ", "+") : item.Entity.FirstName;
               var lastName = item?.Entity.LastName != null ? "+" + item?.Entity.LastName : string.Empty;
               var firstName = item.Entity.FirstName != null ? name + lastName : item?.Entity.Email?.Split("@")[0];
-              item.Entity.ProfileImage = "https://ui-avatars.com/api/?name=" + firstName + "&size=330";
+              basicFields.ProfileImage = "https://ui-avatars.com/api/?name=" + firstName + "&size=330";
           }
 
           basicFields.Category = Mapper.Map<CategoryDto>(item.Category);

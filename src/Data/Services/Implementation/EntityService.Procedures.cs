@@ -3,6 +3,7 @@ using Data.Utility.Helpers;
 using Microsoft.EntityFrameworkCore;
 using Models.DB.Users;
 using Models.Dto.User;
+using System.Net;
 
 namespace Data.Services.Implementation;
 
@@ -86,7 +87,7 @@ public partial class EntityService
         const string recursiveQuery = @"
             WITH RecursiveEntities AS (
                 SELECT ue.* FROM UserEntities ue WHERE ue.UserId = @p0
-                UNION ALL
+                UNION
                 SELECT ue.* FROM UserEntities ue
                 INNER JOIN RecursiveEntities re ON ue.UserId = re.EntityId
                 INNER JOIN AspNetUsers e ON ue.EntityId = e.Id
@@ -144,7 +145,7 @@ public partial class EntityService
         }
         if (string.IsNullOrEmpty(row.ProfileImage))
         {
-            var name = row.FirstName != null ? $"{row.FirstName.Replace(" ", "+")}{(row.LastName != null ? "+" + row.LastName : "")}"
+            var name = row.FirstName != null ? $"{WebUtility.UrlEncode(row.FirstName)}{(row.LastName != null ? "+" + WebUtility.UrlEncode(row.LastName) : "")}"
                                              : row.Email?.Split("@")[0];
             row.ProfileImage = $"https://ui-avatars.com/api/?name={name}&size=330";
         }

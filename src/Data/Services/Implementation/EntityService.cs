@@ -38,7 +38,7 @@ namespace Data.Services.Implementation
         public EntityKPIsDto GetKPIs(int entityType, string adminId, DateTime? fromDate, DateTime? toDate)
         {
             var userEntitites = UnitOfWork.UserEntity.GetQueryable(x => x.UserId.Equals(adminId) && x.EntityType == entityType
-                                                                            && (fromDate == null && toDate == null ? true : x.Created_at >= fromDate && x.Created_at <= toDate))
+                                                                            && ((fromDate == null || x.Created_at >= fromDate) && (toDate == null || x.Created_at <= toDate)))
                                                                                 .Include(x => x.Entity).AsQueryable();
 
             var pending = userEntitites.Count(x => x.Entity.Status == (int)UserStatus.Pending);
@@ -60,7 +60,7 @@ namespace Data.Services.Implementation
                         FROM UserEntities ue 
                         WHERE ue.UserId = @p0
         
-                        UNION ALL
+                        UNION
         
                         SELECT ue.*
                         FROM UserEntities ue
@@ -74,7 +74,7 @@ namespace Data.Services.Implementation
                 .AsEnumerable().Select(x => x.Id).ToList();
 
             var query = UnitOfWork.UserEntity.GetQueryable(x => eIds.Contains(x.Id)
-                                                            && (fromDate == null && toDate == null ? true : x.Created_at >= fromDate && x.Created_at <= toDate))
+                                                            && ((fromDate == null || x.Created_at >= fromDate) && (toDate == null || x.Created_at <= toDate)))
                                         .Include(x => x.Entity)
                                         .Include(x => x.EntityLocations)
                                         .AsQueryable();
@@ -166,7 +166,7 @@ namespace Data.Services.Implementation
             }
             else if (string.IsNullOrEmpty(profileImage))
             {
-                var fName = item.EntityType != (int)UserEntityType.Office ? entity?.FirstName : entity?.FirstName.Replace(" ", "+");
+                var fName = item.EntityType != (int)UserEntityType.Office ? entity?.FirstName : entity?.FirstName?.Replace(" ", "+");
                 var lName = entity?.LastName != null ? $"+{entity?.LastName}" : string.Empty;
                 var name = entity.FirstName == null ? entity?.Email?.Split("@")[0] : $"{fName}{lName}";
                 entity.ProfileImage = $"https://ui-avatars.com/api/?name={name}&size=330";
@@ -357,7 +357,7 @@ namespace Data.Services.Implementation
                         UnitOfWork.EntityAddressSpecialty.AddRange(entityAddressSpecialtyList.ToArray());
                     }
                 }
-                catch (Exception) { }
+                catch (Exception) { throw; }
             }
 
             var serviceProviderAddSpecialties = new List<SPLinkedEntityAddressSpecialty>();
@@ -442,6 +442,9 @@ namespace Data.Services.Implementation
             };
 
             UnitOfWork.UserEntity.Update(model); var userEntity = model;
+            _context.Entry(model).Property(x => x.CreatedById).IsModified = false;
+            _context.Entry(model).Property(x => x.EntityLinkId).IsModified = false;
+            _context.Entry(model).Property(x => x.Created_at).IsModified = false;
             await UnitOfWork.SaveChangesAsync();
 
             return (true, userEntity.Id);
@@ -458,6 +461,10 @@ namespace Data.Services.Implementation
                 return false;
             }
             var entityaddress = userEntity.EntityAddresses.FirstOrDefault(x => x.Index == 0);
+            if (entityaddress == null)
+            {
+                return false;
+            }
             if (decimal.TryParse(vm.Latitude, out decimal lat) && decimal.TryParse(vm.Longitude, out decimal lng))
             {
                 entityaddress.Latitude = lat;

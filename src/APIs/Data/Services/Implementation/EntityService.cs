@@ -48,8 +48,8 @@ namespace Data.Services.Implementation
                 vm.ProfileImage = entity.Entity.ProfileImage;
             }
             vm.Categories = Mapper.Map<CategoriesVM>(entity.Category);
-            vm.Categories.Specialties = null;
-            var es = await UnitOfWork.EntitySpecialty.GetAll(x => x.UserEntityId == entity.Id && x.Specialty.CategoryId == entity.Category.Id);
+            vm.Categories?.Specialties = null;
+            var es = await UnitOfWork.EntitySpecialty.GetAll(x => x.UserEntityId == entity.Id && x.Specialty.CategoryId == entity.CategoryId);
             vm.EntitySpecialties = Mapper.Map<EntitySpecialtyDto[]>(es);
 
             if (entity.Entity != null)
@@ -142,7 +142,7 @@ namespace Data.Services.Implementation
             var entity = UnitOfWork.UserEntity.GetQueryable(x => x.Id.Equals(entityId)).Include(e => e.User).FirstOrDefault();
             if (entity == null)
             {
-                return Guid.Empty.ToString();
+                return string.Empty;
             }
             return entity?.User?.Email??"";
         }

@@ -31,7 +31,7 @@ namespace Data.Services.Implementation
                         INNER JOIN AspNetUsers e ON ue.EntityId = e.Id
                         WHERE ue.UserId = @p0 and e.Status = @p1
         
-                        UNION ALL
+                        UNION
         
                         SELECT ue.*
                         FROM UserEntities ue
@@ -139,7 +139,7 @@ namespace Data.Services.Implementation
             }
             catch (Exception)
             {
-                return new MapSearchPage();
+                throw;
             }
         }
     }
