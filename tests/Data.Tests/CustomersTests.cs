@@ -103,6 +103,8 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Null(await service.Update(id, vm, "someone-else"));
         var updated = await service.Get(id, owner.Id);
         Assert.Equal(("Janet", "+44 7700"), (updated.FirstName, updated.PhoneWithCountryCode2));
+        vm.CountryCode2 = null;
+        Assert.Equal(id, await service.Update(id, vm, owner.Id));
         Assert.Null(await service.Get(id, "someone-else"));
         Assert.Equal(["Nursing"], (await service.Details(id)).ServiceSpecialtyName);
         Assert.Equal(2, service.Count(owner.Id));
@@ -232,6 +234,9 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Equal((2, 1, 1, 1, 3.0, 50.0), (kpis.ActiveCustomers, kpis.SatisfiedCustomers, kpis.NeutralCustomers, kpis.DissatisfiedCustomers, kpis.AvgCustomerSatisfication, kpis.ProviderServiceSatisfication));
         Assert.Equal(("SocialMedia", "Email", "Spanish"), (kpis.LeadSourceBreakdown, kpis.PreferredContactMethod, kpis.LanguagePreference));
         Assert.Equal(0, (await customers.GetCustomerKPIs(owner.Id, DateTime.UtcNow.AddDays(1), DateTime.UtcNow.AddDays(2))).ActiveCustomers);
+        db.Clients.Add(new Customer { UserId = owner.Id, FirstName = "No language" });
+        await db.SaveChangesAsync();
+        Assert.Equal("Spanish", (await customers.GetCustomerKPIs(owner.Id)).LanguagePreference);
     }
 
     [Fact]
@@ -300,6 +305,8 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.True(await fields.MakeActive(new CustomFieldActiveVM { TargetType = Cust, CustomFields = [new() { Id = plan, OrderNo = 5 }] }, owner.Id));
         var active = Assert.Single(await fields.GetAll(owner.Id, Cust));
         Assert.Equal(("Plan B", true), (active.Name, active.IsRequired));
+        Assert.True(await fields.MakeActive(new CustomFieldActiveVM { TargetType = Cust, CustomFields = [new() { Id = plan, OrderNo = 3 }] }, owner.Id));
+        Assert.Equal(3, Assert.Single(await fields.GetAll(owner.Id, Cust)).OrderNo);
         Assert.True(await fields.MakeActive(new CustomFieldActiveVM { TargetType = Cust }, owner.Id));
         Assert.Empty(await fields.GetAll(owner.Id, Cust));
 
@@ -378,7 +385,8 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Equal(2, all.TotalCount);
         Assert.Equal(("now", "Rita"), (groups["Today"].Single().Title, groups["Today"].Single().ReferToFirstName));
         Assert.Equal("old", groups[old.ToString("MMM, yy")].Single().Title);
-        var own = await trails.Get(id, [TrailTypes.Refer, TrailTypes.Visit], false, new(), referee.Id, "UTC");
+        var zoneOnAnotherDate = DateTime.UtcNow.Hour < 12 ? "Etc/GMT+12" : "Pacific/Kiritimati";
+        var own = await trails.Get(id, [TrailTypes.Refer, TrailTypes.Visit], false, new(), referee.Id, zoneOnAnotherDate);
         Assert.Equal("visit", Assert.Single(((Dictionary<string, List<TrailDto>>)own.Data)["Today"]).Title);
 
         Assert.Equal((true, true, false), (trails.CheckCustomer(id, owner.Id), trails.CheckCustomer(id, referee.Id), trails.CheckCustomer(id, "stranger")));
@@ -407,6 +415,16 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Equal("public", Assert.Single((NotesDto[])(await notes.GetAllNotesByEntityId(entity.EntityId, owner.Id, 1, new(), "UTC")).Data).Note);
         Assert.Equal("private", Assert.Single((NotesDto[])(await notes.GetAllNotesByEntityId(entity.EntityId, owner.Id, 2, new(), "UTC")).Data).Note);
         Assert.Null((await notes.GetAllNotesByEntityId(entity.EntityId, colleague.Id, 2, new(), "UTC")).Data);
+
+        // Pages run newest first, whoever wrote them: here the older note's writer has the greater id.
+        var (first, last) = string.CompareOrdinal(owner.Id, colleague.Id) > 0 ? (owner, colleague) : (colleague, owner);
+        var later = await AddCustomer(scope, owner.Id);
+        await notes.AddNotes(new NotesCustomerVM { CustomerId = later, Note = "older", NoteType = 1 }, first.Id, first.Id);
+        await notes.AddNotes(new NotesCustomerVM { CustomerId = later, Note = "newer", NoteType = 1 }, last.Id, last.Id);
+        Assert.Equal("newer", Assert.Single((NotesDto[])(await notes.GetAllNotesByCustomerId(later, owner.Id, 1, true, new() { PageSize = 1 }, "UTC")).Data).Note);
+        await notes.AddNotes(new NotesEntityVM { Note = "older", NoteType = 1 }, first.Id, entity.Id, first.Id);
+        await notes.AddNotes(new NotesEntityVM { Note = "newer", NoteType = 1 }, last.Id, entity.Id, last.Id);
+        Assert.Equal("newer", Assert.Single((NotesDto[])(await notes.GetAllNotesByEntityId(entity.EntityId, owner.Id, 1, new() { PageSize = 1 }, "UTC")).Data).Note);
     }
 
     [Fact]
@@ -421,6 +439,7 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.False(await materials.Add(new MaterialVM(), entityId, "m/x.pdf", "someone-else", "X"));
         Assert.True(await materials.Add(new MaterialVM { Material = File("id.png", "i") }, customerId, "m/id.png", owner.Id, "Ann Lee"));
         Assert.False(await materials.Add(new MaterialVM(), Guid.NewGuid(), "m/id.png", owner.Id, "Ann Lee"));
+        Assert.False(await materials.Add(new MaterialVM(), customerId, "m/id.png", "someone-else", "X"));
 
         var entityMaterial = Assert.Single((List<MaterialDto>)(await materials.GetEntityMaterials(entityId, owner.Id, "", "UTC", new())).Data);
         Assert.Equal(("plan.pdf", ".pdf", "Ann Lee", "Care plan"), (entityMaterial.Name, entityMaterial.FileExtension, entityMaterial.CreateBy, entityMaterial.Description));
@@ -428,6 +447,8 @@ public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
         Assert.Equal("m/plan.pdf", await materials.GetEntityMaterialPathById(entityMaterial.Id, entityId, owner.Id));
         Assert.Equal("m/id.png", await materials.GetCustomerMaterialPathById(customerMaterial.Id, customerId, owner.Id));
         Assert.Null(await materials.GetCustomerMaterialPathById(entityMaterial.Id, customerId, owner.Id));
+        await Assert.ThrowsAsync<Exception>(() => materials.GetCustomerMaterialPathById(customerMaterial.Id, customerId, "someone-else"));
+        Assert.Null((await materials.GetCustomerMaterials(customerId, "someone-else", "", "UTC", false, new())).Data);
         await Assert.ThrowsAsync<Exception>(() => materials.GetEntityMaterials(entityId, "someone-else", "", "UTC", new()));
 
         Assert.Equal("m/plan.pdf", await materials.Delete(entityMaterial.Id, entityId, owner.Id));

@@ -51,11 +51,11 @@ namespace Data.Services.Implementation
 
             if (type == (int)Data.Utility.Constants.CustomFieldsTypes.Customer)
             {
-                isDuplicate = staticCustomerKeyWords.Any(x => x.Equals(name));
+                isDuplicate = staticCustomerKeyWords.Any(x => x.Equals(name, StringComparison.OrdinalIgnoreCase));
             }
             else if (type == (int)Data.Utility.Constants.CustomFieldsTypes.Network || type == (int)Data.Utility.Constants.CustomFieldsTypes.Affilliate)
             {
-                isDuplicate = staticNetworkKeyWords.Any(x => x.Equals(name));
+                isDuplicate = staticNetworkKeyWords.Any(x => x.Equals(name, StringComparison.OrdinalIgnoreCase));
             }
 
             var query = UnitOfWork.CustomFields.GetQueryable(x => x.UserId.Equals(userId) && x.Name.Equals(name) && x.TargetType == type);
@@ -165,7 +165,7 @@ namespace Data.Services.Implementation
                     customField = vm.CustomFields.FirstOrDefault(x => x.Id == item.Id);
                     if (customField != null)
                     {
-                        if (!item.Active)
+                        if (!item.Active || item.OrderNo != customField.OrderNo)
                         {
                             item.Active = true;
                             item.OrderNo = customField.OrderNo;
@@ -365,7 +365,7 @@ namespace Data.Services.Implementation
                 {
                     if (!string.Equals(item.Value, existInDb.Value))
                     {
-                        item.Value = existInDb.Value;
+                        item.Value = existInDb.Value is "null" or "undefined" ? null : existInDb.Value;
                         isChanged = true;
                     }
                 }
@@ -422,7 +422,7 @@ namespace Data.Services.Implementation
                 {
                     if (!string.Equals(item.Value, existInDb.Value))
                     {
-                        item.Value = existInDb.Value;
+                        item.Value = existInDb.Value is "null" or "undefined" ? null : existInDb.Value;
                         isChanged = true;
                     }
                 }

@@ -23,7 +23,7 @@ namespace Data.Services.Implementation
     {
         public async Task<string> GetCustomerMaterialPathById(long materialId, Guid customerId, string userId)
         {
-            var userExist = UnitOfWork.Client.GetQueryable(x => x.Id.Equals(customerId)).Any();
+            var userExist = UnitOfWork.Client.GetQueryable(x => x.UserId.Equals(userId) && x.Id.Equals(customerId)).Any();
             if (!userExist)
             {
                 throw new Exception(ExceptionErrors.UserNotFound);
@@ -53,7 +53,7 @@ namespace Data.Services.Implementation
         public async Task<SearchPage> GetCustomerMaterials(Guid customerId, string userId, string apiUrl, string timezone,bool isAdmin, SearchPage search)
         {
             var query = UnitOfWork.Materials.GetQueryable(x => x.CustomerId.Equals(customerId) );
-            if (!query.Any()) return search;
+            if (!query.Any() || !UnitOfWork.Client.GetQueryable(x => x.UserId.Equals(userId) && x.Id.Equals(customerId)).Any()) return search;
             var res = await query.Skip((search.CurrentPage - 1) * search.PageSize).Take(search.PageSize).ToListAsync();
             var materialsDto = new List<MaterialDto>();
             foreach (var m in res)
@@ -133,7 +133,7 @@ namespace Data.Services.Implementation
         }
         public async Task<bool> Add(MaterialVM vm, Guid customerId, string serverPath,string userId, string userName)
         {
-            var cust = await UnitOfWork.Client.Get(x => x.Id.Equals(customerId));
+            var cust = await UnitOfWork.Client.Get(x => x.UserId.Equals(userId) && x.Id.Equals(customerId));
             if (cust == null)
             {
                 return false;

@@ -55,16 +55,16 @@ public class TrailService(IEntityService entityService) : BaseService, ITrailSer
         }
         
         var grouped = result
-            .GroupBy(x => GetRelativeDateLabel(x.Created_at))
+            .GroupBy(x => GetRelativeDateLabel(x.Created_at, timezone))
             .Where(g => g.Any())
             .ToDictionary(g => g.Key, g => g.ToList());
         search.Data = grouped;
         return search;
     }
 
-    private string GetRelativeDateLabel(DateTime createdAt)
+    private string GetRelativeDateLabel(DateTime createdAt, string timezone)
     {
-        var today = DateTime.UtcNow.Date;
+        var today = TimeZoneConverter.ConvertToTimezone(DateTime.UtcNow, timezone).Date;
         var date = createdAt.Date;
 
         if (date == today)

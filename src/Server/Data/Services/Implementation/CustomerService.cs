@@ -132,7 +132,7 @@ public class CustomerService:BaseService, ICustomerService
         client.PhoneWithCountryCode = phonePrefix + " " + client.Phone;
         if (!string.IsNullOrEmpty(vm.Phone2))
         {
-            var phonePrefix2 = "+" + client.CountryCode2.Split('-').LastOrDefault();
+            var phonePrefix2 = "+" + client.CountryCode2?.Split('-').LastOrDefault();
             client.PhoneWithCountryCode2 = phonePrefix2 + " " + client.Phone2;
         }
         client.PrivacyRegulation = vm.PrivacyRegulation;
@@ -146,7 +146,7 @@ public class CustomerService:BaseService, ICustomerService
         client.PreferredContact = vm.PreferredContact;
         client.PreferredLanguage = vm.PreferredLanguage;
         UnitOfWork.Client.Update(client);
-        if (vm.ServiceSpecialty?.Any() ?? false)
+        if (vm.ServiceSpecialty != null)
         {
             foreach (var existing in await UnitOfWork.EntitySpecialty.GetAll(x => x.CustomerId == client.Id))
             {
@@ -435,7 +435,7 @@ public class CustomerService:BaseService, ICustomerService
                     query = query.Where(x => x.AddressLine1 != null && terms1.All(term => (x.AddressLine1 != null && x.AddressLine1.ToLower().Contains(term.ToLower())) || (x.AddressLine2 != null && x.AddressLine2.ToLower().Contains(term.ToLower()))));
                     break;
                 default:
-                    var customerIds = customerFieldList.Where(x => x.Value != null && x.Value.ToLower().Contains(search.SearchTerm.ToLower())).Select(x => x.ClientId).ToList();
+                    var customerIds = customerFieldList.Where(x => x.CustomFieldsId == search.FilterBy && x.Value != null && x.Value.ToLower().Contains(search.SearchTerm.ToLower())).Select(x => x.ClientId).ToList();
                     query = query.Where(x => customerIds.Contains(x.Id));
                     break;
             }
@@ -608,7 +608,7 @@ public class CustomerService:BaseService, ICustomerService
     public async Task<CustomerKPIsDto> GetCustomerKPIs(string userId, DateTime? fromDate, DateTime? toDate)
     {
         var query = UnitOfWork.Client.GetQueryable(x => x.UserId.Equals(userId) &&
-        ((fromDate == null && toDate == null) || (x.Created_at >= fromDate && x.Created_at <= toDate)));
+        (fromDate == null || x.Created_at >= fromDate) && (toDate == null || x.Created_at <= toDate));
             
         if (!query.Any())
             return new CustomerKPIsDto();
@@ -644,7 +644,7 @@ public class CustomerService:BaseService, ICustomerService
         var customerLanguagePreferences = models.GroupBy(c => c.PreferredLanguage)
                                  .Select(g => new
                                  {
-                                     LeadSourceName = Enum.GetName(typeof(Constants.PreferredLanguage), g.Key) ?? string.Empty,
+                                     LeadSourceName = Enum.GetName(typeof(Constants.PreferredLanguage), g.Key ?? 0) ?? string.Empty,
                                      Count = g.Count()
                                  }).OrderByDescending(x => x.Count).FirstOrDefault()?.LeadSourceName ?? string.Empty;
         #endregion

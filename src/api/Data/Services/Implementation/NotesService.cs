@@ -58,7 +58,7 @@ namespace Data.Services.Implementation
                 return search;
 
             var result = await query.Include(x => x.CreatedBy)
-                .OrderByDescending(x => x.CreatedBy)
+                .OrderByDescending(x => x.Created_at)
                 .Skip((search.CurrentPage - 1) * search.PageSize)
                 .Take(search.PageSize)
                 .ToListAsync();
@@ -119,7 +119,7 @@ namespace Data.Services.Implementation
             }
 
             var result = await query.Include(x => x.CreatedBy)
-                .OrderByDescending(x => x.CreatedBy)
+                .OrderByDescending(x => x.Created_at)
                 .Skip((search.CurrentPage - 1) * search.PageSize)
                 .Take(search.PageSize)
                 .ToListAsync();
