@@ -217,10 +217,14 @@ public class NetworkRolesSurveysTests(AppFactory factory) : IClassFixture<AppFac
         using var scope = factory.Scope();
         var admin = await AddUser(scope);
         var categoryId = await scope.Get<ICategoryService>().Add(new CategoryDto { Name = "Any" }, Guid.NewGuid(), admin.Id);
-        await AddEntity(scope, admin.Id, categoryId);
-        await AddEntity(scope, admin.Id, categoryId, status: 5);
-        var message = (await Assert.ThrowsAsync<Exception>(() => scope.Get<ILocationService>().GetLocationToAllAssociatedEntities(1))).Message;
-        Assert.Contains("associated with", message);
+        var locations = scope.Get<ILocationService>();
+        var location = await locations.Add(new LocationDto { Title = "Here" }, admin.Id);
+        var organizations = scope.Get<IOrganizationService>();
+        await organizations.Add(new OrganizationVM { LocationId = location }, admin.Id, (await AddEntity(scope, admin.Id, categoryId)).EntityId);
+        await organizations.Add(new OrganizationVM { LocationId = location }, admin.Id, (await AddEntity(scope, admin.Id, categoryId, status: 5)).EntityId);
+        var message = (await Assert.ThrowsAsync<Exception>(() => locations.GetLocationToAllAssociatedEntities(location))).Message;
+        Assert.Contains("associated with 1 entities", message);
+        await locations.GetLocationToAllAssociatedEntities(await locations.Add(new LocationDto { Title = "Empty" }, admin.Id));
     }
 
     [Fact]
@@ -311,6 +315,8 @@ public class NetworkRolesSurveysTests(AppFactory factory) : IClassFixture<AppFac
         Assert.Equal(2, (await Team(new SearchPage { Status = 1 })).Count);
         var byRole = Assert.Single(await Team(new SearchPage { SearchTerm = "inbound", FilterBy = 1 }));
         Assert.Equal((alice.Id, "Referrer", roleId), (byRole.Id, byRole.Roles.Name, byRole.Roles.Id));
+        Assert.Empty(await Team(new SearchPage { SearchTerm = "dashboard", FilterBy = 1 })); // an access no role of the admin has
+        Assert.Empty(await Team(new SearchPage { SearchTerm = "no such access", FilterBy = 1 }));
         Assert.Equal(bruno.Id, Assert.Single(await Team(new SearchPage { SearchTerm = "mars", FilterBy = 2 })).Id);
         Assert.Equal(bruno.Id, Assert.Single(await Team(new SearchPage { SearchTerm = "CLINIC", FilterBy = 3 })).Id);
         Assert.Equal(alice.Id, Assert.Single(await Team(new SearchPage { SearchTerm = roleName, FilterBy = 4 })).Id);
@@ -404,7 +410,7 @@ public class NetworkRolesSurveysTests(AppFactory factory) : IClassFixture<AppFac
         var one = await service.GetCustomerSurvey(id, "UTC");
         Assert.Equal(("Carla Diaz", "carla@example.com", "Pia Vance"), (one.CustomerName, one.CustomerEmail, one.Provider));
         var answer = one.Surveys.Single(x => x.SurveyType == 1);
-        Assert.Equal((5, "Overall", "Satisfied"), (answer.Reviews, answer.Questions[0].Title, answer.Questions[0].QuesAns));
+        Assert.Equal((5, "Overall", "Satisfied", "f5"), (answer.Reviews, answer.Questions[0].Title, answer.Questions[0].QuesAns, answer.Feedback));
         Assert.Null((await service.GetCustomerSurvey(-1, "UTC")).CustomerName);
 
         var all = await service.GetCustomerSurveys(tenantId, new SearchPage { SearchTerm = "vance" }, "UTC");

@@ -19,7 +19,7 @@ namespace Data.Services.Implementation
         public async Task<CategoryKPIsDto> GetKPIs(string adminId, string UserIdOrParentId, DateTime? fromDate, DateTime? toDate)
         {
             var referToIds = UnitOfWork.InOutBound.GetQueryable(x => UserIdOrParentId.Equals(x.ReferById) &&
-            (fromDate == null && toDate == null || (x.Created_at >= fromDate && x.Created_at <= toDate)))
+            ((fromDate == null || x.Created_at >= fromDate) && (toDate == null || x.Created_at <= toDate)))
                 .Select(y => y.ReferToId).GroupBy(x => x).OrderByDescending(x => x.Count()).Select(o => new { Id = o.Key }).FirstOrDefault();
 
             string TopCategoryByReferral = "";
@@ -30,7 +30,7 @@ namespace Data.Services.Implementation
             }
 
 
-            var userEntities = UnitOfWork.UserEntity.GetQueryable(x => x.UserId == adminId && (fromDate == null && toDate == null || (x.Created_at >= fromDate && x.Created_at <= toDate)));
+            var userEntities = UnitOfWork.UserEntity.GetQueryable(x => x.UserId == adminId && ((fromDate == null || x.Created_at >= fromDate) && (toDate == null || x.Created_at <= toDate)));
 
             var data=  new CategoryKPIsDto()
             {

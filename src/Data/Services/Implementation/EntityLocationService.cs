@@ -120,13 +120,13 @@ public class EntityLocationService(IHostingEnvironment env) : BaseService, IEnti
     public async Task<EntityLocationsKPIsDto> GetKPIs(Guid TenantId, string adminId, DateTime? fromDate, DateTime? toDate)
     {
         var mostUsedReferToId = await UnitOfWork.InOutBound.GetQueryable(x => x.TenantId.Equals(TenantId) &&
-        ((fromDate == null && toDate == null) || (x.Created_at >= fromDate && x.Created_at <= toDate))).GroupBy(x => x.ReferToId)
+        ((fromDate == null || x.Created_at >= fromDate) && (toDate == null || x.Created_at <= toDate))).GroupBy(x => x.ReferToId)
             .OrderByDescending(g => g.Count())
             .Select(g => g.Key)
             .FirstOrDefaultAsync();
 
         var userEntityQuery = UnitOfWork.UserEntity.GetQueryable(x => x.UserId.Equals(adminId)
-                && ((fromDate == null && toDate == null) || (x.Created_at >= fromDate && x.Created_at <= toDate)));
+                && ((fromDate == null || x.Created_at >= fromDate) && (toDate == null || x.Created_at <= toDate)));
         var mostUsedReferEntityId = await userEntityQuery.Where(x => x.EntityId.Equals(mostUsedReferToId)).Select(x => x.Id).FirstOrDefaultAsync();
 
         var userEntityIds = userEntityQuery.Select(x => x.Id).ToArray();

@@ -115,7 +115,8 @@ namespace Data.Services.Implementation
 
         public async Task GetLocationToAllAssociatedEntities(int id)
         {
-            var userEntities = await UnitOfWork.UserEntity.GetAll(x => x.Entity != null && x.Entity.Status != (int)EntityStatus.Deleted);
+            var locationEntityIds = UnitOfWork.Organization.GetQueryable(x => x.LocationId == id).Select(x => x.OrganizationEntityId);
+            var userEntities = await UnitOfWork.UserEntity.GetAll(x => locationEntityIds.Contains(x.EntityId) && x.Entity != null && x.Entity.Status != (int)EntityStatus.Deleted);
             if(userEntities == null || (userEntities != null && !userEntities.Any()))
             {
                 return;

@@ -50,11 +50,12 @@ public class TeamService : BaseService, ITeamService
                             roleUsers.AddRange(users);
                         }
 
-                        if (roleUsers.Any())
-                        {
-                            var userIds = roleUsers.Select(x => x.Id).ToArray();
-                            queryable = queryable.Where(x => userIds.Contains(x.Id));
-                        }
+                        var userIds = roleUsers.Select(x => x.Id).ToArray();
+                        queryable = queryable.Where(x => userIds.Contains(x.Id));
+                    }
+                    else
+                    {
+                        queryable = queryable.Where(x => false);
                     }
                     break;
                 case (int)TeamFilterBy.Name:
@@ -77,7 +78,7 @@ public class TeamService : BaseService, ITeamService
             }
         }
 
-        var data = await queryable.Skip((search.CurrentPage - 1) * search.PageSize).Take(search.PageSize).ToListAsync();
+        var data = await queryable.OrderBy(x => x.FirstName).ThenBy(x => x.Id).Skip((search.CurrentPage - 1) * search.PageSize).Take(search.PageSize).ToListAsync();
         search.TotalCount = queryable.Count();
         search.TotalPages = (int)Math.Ceiling((double)search.TotalCount / search.PageSize);
         search.HasNext = search.CurrentPage < search.TotalPages;

@@ -236,7 +236,8 @@ namespace Data.Services.Implementation
                              Id = c.Id,
                              Questions = TransformSurveyQuestions(c.SurveyQuestions),
                              SurveyType = c.SurveyType,
-                             Reviews = c.Reviews
+                             Reviews = c.Reviews,
+                             Feedback = c.Feedback
                          }).ToList()
             };
 
