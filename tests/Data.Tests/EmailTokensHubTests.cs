@@ -203,6 +203,17 @@ public class EmailTokensHubTests(AreaGFactory factory) : IClassFixture<AreaGFact
         } while (answer.Contains(idA!) && DateTime.UtcNow < end);
         Assert.DoesNotContain(idA!, answer);
         Assert.Contains(b.ConnectionId!, answer);
+
+        // A user's second connection is reached beside the first, and still is once the first closes.
+        var (b2, receivedB2) = await Connect(Token(userB));
+        await hub.SendNotification([userB], "both");
+        await Until(() => receivedB.Contains("SendMsg:both") && receivedB2.Contains("SendMsg:both"));
+        var idB = b.ConnectionId;
         await b.StopAsync();
+        for (end = DateTime.UtcNow + Wait; receivedB2.All(m => !m.StartsWith("FromServer:") || m.Contains(idB!)) && DateTime.UtcNow < end; await Task.Delay(50))
+            await b2.InvokeAsync("HandleClientRequest", "ping");
+        await hub.SendNotification([userB], "still");
+        await Until(() => receivedB2.Contains("SendMsg:still"));
+        await b2.StopAsync();
     }
 }

@@ -2,6 +2,7 @@ using Data.Services.Contract;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.SignalR;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -18,18 +19,19 @@ namespace Data.Services.Implementation
             _hubContext = hubContext;
         }
 
-        private static readonly Dictionary<string, string> UserConnection
-   = new Dictionary<string, string>();
+        // Connection id to user id: a user may have several connections open at once.
+        private static readonly ConcurrentDictionary<string, string> UserConnection
+   = new ConcurrentDictionary<string, string>();
 
         public async Task HandleClientRequest(string message)
         {
-            var connectionIdList = UserConnection.Select(x => x.Value).ToArray();
+            var connectionIdList = UserConnection.Select(x => x.Key).ToArray();
             await this._hubContext.Clients.Clients(connectionIdList)
                 .FromServer(string.Join(", ", connectionIdList));
         }
         public async Task SendNotification(string[] userIds, string message)
         {
-            var connectionIdList = UserConnection.Where(x => userIds.Contains(x.Key)).Select(x => x.Value).ToArray();
+            var connectionIdList = UserConnection.Where(x => userIds.Contains(x.Value)).Select(x => x.Key).ToArray();
             if (connectionIdList.Any())
             {
                 await this._hubContext.Clients.Clients(connectionIdList)
@@ -38,7 +40,7 @@ namespace Data.Services.Implementation
         }
         public async Task EntityAcceptInvitation(string[] userIds)
         {
-            var connectionIdList = UserConnection.Where(x => userIds.Contains(x.Key)).Select(x => x.Value).ToArray();
+            var connectionIdList = UserConnection.Where(x => userIds.Contains(x.Value)).Select(x => x.Key).ToArray();
             if (connectionIdList.Any())
             {
                 await this._hubContext.Clients.Clients(connectionIdList)
@@ -49,7 +51,7 @@ namespace Data.Services.Implementation
 
         public async Task OnChangeRequestStatus(string[] userIds)
         {
-            var connectionIdList = UserConnection.Where(x => userIds.Contains(x.Key)).Select(x => x.Value).ToArray();
+            var connectionIdList = UserConnection.Where(x => userIds.Contains(x.Value)).Select(x => x.Key).ToArray();
             if (connectionIdList.Any())
             {
                 await this._hubContext.Clients.Clients(connectionIdList)
@@ -60,7 +62,7 @@ namespace Data.Services.Implementation
 
         public async Task TotalPendingRequests(string[] userIds, int message,int type)
         {
-            var connectionIdList = UserConnection.Where(x => userIds.Contains(x.Key)).Select(x => x.Value).ToArray();
+            var connectionIdList = UserConnection.Where(x => userIds.Contains(x.Value)).Select(x => x.Key).ToArray();
             if (connectionIdList.Any())
             {
                 switch (type)
@@ -99,17 +101,17 @@ namespace Data.Services.Implementation
             var userId = Context.UserIdentifier;
 
             var connectionId = Context.ConnectionId;
-            UserConnection[userId] = connectionId;
+            UserConnection[connectionId] = userId;
 
             await base.OnConnectedAsync();
         }
 
         public override async Task OnDisconnectedAsync(Exception? exception)
         {
-            var user = Context.UserIdentifier;
-            if (UserConnection.ContainsKey(user))
+            var connectionId = Context.ConnectionId;
+            if (UserConnection.ContainsKey(connectionId))
             {
-                UserConnection.Remove(user);
+                UserConnection.TryRemove(connectionId, out _);
             }
             await base.OnDisconnectedAsync(exception);
         }
