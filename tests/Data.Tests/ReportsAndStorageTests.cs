@@ -243,6 +243,7 @@ public class ReportsAndStorageTests(ReportsFactory factory) : IClassFixture<Repo
 
         Assert.Equal(400, (await reports.UpdateReportName(new UpdateReportDto { Id = id, Title = "a/b" }, userId)).StatusCode);
         Assert.Equal(400, (await reports.UpdateReportName(new UpdateReportDto { Id = id, Title = "a\\b" }, userId)).StatusCode);
+        Assert.Equal(400, (await reports.UpdateReportName(new UpdateReportDto { Id = id }, userId)).StatusCode);
         Assert.Equal(409, (await reports.UpdateReportName(new UpdateReportDto { Id = id, Title = second }, userId)).StatusCode);
         Assert.Equal(404, (await reports.UpdateReportName(new UpdateReportDto { Id = id, Title = Unique("x") }, Guid.NewGuid())).StatusCode);
         // Its CSV and PDF were never stored: the rename fails and the title stays.

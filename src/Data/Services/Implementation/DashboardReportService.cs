@@ -93,9 +93,9 @@ namespace Data.Services.Implementation
                 {
                     return new ResponseModel { Title = "No report found against given Id", StatusCode = 404, Data = null };
                 }
-                if (updateReportDto.Title?.IndexOfAny(new[] { '/', '\\' }) >= 0)
+                if (string.IsNullOrEmpty(updateReportDto.Title) || updateReportDto.Title.IndexOfAny(new[] { '/', '\\' }) >= 0)
                 {
-                    return new ResponseModel { Title = "Report name must not contain '/' or '\\'.", StatusCode = 400, Data = null };
+                    return new ResponseModel { Title = "Report name must be given and must not contain '/' or '\\'.", StatusCode = 400, Data = null };
                 }
                 var anyReport = await _context.DashboardReports.Where(r => r.Title == updateReportDto.Title).FirstOrDefaultAsync();
                 if(anyReport != null)
@@ -106,6 +106,7 @@ namespace Data.Services.Implementation
                 dynamic c = await _objectStorageService.RenameObject("", report.Title + ".csv", updateReportDto.Title + ".csv", true);
                 if(res0?.StatusCode != 200 || c?.StatusCode != 200)
                 {
+                    if (res0?.StatusCode == 200) await _objectStorageService.RenameObject("", updateReportDto.Title + ".pdf", report.Title + ".pdf", true);
                     return new ResponseModel { Title = "Some Error Occured! please try again later!", StatusCode = 500, Data = null };
                 }
                 var pdfUrl = "";

@@ -227,7 +227,7 @@ namespace Data.Services.Implementation
 
                                 AddAnalysisPair(statCardTable,
                                      "Pending Connection",
-                                     report.DashboardKPIsDto?.ReferralOutboundKPIsDto?.PendingConnection.ToString("N0") + "%"
+                                     report.DashboardKPIsDto?.ReferralOutboundKPIsDto?.PendingConnection.ToString("N0") ?? ""
                                 );
 
                                 AddAnalysisPair(statCardTable,
@@ -247,7 +247,7 @@ namespace Data.Services.Implementation
 
                                 AddAnalysisPair(statCardTable,
                                     "Escalated Referrals",
-                                      report.DashboardKPIsDto?.ReferralOutboundKPIsDto?.EscalatedReferrals.ToString("N0") + "%"
+                                      report.DashboardKPIsDto?.ReferralOutboundKPIsDto?.EscalatedReferrals.ToString("N0") ?? ""
                                 );
 
                                 // Add stat card table to the document
@@ -464,7 +464,7 @@ namespace Data.Services.Implementation
             }
             catch (Exception)
             {
-                return "";
+                throw;
             }
         }
 
