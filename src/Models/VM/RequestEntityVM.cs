@@ -8,4 +8,5 @@ public class RequestEntityVM
     public string Email { get; set; }
     public string Phone { get; set; }
     public string AddressLine1 { get; set; }
+    public string? AddressLine2 { get; set; }
 }

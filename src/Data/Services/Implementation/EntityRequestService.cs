@@ -210,7 +210,7 @@ namespace Data.Services.Implementation
                             && !obj.Email.ToLower().Contains(search.SearchTerm.ToLower())
                             && !obj.Phone.ToLower().Contains(search.SearchTerm.ToLower())
                             && !obj.AddressLine1.ToLower().Contains(search.SearchTerm.ToLower())
-                            && !obj.AddressLine1.ToLower().Contains(search.SearchTerm.ToLower())
+                            && !(obj.AddressLine2?.ToLower().Contains(search.SearchTerm.ToLower()) ?? false)
                             && !dto.UserEntity.Entity.FirstName.ToLower().Contains(search.SearchTerm.ToLower())
                             && !dto.UserEntity.Entity.LastName.ToLower().Contains(search.SearchTerm.ToLower())
                             ))
@@ -337,8 +337,8 @@ namespace Data.Services.Implementation
             int totalPendingRequest = 0;
             if (isReferral)
             {
-                var userEntity = UnitOfWork.UserEntity.GetQueryable(x => x.EntityId.Equals(userId)).Select(x => x.Id).FirstOrDefault();
-                totalPendingRequest = UnitOfWork.EntityRequest.GetQueryable(x => x.Status == (int)EntityRequestStatus.pending && x.UserEntityId == userEntity).Count();
+                var userEntity = UnitOfWork.UserEntity.GetQueryable(x => x.EntityId.Equals(userId)).Select(x => x.Id).ToList();
+                totalPendingRequest = UnitOfWork.EntityRequest.GetQueryable(x => x.Status == (int)EntityRequestStatus.pending && userEntity.Contains(x.UserEntityId)).Count();
             }
             else
             {
@@ -354,8 +354,8 @@ namespace Data.Services.Implementation
             int totalPendingRequest = 0;
             if (isReferral)
             {
-                var userEntity = UnitOfWork.UserEntity.GetQueryable(x => x.EntityId.Equals(userId)).Select(x => x.Id).FirstOrDefault();
-                totalPendingRequest = UnitOfWork.EntityRequest.GetQueryable(x => x.RequestType == requestType && x.Status == (int)EntityRequestStatus.pending && x.UserEntityId == userEntity).Count();
+                var userEntity = UnitOfWork.UserEntity.GetQueryable(x => x.EntityId.Equals(userId)).Select(x => x.Id).ToList();
+                totalPendingRequest = UnitOfWork.EntityRequest.GetQueryable(x => x.RequestType == requestType && x.Status == (int)EntityRequestStatus.pending && userEntity.Contains(x.UserEntityId)).Count();
             }
             else
             {
