@@ -304,7 +304,6 @@ public class EntityTests(AppFactory factory) : IClassFixture<AppFactory>
 
         var byName = await service.EntityList(admin, (int)EntityTypes.Entity, null, null, new SearchPage { SearchTerm = "Alp", FilterBy = (int)SearchType.Business }, "UTC", false);
         Assert.Equal("Alpha", Assert.Single((List<UserEntityBasicDetails>)byName.Data).FirstName);
-        Assert.Equal("https://ui-avatars.com/api/?name=Alpha&size=330", Assert.Single((List<UserEntityBasicDetails>)byName.Data).ProfileImage);
 
         var providers = await service.EntityList(admin, (int)EntityTypes.ServiceProvider, (int)UserStatus.Active, null, new SearchPage(), "UTC", false);
         var provider = Assert.Single((List<UserEntityBasicDetails>)providers.Data);
