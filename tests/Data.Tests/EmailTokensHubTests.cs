@@ -70,6 +70,21 @@ public class EmailTokensHubTests(AreaGFactory factory) : IClassFixture<AreaGFact
         Assert.True(condition());
     }
 
+    /// <summary>Asks the hub for its connection list until the closed connection <paramref name="gone"/> has left it; gives the last answer.</summary>
+    private static async Task<string> PingUntilGone(HubConnection connection, ConcurrentQueue<string> received, string gone)
+    {
+        var end = DateTime.UtcNow + Wait;
+        string answer;
+        do
+        {
+            received.Clear();
+            await connection.InvokeAsync("HandleClientRequest", "ping");
+            await Until(() => !received.IsEmpty);
+            answer = received.Single();
+        } while (answer.Contains(gone) && DateTime.UtcNow < end);
+        return answer;
+    }
+
     internal static async Task<List<MimeMessage>> MailTo(string address, int count)
     {
         var messages = new List<MimeMessage>();
@@ -192,15 +207,7 @@ public class EmailTokensHubTests(AreaGFactory factory) : IClassFixture<AreaGFact
 
         var idA = a.ConnectionId;
         await a.StopAsync();
-        var end = DateTime.UtcNow + Wait;
-        string answer;
-        do
-        {
-            receivedB.Clear();
-            await b.InvokeAsync("HandleClientRequest", "ping");
-            await Until(() => !receivedB.IsEmpty);
-            answer = receivedB.Single();
-        } while (answer.Contains(idA!) && DateTime.UtcNow < end);
+        var answer = await PingUntilGone(b, receivedB, idA!);
         Assert.DoesNotContain(idA!, answer);
         Assert.Contains(b.ConnectionId!, answer);
 
@@ -210,8 +217,7 @@ public class EmailTokensHubTests(AreaGFactory factory) : IClassFixture<AreaGFact
         await Until(() => receivedB.Contains("SendMsg:both") && receivedB2.Contains("SendMsg:both"));
         var idB = b.ConnectionId;
         await b.StopAsync();
-        for (end = DateTime.UtcNow + Wait; receivedB2.All(m => !m.StartsWith("FromServer:") || m.Contains(idB!)) && DateTime.UtcNow < end; await Task.Delay(50))
-            await b2.InvokeAsync("HandleClientRequest", "ping");
+        await PingUntilGone(b2, receivedB2, idB!);
         await hub.SendNotification([userB], "still");
         await Until(() => receivedB2.Contains("SendMsg:still"));
         await b2.StopAsync();

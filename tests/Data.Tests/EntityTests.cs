@@ -141,7 +141,8 @@ public class EntityTests(AppFactory factory) : IClassFixture<AppFactory>
         }
         using var check = factory.Scope();
         var db = check.Get<ApplicationDbContext>();
-        Assert.Equal(("888", admin), (db.UserEntities.Single(x => x.Id == office.id).Phone, db.UserEntities.Single(x => x.Id == office.id).CreatedById));
+        var updated = db.UserEntities.Single(x => x.Id == office.id);
+        Assert.Equal(("888", admin), (updated.Phone, updated.CreatedById));
         Assert.Equal(-74.25m, db.EntityAddresses.Single(x => x.UserEntityId == office.id && x.Index == 0).Longitude);
         var link = db.SPLinkedEntityAddresses.Include(x => x.SPLinkedEntityAddressSpecialties).ThenInclude(x => x.ServiceProviderSpecialty).Single(x => x.ServiceProviderId == provider.id);
         Assert.Equal((keep, vision), (link.EntityAddressId, Assert.Single(link.SPLinkedEntityAddressSpecialties).ServiceProviderSpecialty.SpecialtyId));
