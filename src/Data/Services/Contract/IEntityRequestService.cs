@@ -16,6 +16,6 @@ public interface IEntityRequestService
     Task<EntityRequest> ChangeStatus(long requestId, int status, string userId, long? noteId = null, long? rejectionNoteId = null);
     Task<string> CheckAndGetEntityId(int requestId, string userId);
     Task<bool> UpdateIsAddedStatus(int requestId, string userId);
-    int GetTotalPendingRequest(string userId, bool isAdmin);
-    int GetTotalPendingRequest(string userId, bool isReferral, int requestType);
+    int GetTotalPendingRequest(string userId, bool isEntity);
+    int GetTotalPendingRequest(string userId, bool isEntity, int requestType);
 }

@@ -5,7 +5,7 @@ namespace Data.Services.Contract
     public interface IMessageHubService
     {
         Task SendNotification(string[] userIds, string message);
-        Task TotalPendingRequests(string[] userIds, int message,int type);
+        Task TotalPendingRequests(string[] userIds, int count,int type);
         Task EntityAcceptInvitation(string[] userIds);
         Task OnChangeRequestStatus(string[] userIds);
     }

@@ -7,20 +7,20 @@ namespace Data.Services.Implementation
 {
     public class DashboardService : IDashboardService
     {
-        private readonly IEntityService referralService;
+        private readonly IEntityService entityService;
         private readonly ICustomerService customerService;
         private readonly IReferService iOBoundService;
 
-        public DashboardService(IEntityService referralService, ICustomerService customerService, IReferService iOBoundService)
+        public DashboardService(IEntityService entityService, ICustomerService customerService, IReferService iOBoundService)
         {
-            this.referralService = referralService;
+            this.entityService = entityService;
             this.customerService = customerService;
             this.iOBoundService = iOBoundService;
         }
 
         public void Get(string userId)
         {
-            referralService.Count(userId);
+            entityService.Count(userId);
             customerService.Count(userId);
             iOBoundService.CountOutBound(userId);
             iOBoundService.CountInBound(userId);

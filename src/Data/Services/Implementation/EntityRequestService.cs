@@ -159,7 +159,7 @@ namespace Data.Services.Implementation
                             continue;
                         }
                         if (!string.IsNullOrEmpty(search.SearchTerm)
-                            && (!obj.Title.ToLower().ToLower().Contains(search.SearchTerm.ToLower())))
+                            && (!obj.Title.ToLower().Contains(search.SearchTerm.ToLower())))
                         {
                             continue;
                         }
@@ -332,10 +332,10 @@ namespace Data.Services.Implementation
             result.Status = (int)EntityRequestStatus.added;
             return await UnitOfWork.SaveChangesAsync();
         }
-        public int GetTotalPendingRequest(string userId, bool isReferral)
+        public int GetTotalPendingRequest(string userId, bool isEntity)
         {
             int totalPendingRequest = 0;
-            if (isReferral)
+            if (isEntity)
             {
                 var userEntity = UnitOfWork.UserEntity.GetQueryable(x => x.EntityId.Equals(userId)).Select(x => x.Id).ToList();
                 totalPendingRequest = UnitOfWork.EntityRequest.GetQueryable(x => x.Status == (int)EntityRequestStatus.pending && userEntity.Contains(x.UserEntityId)).Count();
@@ -349,10 +349,10 @@ namespace Data.Services.Implementation
             return totalPendingRequest;
         }
 
-        public int GetTotalPendingRequest(string userId, bool isReferral, int requestType)
+        public int GetTotalPendingRequest(string userId, bool isEntity, int requestType)
         {
             int totalPendingRequest = 0;
-            if (isReferral)
+            if (isEntity)
             {
                 var userEntity = UnitOfWork.UserEntity.GetQueryable(x => x.EntityId.Equals(userId)).Select(x => x.Id).ToList();
                 totalPendingRequest = UnitOfWork.EntityRequest.GetQueryable(x => x.RequestType == requestType && x.Status == (int)EntityRequestStatus.pending && userEntity.Contains(x.UserEntityId)).Count();

@@ -69,7 +69,7 @@ namespace Data.Services.Implementation
                                 vm.PathType,
                                 childIndex);
 
-                            var def = new InOutBound
+                            var providerReferral = new InOutBound
                             {
                                 CustomerId = vm.CustomerId,
                                 ReferById = userId,
@@ -85,21 +85,21 @@ namespace Data.Services.Implementation
                                 PathOrder = serviceProvider.PathOrder,
                                 PathType = vm.PathType
                             };
-                            UnitOfWork.InOutBound.Add(def);
+                            UnitOfWork.InOutBound.Add(providerReferral);
 
-                            if (!anyMoreThanOneProvider || (vm.PathType == 1 && parentIndex == 0))
+                            if (!anyMoreThanOneProvider || (vm.PathType == (int)ReferralPathType.Defined && parentIndex == 0))
                             {
-                                singleReferralData = def;
+                                singleReferralData = providerReferral;
                             }
                         }
                         continue;
                     }
 
-                    var status2 = GetStatusOnReferralPathType(anyMoreThanOneReferTo,
+                    var entityStatus = GetStatusOnReferralPathType(anyMoreThanOneReferTo,
                                 vm.PathType,
                                 parentIndex);
 
-                    var abc = new InOutBound
+                    var entityReferral = new InOutBound
                     {
                         CustomerId = vm.CustomerId,
                         ReferById = userId,
@@ -108,18 +108,18 @@ namespace Data.Services.Implementation
                         CustomerNotes = vm.CustomerNotes,
                         Notes = vm.Notes,
                         GroupId = groupId,
-                        Status = status2,
+                        Status = entityStatus,
                         CreatedById = createdBy,
                         TenantId = tenantId,
                         PathOrder = entityAddress.PathOrder,
                         PathType = vm.PathType,
                     };
-                    UnitOfWork.InOutBound.Add(abc);
+                    UnitOfWork.InOutBound.Add(entityReferral);
 
                     // This checks if the referral is single and we need to send notification from SignalR
-                    if (!anyMoreThanOneReferTo || (vm.PathType == 1 && parentIndex == 0))
+                    if (!anyMoreThanOneReferTo || (vm.PathType == (int)ReferralPathType.Defined && parentIndex == 0))
                     {
-                        singleReferralData = abc;
+                        singleReferralData = entityReferral;
                     }
                 }
 
@@ -134,7 +134,7 @@ namespace Data.Services.Implementation
                     var refferToName = (refferToEntity?.Entity?.FirstName) + " "
                                    + (refferToEntity?.Entity?.LastName ?? string.Empty);
 
-                    var refferedBy = (customer?.FirstName) + " "
+                    var customerName = (customer?.FirstName) + " "
                                    + (customer?.LastName ?? string.Empty);
                     if (customer != null)
                     {
@@ -143,7 +143,7 @@ namespace Data.Services.Implementation
 
                     var user = await UnitOfWork.User.Get(x => x.Id.Equals(userId));
                     var admin = user?.FirstName + " " + (user?.LastName ?? string.Empty);
-                    var trailNote = $"{refferedBy} has been referred by {admin} to the network '{refferToName}'";
+                    var trailNote = $"{customerName} has been referred by {admin} to the network '{refferToName}'";
 
                     Trail singleEntittyTrail = new Trail
                     {
@@ -194,14 +194,14 @@ namespace Data.Services.Implementation
 
                 var user = await UnitOfWork.User.Get(x => x.Id.Equals(userId));
                 var admin = (user?.FirstName) + " " + (user?.LastName ?? string.Empty);
-                var refferedBy = (customer?.FirstName) + " "
+                var customerName = (customer?.FirstName) + " "
                                    + (customer?.LastName ?? string.Empty);
                 if (customer != null)
                 {
                     customer.IsReferred = true;
                 }
 
-                var trailNote = $"{refferedBy} has been referred by {admin} to the network '{refferToName}'";
+                var trailNote = $"{customerName} has been referred by {admin} to the network '{refferToName}'";
 
                 Trail trail = new Trail
                 {
@@ -240,17 +240,17 @@ namespace Data.Services.Implementation
 
         public async Task<CustomerReferVM?> Reinitiate(Guid groupId, string adminId)
         {
-            var allReferralActAdmin = await UnitOfWork.InOutBound.GetAll(x => x.GroupId.Equals(groupId));
+            var groupReferrals = await UnitOfWork.InOutBound.GetAll(x => x.GroupId.Equals(groupId));
 
-            if (!allReferralActAdmin.Any())
+            if (!groupReferrals.Any())
             {
                 return null;
             }
 
-            var customerId = allReferralActAdmin.Select(x => x.CustomerId).FirstOrDefault();
-            var customerNotes = allReferralActAdmin.Select(x => x.CustomerNotes).FirstOrDefault();
-            var notes = allReferralActAdmin.Select(x => x.Notes).FirstOrDefault();
-            var pathType = allReferralActAdmin.Select(x => x.PathType).FirstOrDefault();
+            var customerId = groupReferrals.Select(x => x.CustomerId).FirstOrDefault();
+            var customerNotes = groupReferrals.Select(x => x.CustomerNotes).FirstOrDefault();
+            var notes = groupReferrals.Select(x => x.Notes).FirstOrDefault();
+            var pathType = groupReferrals.Select(x => x.PathType).FirstOrDefault();
             var result = new CustomerReferVM
             {
                 CustomerId = customerId,
@@ -259,14 +259,14 @@ namespace Data.Services.Implementation
                 PathType = pathType
             };
 
-            if (allReferralActAdmin.Any(x => x.ReferToId.Equals(adminId)))
+            if (groupReferrals.Any(x => x.ReferToId.Equals(adminId)))
             {
                 result.AdminId = [adminId];
             }
             else
             {
                 var enitites = new List<CustomerReferEntityAddressDto>();
-                foreach (var obj in allReferralActAdmin.GroupBy(x => x.ParentEntityId))
+                foreach (var obj in groupReferrals.GroupBy(x => x.ParentEntityId))
                 {
                     if (obj.Key != null)
                     {
@@ -316,14 +316,14 @@ namespace Data.Services.Implementation
 
         public async Task MarkDoneReinitiated(Guid groupId)
         {
-            var allReferralActAdmin = await UnitOfWork.InOutBound.
+            var groupReferrals = await UnitOfWork.InOutBound.
                 GetAll(x => x.GroupId.Equals(groupId));
-            if (!allReferralActAdmin.Any())
+            if (!groupReferrals.Any())
             {
                 return;
             }
 
-            foreach (var obj in allReferralActAdmin)
+            foreach (var obj in groupReferrals)
             {
                 obj.IsReinitiate = true;
             }
@@ -456,14 +456,14 @@ namespace Data.Services.Implementation
                             .ToListAsync();
 
             // Handle Referral more than 72 hours
-            var isExpired = allInBound.Where(x => x.Status == (int)BoundStatus.Pending && x.Created_at.AddHours(72) < DateTime.UtcNow)
+            var expiredReferrals = allInBound.Where(x => x.Status == (int)BoundStatus.Pending && x.Created_at.AddHours(72) < DateTime.UtcNow)
                     .ToArray();
 
-            foreach (var obj in isExpired)
+            foreach (var obj in expiredReferrals)
             {
                 obj.Status = (int)BoundStatus.Expired;
             }
-            if(isExpired.Any())
+            if(expiredReferrals.Any())
             {
                 await UnitOfWork.SaveChangesAsync();
             }
@@ -623,7 +623,7 @@ namespace Data.Services.Implementation
                 query = query.Where(x => x.CustomerId.Equals(customerId));
             }
 
-            var nonAcceptedQuery = query.Where(x => clientIds.Contains(x.CustomerId));
+            var clientReferralsQuery = query.Where(x => clientIds.Contains(x.CustomerId));
             #endregion
 
             #region (Filter)
@@ -632,12 +632,12 @@ namespace Data.Services.Implementation
             {
                 var isDateValid = DateTime.TryParse(search.SearchTerm, out var searchDate);
 
-                nonAcceptedQuery = await ApplyFilter(nonAcceptedQuery, search, isDateValid, searchDate);
+                clientReferralsQuery = await ApplyFilter(clientReferralsQuery, search, isDateValid, searchDate);
             }
             #endregion
 
             #region (Fetch Data)
-            var allOutbound = await FetchPagedData(nonAcceptedQuery, search);
+            var allOutbound = await FetchPagedData(clientReferralsQuery, search);
 
             var resultList = Mapper.Map<List<InOutBoundDto>>(allOutbound);
             var entityIds = resultList.Select(x => x.ReferToId).ToList();
@@ -700,7 +700,7 @@ namespace Data.Services.Implementation
                 }
             }
 
-            var totalEntitiesCount = nonAcceptedQuery.Count();
+            var totalEntitiesCount = clientReferralsQuery.Count();
             search.TotalCount = totalEntitiesCount;
             search.TotalPages = (int)Math.Ceiling((double)search.TotalCount / search.PageSize);
             search.HasNext = search.CurrentPage < search.TotalPages;
@@ -816,14 +816,14 @@ namespace Data.Services.Implementation
                 data.AcceptanceDate = DateTime.UtcNow;
 
                 await _customerService.CreateCustomerOnAcceptInBound(data, userId);
-                if (data.PathType == 2)
+                if (data.PathType == (int)ReferralPathType.Driven)
                 {
                     // Change status to CancelByADMIN for others
                     await ChangeReferralStatusForOtherEntities(data.GroupId, vm.Id);
                 }
             }
 
-            if(vm.Status == (int)BoundStatus.Completed && data.PathType == 1)
+            if(vm.Status == (int)BoundStatus.Completed && data.PathType == (int)ReferralPathType.Defined)
             {
                 await SendRequestToNextDefinedReferral(vm.Id, data.GroupId);
             }
@@ -889,23 +889,23 @@ namespace Data.Services.Implementation
 
         public async Task<CustomerReferralDto?> GetCustomerReferralsDetails(Guid groupId, string adminId)
         {   
-            var allReferralActAdmin = await UnitOfWork.InOutBound
+            var groupReferrals = await UnitOfWork.InOutBound
                                             .GetQueryable(x => x.GroupId.Equals(groupId) && x.Status != (int)BoundStatus.Declined)
                                             .Include(x => x.Customer)
                                             .Include(x => x.ReferTo)
                                             .ToListAsync();
 
-            if (!allReferralActAdmin.Any())
+            if (!groupReferrals.Any())
             {
                 return null;
             }
 
-            if(allReferralActAdmin.Count > 1)
+            if(groupReferrals.Count > 1)
             {
-                var escalatedOne = allReferralActAdmin.Where(x => x.Status == (int)BoundStatus.AssignedToAdmin).ToList();
+                var escalatedOne = groupReferrals.Where(x => x.Status == (int)BoundStatus.AssignedToAdmin).ToList();
                 if (escalatedOne.Any())
                 {
-                    allReferralActAdmin = escalatedOne;
+                    groupReferrals = escalatedOne;
                 }
                 else
                 {
@@ -913,12 +913,12 @@ namespace Data.Services.Implementation
                 }
             }
 
-            var allReferral = allReferralActAdmin.First();
-            var customer = allReferral.Customer;
-            var customerNotes = allReferral.CustomerNotes;
+            var firstReferral = groupReferrals.First();
+            var customer = firstReferral.Customer;
+            var customerNotes = firstReferral.CustomerNotes;
             var customerDto = Mapper.Map<CustomerDto>(customer);
 
-            var referralToIds = allReferralActAdmin.Select(x => x.ReferToId).ToList();
+            var referralToIds = groupReferrals.Select(x => x.ReferToId).ToList();
             var entities = await UnitOfWork.UserEntity.GetQueryable(x => referralToIds.Contains(x.EntityId))    
                 .Include(ue => ue.EntitySpecialties)  // Include the main collection
                     .ThenInclude(es => es.Specialty)  // Then include the nested Specialty
@@ -975,10 +975,8 @@ namespace Data.Services.Implementation
 
         public async Task ExpiredReferralRequestExceed72Hours(long referralId)
         {
-            var refer = await UnitOfWork.InOutBound.GetQueryable(x => x.Id == referralId && x.Status == (int)BoundStatus.Pending)
+            var data = await UnitOfWork.InOutBound.GetQueryable(x => x.Id == referralId && x.Status == (int)BoundStatus.Pending)
                 .FirstOrDefaultAsync();
-
-            var data = refer;
 
             if (data == null)
             {
@@ -1003,26 +1001,26 @@ namespace Data.Services.Implementation
 
         public async Task<CustomerReferralCompletedDto?> GetCustomerReferralsCompleted(long Id)
         {
-            var query = await UnitOfWork.InOutBound
+            var referral = await UnitOfWork.InOutBound
                                     .GetQueryable(x => x.Id.Equals(Id) && x.Status == (int)BoundStatus.Completed)
                                     .Include(x => x.Customer)
                                     .Include(x => x.ReferTo)
                                     .FirstOrDefaultAsync();
-            if (query == null)
+            if (referral == null)
             {
                 return null;
             }
 
             var userEntityId = await UnitOfWork.UserEntity.
-                GetQueryable(x => x.EntityId == query.ReferToId).Select(x => x.Id).FirstOrDefaultAsync();
+                GetQueryable(x => x.EntityId == referral.ReferToId).Select(x => x.Id).FirstOrDefaultAsync();
 
             return new CustomerReferralCompletedDto
             {
-                CustomerId = query.CustomerId,
-                CustomerName = query.Customer.FirstName + " " + query.Customer.LastName,
-                CustomerEmail = query.Customer.Email,
+                CustomerId = referral.CustomerId,
+                CustomerName = referral.Customer.FirstName + " " + referral.Customer.LastName,
+                CustomerEmail = referral.Customer.Email,
                 UserEntityId = userEntityId,
-                CustomerLanguage = query.Customer.PreferredLanguage
+                CustomerLanguage = referral.Customer.PreferredLanguage
             };
         }
 
@@ -1040,22 +1038,22 @@ namespace Data.Services.Implementation
 
         public async Task<List<ReferralEntityDetails>?> GetReferByGroupIdForProceeding(Guid groupId)
         {
-            var allReferralActAdmin = await UnitOfWork.InOutBound.
+            var groupReferrals = await UnitOfWork.InOutBound.
                 GetAll(x => x.GroupId.Equals(groupId));
 
-            if (!allReferralActAdmin.Any())
+            if (!groupReferrals.Any())
             {
                 return null;
             }
-            if(allReferralActAdmin.Count() > 1)
+            if(groupReferrals.Count() > 1)
             {
-                if(!allReferralActAdmin.Any(x => x.Status == (int)BoundStatus.AssignedToAdmin))
+                if(!groupReferrals.Any(x => x.Status == (int)BoundStatus.AssignedToAdmin))
                 {
                     return null;
                 }
             }
 
-            var allReferTo = allReferralActAdmin.Select(x => x.ReferToId).ToList();
+            var allReferTo = groupReferrals.Select(x => x.ReferToId).ToList();
             var entities = await UnitOfWork.UserEntity.
                 GetQueryable(x => allReferTo.Contains(x.EntityId))
                 .Include(x => x.Entity)
@@ -1152,14 +1150,14 @@ namespace Data.Services.Implementation
 
             string reason = string.Empty;
             var recordStatus = 0;
-            var referredBy = (inbound?.Customer?.FirstName) + " "
+            var customerName = (inbound?.Customer?.FirstName) + " "
                                    + (inbound?.Customer?.LastName ?? string.Empty);
-            var referredTo = (inbound?.ReferBy?.FirstName) + " "
+            var referrerName = (inbound?.ReferBy?.FirstName) + " "
                                    + (inbound?.ReferBy?.LastName ?? string.Empty);
             var refferToName = (inbound?.ReferTo?.FirstName) + " "
                                    + (inbound?.ReferTo?.LastName ?? string.Empty);
 
-            var trailNote = $"{referredBy} has been referred by {referredTo} to the network '{refferToName}'";
+            var trailNote = $"{customerName} has been referred by {referrerName} to the network '{refferToName}'";
 
             if (inbound.Status == (int)BoundStatus.Accepted)
             {
@@ -1197,7 +1195,7 @@ namespace Data.Services.Implementation
                 throw new Exception(ExceptionErrors.DataNotFound);
             }
 
-            var isMultipleReferral = query.Any(x => x.PathType == 2);
+            var isMultipleReferral = query.Any(x => x.PathType == (int)ReferralPathType.Driven);
             if(isMultipleReferral)
             {
                 // It means that this referral is for multiple
@@ -1213,28 +1211,28 @@ namespace Data.Services.Implementation
             }
             int currentOrder = data.PathOrder;
 
-            var forNextReferToId = allIntBound.FirstOrDefault(x => x.PathOrder == currentOrder + 1);
+            var nextReferral = allIntBound.FirstOrDefault(x => x.PathOrder == currentOrder + 1);
 
-            if(forNextReferToId == null)
+            if(nextReferral == null)
             {
                 return;
             }
 
-            forNextReferToId.Status = (int)BoundStatus.Pending;
+            nextReferral.Status = (int)BoundStatus.Pending;
             await UnitOfWork.SaveChangesAsync();
         }
         private int GetStatusOnReferralPathType(bool isMultipleEntities, int pathType, int index)
         {
             var status = (int)BoundStatus.Pending;
-            if ((pathType == 2) && isMultipleEntities)
+            if ((pathType == (int)ReferralPathType.Driven) && isMultipleEntities)
             {
                 status = (int)BoundStatus.AssignedToAdmin;
             }
-            else if (pathType == 1 && index == 0)
+            else if (pathType == (int)ReferralPathType.Defined && index == 0)
             {
                 status = (int)BoundStatus.Pending;
             }
-            else if (pathType == 1 && index > 0)
+            else if (pathType == (int)ReferralPathType.Defined && index > 0)
             {
                 status = (int)BoundStatus.AssignedToAdmin;
             }

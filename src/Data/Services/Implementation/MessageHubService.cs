@@ -60,7 +60,7 @@ namespace Data.Services.Implementation
         }
 
 
-        public async Task TotalPendingRequests(string[] userIds, int message,int type)
+        public async Task TotalPendingRequests(string[] userIds, int count,int type)
         {
             var connectionIdList = UserConnection.Where(x => userIds.Contains(x.Value)).Select(x => x.Key).ToArray();
             if (connectionIdList.Any())
@@ -69,24 +69,24 @@ namespace Data.Services.Implementation
                 {
                     case 0:
                         await this._hubContext.Clients.Clients(connectionIdList)
-                    .TotalPendingRequests(message);
+                    .TotalPendingRequests(count);
                         break;
                     case 1:
                         await this._hubContext.Clients.Clients(connectionIdList)
-                   .TotalLocationPendingRequests(message);
+                   .TotalLocationPendingRequests(count);
                         break;
 
                     case 2:
                         await this._hubContext.Clients.Clients(connectionIdList)
-                   .TotalCategoryPendingRequests(message);
+                   .TotalCategoryPendingRequests(count);
                         break;
                     case 3:
                           await this._hubContext.Clients.Clients(connectionIdList)
-                    .TotalOrganizationPendingRequests(message);
+                    .TotalOrganizationPendingRequests(count);
                         break;
                     case 4:
                         await this._hubContext.Clients.Clients(connectionIdList)
-                   .TotalEntityPendingRequests(message);
+                   .TotalEntityPendingRequests(count);
                         break;
 
                     default:
