@@ -10,7 +10,7 @@ namespace Data.Services.Contract
     public interface ITrailService
     {
         Task<bool> Add(Trail trail);
-        Task<SearchPage> Get(Guid customerId, TrailTypes[] trailStatus, bool isAdmin, SearchPage search, string userId, string timezone);
+        Task<SearchPage> Get(Guid customerId, TrailTypes[] trailTypes, bool isAdmin, SearchPage search, string userId, string timezone);
         bool CheckCustomer(Guid customerId, string userId);
     }
 }

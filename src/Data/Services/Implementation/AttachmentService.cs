@@ -26,8 +26,7 @@ public class AttachmentService(IFileService fileService) : BaseService, IAttachm
     public async Task<AttachmentDto> GetByEntityId(string entityId)
     {
 	    var data = await UnitOfWork.Attachments.Get(x => x.UserId.Equals(entityId));
-	    var result = Mapper.Map<AttachmentDto>(data);
-	    return result;
+	    return Mapper.Map<AttachmentDto>(data);
     }
 
     public async Task<bool> Delete(long id)

@@ -136,8 +136,8 @@ namespace Data.Services.Implementation
                 }
             }
 
-            var r = await UnitOfWork.CustomFieldTableDisplayFields.GetAll(x => x.ColumnId == fields.Id);
-            UnitOfWork.CustomFieldTableDisplayFields.DeleteRange(r.ToArray());
+            var displayFields = await UnitOfWork.CustomFieldTableDisplayFields.GetAll(x => x.ColumnId == fields.Id);
+            UnitOfWork.CustomFieldTableDisplayFields.DeleteRange(displayFields.ToArray());
 
             if (count == 0 || forcefully)
             {
@@ -221,7 +221,7 @@ namespace Data.Services.Implementation
 
         public async Task<List<CustomFieldTableDisplayFieldsDto>?> GetCustomFieldForTableDisplayField(string userId, int targetType)
         {
-            var targetTypes = targetType == (int)Data.Utility.Constants.CustomFieldsTypes.Network ? new int[] { 1, 3 } : new int[] { 2 };
+            var targetTypes = targetType == (int)Data.Utility.Constants.CustomFieldsTypes.Network ? new int[] { (int)Data.Utility.Constants.CustomFieldsTypes.Network, (int)Data.Utility.Constants.CustomFieldsTypes.Affilliate } : new int[] { (int)Data.Utility.Constants.CustomFieldsTypes.Customer };
             var customFields = await UnitOfWork.CustomFields.GetAll(x => x.UserId.Equals(userId) && targetTypes.Contains(x.TargetType));
 
             if (customFields?.Any() ?? false)
@@ -275,10 +275,10 @@ namespace Data.Services.Implementation
                 #region Static field else
                 foreach (var item in entities)
                 {
-                    var entity = staticTableColumns.FirstOrDefault(x => x.Id == item.ColumnId);
-                    if (entity != null)
+                    var staticColumn = staticTableColumns.FirstOrDefault(x => x.Id == item.ColumnId);
+                    if (staticColumn != null)
                     {
-                        var vm = new CustomFieldTableDisplayFieldsDto { Name = entity.Label, IsActive = item.IsActive, Id = entity.Id, OrderNo = item.OrderNo };
+                        var vm = new CustomFieldTableDisplayFieldsDto { Name = staticColumn.Label, IsActive = item.IsActive, Id = staticColumn.Id, OrderNo = item.OrderNo };
 
                         final.Add(vm);
                     }
@@ -301,10 +301,10 @@ namespace Data.Services.Implementation
 
                 if (customFields?.Any() ?? false)
                 {
-                    var remainingNetworkFields = customFields.Where(x => !displayFieldsIds.Contains(x.Id)).ToArray();
-                    if (remainingNetworkFields != null && remainingNetworkFields.Any())
+                    var remainingCustomFields = customFields.Where(x => !displayFieldsIds.Contains(x.Id)).ToArray();
+                    if (remainingCustomFields != null && remainingCustomFields.Any())
                     {
-                        foreach (var val in remainingNetworkFields)
+                        foreach (var val in remainingCustomFields)
                         {
                             var vm = new CustomFieldTableDisplayFieldsDto { Name = val.Name, IsActive = false, Id = val.Id, OrderNo = val.OrderNo };
 
@@ -352,7 +352,7 @@ namespace Data.Services.Implementation
             var missingCustomFields = vm.Where(x => !allCustomFieldsId.Contains(x.CustomFieldsId)).ToList();
 
             bool isChanged = false;
-            CustomFieldInputVM? existInDb;
+            CustomFieldInputVM? submittedInput;
             foreach (var item in existingValues)
             {
                 if (string.IsNullOrEmpty(item.Value) || string.IsNullOrWhiteSpace(item.Value) || item.Value.Equals("null") || item.Value.Equals("undefined"))
@@ -360,12 +360,12 @@ namespace Data.Services.Implementation
                     item.Value = null;
                 }
 
-                existInDb = vm.FirstOrDefault(x => x.CustomFieldsId == item.CustomFieldsId);
-                if (existInDb != null)
+                submittedInput = vm.FirstOrDefault(x => x.CustomFieldsId == item.CustomFieldsId);
+                if (submittedInput != null)
                 {
-                    if (!string.Equals(item.Value, existInDb.Value))
+                    if (!string.Equals(item.Value, submittedInput.Value))
                     {
-                        item.Value = existInDb.Value is "null" or "undefined" ? null : existInDb.Value;
+                        item.Value = submittedInput.Value is "null" or "undefined" ? null : submittedInput.Value;
                         isChanged = true;
                     }
                 }
@@ -409,7 +409,7 @@ namespace Data.Services.Implementation
             var missingCustomFields = vm.Where(x => !allCustomFieldsId.Contains(x.CustomFieldsId)).ToList();
 
             bool isChanged = false;
-            CustomFieldInputVM? existInDb;
+            CustomFieldInputVM? submittedInput;
             foreach (var item in existingValues)
             {
                 if (string.IsNullOrEmpty(item.Value) || string.IsNullOrWhiteSpace(item.Value) || item.Value.Equals("null") || item.Value.Equals("undefined"))
@@ -417,12 +417,12 @@ namespace Data.Services.Implementation
                     item.Value = null;
                 }
 
-                existInDb = vm.FirstOrDefault(x => x.CustomFieldsId == item.CustomFieldsId);
-                if (existInDb != null)
+                submittedInput = vm.FirstOrDefault(x => x.CustomFieldsId == item.CustomFieldsId);
+                if (submittedInput != null)
                 {
-                    if (!string.Equals(item.Value, existInDb.Value))
+                    if (!string.Equals(item.Value, submittedInput.Value))
                     {
-                        item.Value = existInDb.Value is "null" or "undefined" ? null : existInDb.Value;
+                        item.Value = submittedInput.Value is "null" or "undefined" ? null : submittedInput.Value;
                         isChanged = true;
                     }
                 }

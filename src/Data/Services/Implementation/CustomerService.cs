@@ -270,8 +270,7 @@ public class CustomerService:BaseService, ICustomerService
         {
             return null;
         }
-        var result = Mapper.Map<CustomerDto>(model);
-        return result;
+        return Mapper.Map<CustomerDto>(model);
 
     }
     public async Task<CustomerDto> Get(Guid id)
@@ -281,8 +280,7 @@ public class CustomerService:BaseService, ICustomerService
         {
             return null!;
         }
-        var result = Mapper.Map<CustomerDto>(model);
-        return result;
+        return Mapper.Map<CustomerDto>(model);
 
     }
 
@@ -337,8 +335,8 @@ public class CustomerService:BaseService, ICustomerService
         var query = UnitOfWork.Client.GetQueryable(x => x.UserId.Equals(userId)).Include(x => x.CreatedBy).Include(x => x.ServiceSpecialty).AsQueryable();
         var tableDisplayFieldsOrder = await UnitOfWork.CustomFieldTableDisplayFields.GetAll(x => x.ParentId.Equals(userId) && x.IsActive && x.TargetType == (int)CustomFieldTargetType.CUSTOMER);
         var displayFieldsIds = tableDisplayFieldsOrder.Select(x => x.ColumnId).ToArray();
-        var clientsCustomFields = query.Select(x => x.Id).ToList();
-        var customerFieldList = await UnitOfWork.CustomerCustomFields.GetQueryable(x => displayFieldsIds.Contains(x.CustomFieldsId) && clientsCustomFields.Contains(x.ClientId)).Include(x => x.CustomFields).ToListAsync();
+        var clientIds = query.Select(x => x.Id).ToList();
+        var customerFieldList = await UnitOfWork.CustomerCustomFields.GetQueryable(x => displayFieldsIds.Contains(x.CustomFieldsId) && clientIds.Contains(x.ClientId)).Include(x => x.CustomFields).ToListAsync();
         var customFields = await UnitOfWork.CustomFields.GetAll(x => x.UserId.Equals(userId) && displayFieldsIds.Contains(x.Id));
         List<TableDisplayFieldsColumnDto> fieldDtoList = new List<TableDisplayFieldsColumnDto>();
         if (tableDisplayFieldsOrder.Any() == true)
@@ -349,7 +347,7 @@ public class CustomerService:BaseService, ICustomerService
         {
             fieldDtoList = Constants.StaticTableColumns.CustomerTableStaticColumns;
         }
-        tableDisplayFieldsDto.Columns.Add(new TableDisplayFieldsColumnDto { Label = "Full Name", Key = "name", Id = -1, FilterBy = true });
+        tableDisplayFieldsDto.Columns.Add(new TableDisplayFieldsColumnDto { Label = "Full Name", Key = "name", Id = (long)Constants.CustomerStaticTableColumns.Name, FilterBy = true });
         if (tableDisplayFieldsOrder.Any())
         {
             foreach (var item in tableDisplayFieldsOrder.OrderBy(x => x.OrderNo))
@@ -446,8 +444,8 @@ public class CustomerService:BaseService, ICustomerService
         search.HasNext = search.CurrentPage < search.TotalPages;
         search.HasPrevious = search.CurrentPage > 1;
         List<ExpandoObject> expandoObjectList = new List<ExpandoObject>();
-        var clientsCategories = models.Select(x=>x.ServiceIndustry).ToArray();
-        var allCategories = UnitOfWork.Category.GetQueryable(x => clientsCategories.Contains(x.Id)).Include(x=>x.Specialties).ToList();
+        var categoryIds = models.Select(x=>x.ServiceIndustry).ToArray();
+        var allCategories = UnitOfWork.Category.GetQueryable(x => categoryIds.Contains(x.Id)).Include(x=>x.Specialties).ToList();
         foreach (var customer in models)
         {
             if (customer != null)
@@ -473,8 +471,8 @@ public class CustomerService:BaseService, ICustomerService
                             customerObject.TryAdd("inquiryDetails", customer.InquiryDetails);
                             break;
                         case (long)Constants.CustomerStaticTableColumns.ServiceSpecialties:
-                            string[] specialtieses = Array.Empty<string>();
-                            int[] specialaties = Array.Empty<int>();
+                            string[] specialtyNames = Array.Empty<string>();
+                            int[] specialtyIds = Array.Empty<int>();
                             if (customer?.ServiceIndustry > 0)
                             {
                                 if (customer?.ServiceSpecialty?.Any() ?? false)
@@ -482,15 +480,15 @@ public class CustomerService:BaseService, ICustomerService
                                     var category = allCategories.FirstOrDefault(x => x.Id == customer?.ServiceIndustry);
                                     if(category?.Specialties !=null)
                                     {
-                                        var specialase = category.Specialties.Where(specialty => customer.ServiceSpecialty.Any(z => z.SpecialtyId == specialty.Id));
-                                        specialtieses = specialase.Select(specialty => specialty.Name).ToArray();
-                                        specialaties = specialase.Select(specialty => specialty.Id).ToArray();
+                                        var specialties = category.Specialties.Where(specialty => customer.ServiceSpecialty.Any(z => z.SpecialtyId == specialty.Id));
+                                        specialtyNames = specialties.Select(specialty => specialty.Name).ToArray();
+                                        specialtyIds = specialties.Select(specialty => specialty.Id).ToArray();
                                     }
                                 }
                             }
 
-                            customerObject.TryAdd("serviceSpecialtiesName", specialtieses);
-                            customerObject.TryAdd("serviceSpecialty", specialaties);
+                            customerObject.TryAdd("serviceSpecialtiesName", specialtyNames);
+                            customerObject.TryAdd("serviceSpecialty", specialtyIds);
                             break;
                         case (long)Constants.CustomerStaticTableColumns.ServiceIndustry:
                             string industryName = string.Empty;
@@ -615,16 +613,16 @@ public class CustomerService:BaseService, ICustomerService
         var models = await query.OrderByDescending(x => x.Created_at).ToListAsync();
         var customerIds = models.Select(x => x.Id).ToList();
         var surveyResponses = UnitOfWork.CustomerSurvey.GetQueryable(x => customerIds.Contains(x.CustomerId)).SelectMany(x => x.CustomerSurveyQuestions).AsQueryable();
-        var dissatisfiedCustomers = surveyResponses.Where(s => s.SurveyType == (int)SurveyTypeProvider.SATISFIED_SCORE_RATE && s.Reviews >= (int)SurveyLevel.ONE);
-        var customerSatisfactionCounts = dissatisfiedCustomers.Count(s => s.Reviews >= (int)SurveyLevel.ONE && s.Reviews <= (int)SurveyLevel.TWO);
-        var customerNeutralCounts = dissatisfiedCustomers.Count(s => s.Reviews == (int)SurveyLevel.THREE);
-        var totalSatisfied = dissatisfiedCustomers.Count(s => s.Reviews >= (int)SurveyLevel.FOUR && s.Reviews <= (int)SurveyLevel.FIVE);
-        var averageRatingCustomerSatisfaction = dissatisfiedCustomers.Any() ? dissatisfiedCustomers.Average(s => s.Reviews) : 0; // avg. customer 
+        var satisfactionAnswers = surveyResponses.Where(s => s.SurveyType == (int)SurveyTypeProvider.SATISFIED_SCORE_RATE && s.Reviews >= (int)SurveyLevel.ONE);
+        var dissatisfiedCount = satisfactionAnswers.Count(s => s.Reviews >= (int)SurveyLevel.ONE && s.Reviews <= (int)SurveyLevel.TWO);
+        var customerNeutralCounts = satisfactionAnswers.Count(s => s.Reviews == (int)SurveyLevel.THREE);
+        var totalSatisfied = satisfactionAnswers.Count(s => s.Reviews >= (int)SurveyLevel.FOUR && s.Reviews <= (int)SurveyLevel.FIVE);
+        var averageRatingCustomerSatisfaction = satisfactionAnswers.Any() ? satisfactionAnswers.Average(s => s.Reviews) : 0; // avg. customer 
 
         #region Most Satisfied Customers
-        var SatisfiedCustomers = surveyResponses.Where(s => s.SurveyType == (int)SurveyTypeProvider.LIKELIHOOD_RATE && s.Reviews >= (int)SurveyLevel.ONE);
-        var SatisfiedCustomerReviews = SatisfiedCustomers.Count(s => s.Reviews >= (int)SurveyLevel.FOUR);
-        var MostSatisfiedCustomer = SatisfiedCustomers.Count() > 0 ? ((double)SatisfiedCustomerReviews / SatisfiedCustomers.Count()) * 100 : 0;
+        var providerAnswers = surveyResponses.Where(s => s.SurveyType == (int)SurveyTypeProvider.LIKELIHOOD_RATE && s.Reviews >= (int)SurveyLevel.ONE);
+        var satisfiedProviderAnswerCount = providerAnswers.Count(s => s.Reviews >= (int)SurveyLevel.FOUR);
+        var providerSatisfactionPercent = providerAnswers.Count() > 0 ? ((double)satisfiedProviderAnswerCount / providerAnswers.Count()) * 100 : 0;
         #endregion
 
         #region lead source breackdowm
@@ -653,7 +651,7 @@ public class CustomerService:BaseService, ICustomerService
         {
             ActiveCustomers = models.Count,
             SatisfiedCustomers = totalSatisfied,
-            DissatisfiedCustomers = customerSatisfactionCounts,
+            DissatisfiedCustomers = dissatisfiedCount,
             NeutralCustomers = customerNeutralCounts,
             AvgCustomerSatisfication = averageRatingCustomerSatisfaction,
             LikelihoodRecommendReferral = 0,
@@ -661,7 +659,7 @@ public class CustomerService:BaseService, ICustomerService
             LeadSourceBreakdown = leadSourceBreakdown ?? string.Empty,
             PreferredContactMethod = customerCommunicationChannelPreferences ?? string.Empty,
             LanguagePreference = customerLanguagePreferences ?? string.Empty,
-            ProviderServiceSatisfication = MostSatisfiedCustomer
+            ProviderServiceSatisfication = providerSatisfactionPercent
         };
 
         return customerSatisfaction;
@@ -760,7 +758,7 @@ public class CustomerService:BaseService, ICustomerService
         {
             foreach (var note in client.Notes)
             {
-                if (note.NoteType == 1)
+                if (note.NoteType == (int)Constants.NoteType.Public)
                 {
                     UnitOfWork.Notes.Add(new Models.DB.Notes
                     {

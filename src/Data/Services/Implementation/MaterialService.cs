@@ -23,8 +23,8 @@ namespace Data.Services.Implementation
     {
         public async Task<string> GetCustomerMaterialPathById(long materialId, Guid customerId, string userId)
         {
-            var userExist = UnitOfWork.Client.GetQueryable(x => x.UserId.Equals(userId) && x.Id.Equals(customerId)).Any();
-            if (!userExist)
+            var customerExists = UnitOfWork.Client.GetQueryable(x => x.UserId.Equals(userId) && x.Id.Equals(customerId)).Any();
+            if (!customerExists)
             {
                 throw new Exception(ExceptionErrors.UserNotFound);
             }

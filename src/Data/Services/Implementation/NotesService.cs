@@ -49,7 +49,7 @@ namespace Data.Services.Implementation
                 .GetQueryable(x => x.CustomerId.Equals(customerId) && x.NoteType == noteType);
 
             // If not admin, filter by userId
-            if (!isAdmin && noteType == 2)
+            if (!isAdmin && noteType == (int)Data.Utility.Constants.NoteType.Private)
             {
                 query = query.Where(x => x.UserId.Equals(userId));
             }
@@ -89,7 +89,7 @@ namespace Data.Services.Implementation
         {
             IQueryable<Notes> query;
 
-            if (noteType == 1)
+            if (noteType == (int)Data.Utility.Constants.NoteType.Public)
             {
                 var entity = await UnitOfWork.UserEntity
                     .Get(x => x.EntityId.Equals(entityId));

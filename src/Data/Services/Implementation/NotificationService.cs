@@ -53,7 +53,7 @@ public class NotificationService : BaseService, INotificationService
             search.Data = data;
             return search;
         }
-        return await Task.FromResult<SearchPage>(search);
+        return search;
     }
 
 

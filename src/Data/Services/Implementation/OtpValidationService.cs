@@ -15,7 +15,7 @@ namespace Data.Services.Implementation
 
         public async Task<OTPValidation> GetEntityOTP(string entityId)
         {
-            return await UnitOfWork.OTPValidation.Get(x => x.Data.Equals(entityId) && x.Type == 1);
+            return await UnitOfWork.OTPValidation.Get(x => x.Data.Equals(entityId) && x.Type == (int)Data.Utility.Constants.OTPValidationTypes.UserEntity);
 
         }
         public async Task<bool> Delete(int id)

@@ -74,8 +74,8 @@ namespace Data.Services.Implementation
        
         public async Task<bool> AddNUpdateSocialLinks(UserSocialLinksDto dto, string userId)
         {
-            var profile = await UnitOfWork.UserSocialLinks.Get(x => x.UserId.Equals(userId));
-            if (profile == null)
+            var socialLinks = await UnitOfWork.UserSocialLinks.Get(x => x.UserId.Equals(userId));
+            if (socialLinks == null)
             {
                 var mapped = Mapper.Map<UserSocialLinks>(dto);
                 mapped.UserId = userId;
@@ -83,11 +83,11 @@ namespace Data.Services.Implementation
             }
             else
             {
-                profile.WebLink = dto.WebLink;
-                profile.FacebookLink = dto.FacebookLink;
-                profile.TwitterLink = dto.TwitterLink;
-                profile.LinkedInLink = dto.LinkedInLink;
-                UnitOfWork.UserSocialLinks.Update(profile);
+                socialLinks.WebLink = dto.WebLink;
+                socialLinks.FacebookLink = dto.FacebookLink;
+                socialLinks.TwitterLink = dto.TwitterLink;
+                socialLinks.LinkedInLink = dto.LinkedInLink;
+                UnitOfWork.UserSocialLinks.Update(socialLinks);
             }
             return await UnitOfWork.SaveChangesAsync();
         }

@@ -10,10 +10,10 @@ public class SettingService : BaseService, ISettingService
 
 	public async Task<SettingsDto?> Get(string userId)
 	{
-		Settings? noty = await UnitOfWork.Settings
+		Settings? settings = await UnitOfWork.Settings
 												 .Get(x => x.UserId.Equals(userId));
 
-		return Mapper.Map<SettingsDto?>(noty);
+		return Mapper.Map<SettingsDto?>(settings);
 	}
 
 	public async Task<bool> Add(string timezone, string userId)
@@ -25,12 +25,12 @@ public class SettingService : BaseService, ISettingService
 
 	public async Task<bool> Update(string timezone, string userId)
 	{
-		Settings? noty = await UnitOfWork.Settings
+		Settings? settings = await UnitOfWork.Settings
 										 .Get(x => x.UserId.Equals(userId));
 
-        if (noty is not null && !noty.Timezone.Equals(timezone))
+        if (settings is not null && !settings.Timezone.Equals(timezone))
         {
-            noty.Timezone = timezone;
+            settings.Timezone = timezone;
 
 			return await UnitOfWork.SaveChangesAsync();
         }

@@ -19,11 +19,11 @@ public class TrailService(IEntityService entityService) : BaseService, ITrailSer
         return await UnitOfWork.SaveChangesAsync();
     }
 
-    public async Task<SearchPage> Get(Guid customerId, TrailTypes[] trailStatus, bool isAdmin, SearchPage search, string userId, string timezone)
+    public async Task<SearchPage> Get(Guid customerId, TrailTypes[] trailTypes, bool isAdmin, SearchPage search, string userId, string timezone)
     {
-        var trailStatusId = (from n in trailStatus select (int)n).ToList();
+        var trailTypeIds = (from n in trailTypes select (int)n).ToList();
         var query = UnitOfWork.Trail
-            .GetQueryable(x=> trailStatusId.Contains(x.Type) && x.CustomerId.Equals(customerId))
+            .GetQueryable(x=> trailTypeIds.Contains(x.Type) && x.CustomerId.Equals(customerId))
             .Include(x=>x.ReferBy)
             .Include(x=>x.ReferTo)
             .Include(x=>x.Customer)
@@ -42,7 +42,7 @@ public class TrailService(IEntityService entityService) : BaseService, ITrailSer
 
         search.TotalCount = query.Count();
         search.TotalPages = (int)Math.Ceiling((double)search.TotalCount / search.PageSize);
-        search.HasNext = search.CurrentPage < (int)search.TotalPages;
+        search.HasNext = search.CurrentPage < search.TotalPages;
         search.HasPrevious = search.CurrentPage > 1;
 
         var result = Mapper.Map<List<TrailDto>>(data);
