@@ -94,14 +94,14 @@ public class EntityRequestsTests(AppFactory factory) : IClassFixture<AppFactory>
 
         using var act = factory.Scope();
         var service = act.Get<IEntityRequestService>();
-        var notFound = await Assert.ThrowsAsync<Exception>(() => service.ChangeStatus(id, (int)EntityRequestStatus.Active, "other-admin"));
+        var notFound = await Assert.ThrowsAsync<Exception>(() => service.ChangeStatus(id, (int)EntityRequestStatus.Accepted, "other-admin"));
         Assert.Equal(ExceptionErrors.RequestNotFound, notFound.Message);
-        var accepted = await service.ChangeStatus(id, (int)EntityRequestStatus.Active, admin);
-        Assert.Equal((int)EntityRequestStatus.Active, accepted.Status);
+        var accepted = await service.ChangeStatus(id, (int)EntityRequestStatus.Accepted, admin);
+        Assert.Equal((int)EntityRequestStatus.Accepted, accepted.Status);
         await Assert.ThrowsAsync<Exception>(() => service.ChangeStatus(id, (int)EntityRequestStatus.Rejected, admin));
         await Assert.ThrowsAsync<Exception>(() => service.ChangeStatus(cancelled, (int)EntityRequestStatus.Cancelled, admin));
         await service.ChangeStatus(cancelled, (int)EntityRequestStatus.Cancelled, entity);
-        var missing = await Assert.ThrowsAsync<Exception>(() => service.ChangeStatus(-1, (int)EntityRequestStatus.Active, admin));
+        var missing = await Assert.ThrowsAsync<Exception>(() => service.ChangeStatus(-1, (int)EntityRequestStatus.Accepted, admin));
         Assert.Equal(ExceptionErrors.DataNotFound, missing.Message);
 
         // The admin no longer sees or counts the cancelled request.
@@ -120,7 +120,7 @@ public class EntityRequestsTests(AppFactory factory) : IClassFixture<AppFactory>
         {
             var error = await Assert.ThrowsAsync<Exception>(() => early.Get<IEntityRequestService>().CheckAndGetEntityId(id, admin));
             Assert.Equal("Request is not accepted", error.Message);
-            await early.Get<IEntityRequestService>().ChangeStatus(id, (int)EntityRequestStatus.Active, admin);
+            await early.Get<IEntityRequestService>().ChangeStatus(id, (int)EntityRequestStatus.Accepted, admin);
         }
 
         using var act = factory.Scope();

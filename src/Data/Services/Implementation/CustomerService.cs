@@ -79,7 +79,7 @@ public class CustomerService:BaseService, ICustomerService
             IPLogging = vm.IPLogging,
             ServiceIndustry = vm.ServiceIndustry,
             LastName = vm.LastName,
-            ReferralSource = (int)Constants.ReferralSourceType.Normal,
+            ReferralSource = (int)Constants.ReferralSourceType.TeamCreated,
         };
         if (decimal.TryParse(vm.Latitude, out decimal latitude) && decimal.TryParse(vm.Longitude, out decimal longitude))
         {
@@ -333,7 +333,7 @@ public class CustomerService:BaseService, ICustomerService
     {
         TableDisplayFieldsDto tableDisplayFieldsDto = new TableDisplayFieldsDto();
         var query = UnitOfWork.Client.GetQueryable(x => x.UserId.Equals(userId)).Include(x => x.CreatedBy).Include(x => x.ServiceSpecialty).AsQueryable();
-        var tableDisplayFieldsOrder = await UnitOfWork.CustomFieldTableDisplayFields.GetAll(x => x.ParentId.Equals(userId) && x.IsActive && x.TargetType == (int)CustomFieldTargetType.CUSTOMER);
+        var tableDisplayFieldsOrder = await UnitOfWork.CustomFieldTableDisplayFields.GetAll(x => x.ParentId.Equals(userId) && x.IsActive && x.TargetType == (int)Constants.CustomFieldsTypes.Customer);
         var displayFieldsIds = tableDisplayFieldsOrder.Select(x => x.ColumnId).ToArray();
         var clientIds = query.Select(x => x.Id).ToList();
         var customerFieldList = await UnitOfWork.CustomerCustomFields.GetQueryable(x => displayFieldsIds.Contains(x.CustomFieldsId) && clientIds.Contains(x.ClientId)).Include(x => x.CustomFields).ToListAsync();

@@ -25,7 +25,7 @@ namespace Data.Services.Implementation
                 JsonObj = JsonConvert.SerializeObject(vm),
                 UserEntityId = userEntityId,
                 RequestType = requestType,
-                Status = (int)EntityRequestStatus.pending,
+                Status = (int)EntityRequestStatus.Pending,
             };
             UnitOfWork.EntityRequest.Add(request);
             return await UnitOfWork.SaveChangesAsync();
@@ -35,15 +35,15 @@ namespace Data.Services.Implementation
             var query = UnitOfWork.EntityRequest.GetQueryable(x => x.RequestType == requestType);
             if (!roleName.Equals(RolesConstant.EntityRole))
             {
-                query = query.Where(x => x.UserEntity != null && x.UserEntity.UserId.Equals(userId) && x.Status != (int)EntityRequestStatus.cancelled);
+                query = query.Where(x => x.UserEntity != null && x.UserEntity.UserId.Equals(userId) && x.Status != (int)EntityRequestStatus.Cancelled);
             }
             else if (roleName.Equals(RolesConstant.EntityRole))
             {
                 query = query.Where(x => x.UserEntity != null && x.UserEntity.EntityId.Equals(userId));
             }
-            var totalPendingRequest = query.Count(x => x.Status == (int)EntityRequestStatus.pending);
-            var totalApprovedRequest = query.Count(x => x.Status == (int)EntityRequestStatus.accepted);
-            var totalCompletedRequest = query.Count(x => x.Status == (int)EntityRequestStatus.completed);
+            var totalPendingRequest = query.Count(x => x.Status == (int)EntityRequestStatus.Pending);
+            var totalApprovedRequest = query.Count(x => x.Status == (int)EntityRequestStatus.Accepted);
+            var totalCompletedRequest = query.Count(x => x.Status == (int)EntityRequestStatus.Added);
             return (totalApprovedRequest, totalPendingRequest, totalCompletedRequest);
 
         }
@@ -67,7 +67,7 @@ namespace Data.Services.Implementation
             var result = Mapper.Map<EntityRequestDto>(dbEntity);
             result.Created_at = TimeZoneConverter.ConvertToTimezone(dbEntity.Created_at, timezone);
 
-            if (result.RequestType == (int)EntityRequestTypeEnum.location)
+            if (result.RequestType == (int)EntityRequestType.Location)
             {
                 var obj = JsonConvert.DeserializeObject<LocationVM>(dbEntity.JsonObj);
                 if (obj is not null)
@@ -75,7 +75,7 @@ namespace Data.Services.Implementation
                     result.Obj = obj;
                 }
             }
-            else if (result.RequestType == (int)EntityRequestTypeEnum.category)
+            else if (result.RequestType == (int)EntityRequestType.Category)
             {
                 var obj = JsonConvert.DeserializeObject<CategoriesRequestDto>(dbEntity.JsonObj);
                 if (obj is not null)
@@ -95,8 +95,8 @@ namespace Data.Services.Implementation
                     result.Obj = obj;
                 }
             }
-            else if (result.RequestType == (int)EntityRequestTypeEnum.entityRequest
-                || result.RequestType == (int)EntityRequestTypeEnum.updateEntityRequest)
+            else if (result.RequestType == (int)EntityRequestType.Entity
+                || result.RequestType == (int)EntityRequestType.UpdateEntity)
             {
                 var obj = JsonConvert.DeserializeObject<RequestEntityVM>(dbEntity.JsonObj);
                 if (obj is not null)
@@ -104,8 +104,8 @@ namespace Data.Services.Implementation
                     result.Obj = obj;
                 }
             }
-            if (isEntity && (result.RequestType == (int)EntityRequestTypeEnum.entityRequest
-                || result.RequestType == (int)EntityRequestTypeEnum.updateEntityRequest))
+            if (isEntity && (result.RequestType == (int)EntityRequestType.Entity
+                || result.RequestType == (int)EntityRequestType.UpdateEntity))
             {
                 result.RejectionNotes = null;
                 result.Notes = null;
@@ -124,7 +124,7 @@ namespace Data.Services.Implementation
                 .AsQueryable();
             if (!roleName.Equals(RolesConstant.EntityRole))
             {
-                query = query.Where(x => x.UserEntity != null && x.UserEntity.UserId.Equals(userId) && x.Status != (int)EntityRequestStatus.cancelled);
+                query = query.Where(x => x.UserEntity != null && x.UserEntity.UserId.Equals(userId) && x.Status != (int)EntityRequestStatus.Cancelled);
             }
             else if (roleName.Equals(RolesConstant.EntityRole))
             {
@@ -151,7 +151,7 @@ namespace Data.Services.Implementation
                 {
                     // convert time zone
                     dto.Created_at = TimeZoneConverter.ConvertToTimezone(request.Created_at, timezone);
-                    if (requestType == (int)EntityRequestTypeEnum.location)
+                    if (requestType == (int)EntityRequestType.Location)
                     {
                         var obj = JsonConvert.DeserializeObject<LocationVM>(request.JsonObj);
                         if (obj is null)
@@ -165,7 +165,7 @@ namespace Data.Services.Implementation
                         }
                         dto.Obj = obj;
                     }
-                    else if (requestType == (int)EntityRequestTypeEnum.category)
+                    else if (requestType == (int)EntityRequestType.Category)
                     {
                         var obj = JsonConvert.DeserializeObject<CategoriesRequestDto>(request.JsonObj);
                         if (obj is null)
@@ -196,8 +196,8 @@ namespace Data.Services.Implementation
                             dto.Obj = obj;
                         }
                     }
-                    else if (requestType == (int)EntityRequestTypeEnum.entityRequest
-                    || requestType == (int)EntityRequestTypeEnum.updateEntityRequest)
+                    else if (requestType == (int)EntityRequestType.Entity
+                    || requestType == (int)EntityRequestType.UpdateEntity)
                     {
                         var obj = JsonConvert.DeserializeObject<RequestEntityVM>(request.JsonObj);
                         if (obj is null)
@@ -222,8 +222,8 @@ namespace Data.Services.Implementation
                     }
 
                     dto.EnumStatusModel = new EnumStatusModel((EntityRequestStatus)dto.Status);
-                    if (isEntity && (dto.RequestType == (int)EntityRequestTypeEnum.entityRequest
-                        || dto.RequestType == (int)EntityRequestTypeEnum.updateEntityRequest))
+                    if (isEntity && (dto.RequestType == (int)EntityRequestType.Entity
+                        || dto.RequestType == (int)EntityRequestType.UpdateEntity))
                     {
                         dto.RejectionNotes = null;
                         dto.Notes = null;
@@ -236,10 +236,10 @@ namespace Data.Services.Implementation
             {
                 Data = result.OrderByDescending(x => x.Created_at).Skip((search.CurrentPage - 1) * search.PageSize)
                     .Take(search.PageSize).ToList(),
-                totalPendingRequestLocation = GetTotalPendingRequest(userId, isEntity, (int)EntityRequestTypeEnum.location),
-                totalPendingRequestCategory = GetTotalPendingRequest(userId, isEntity, (int)EntityRequestTypeEnum.category),
-                totalPendingRequestEntityRequest = GetTotalPendingRequest(userId, isEntity, (int)EntityRequestTypeEnum.entityRequest),
-                totalPendingRequestEntityUpdateRequest = GetTotalPendingRequest(userId, isEntity, (int)EntityRequestTypeEnum.updateEntityRequest),
+                totalPendingRequestLocation = GetTotalPendingRequest(userId, isEntity, (int)EntityRequestType.Location),
+                totalPendingRequestCategory = GetTotalPendingRequest(userId, isEntity, (int)EntityRequestType.Category),
+                totalPendingRequestEntityRequest = GetTotalPendingRequest(userId, isEntity, (int)EntityRequestType.Entity),
+                totalPendingRequestEntityUpdateRequest = GetTotalPendingRequest(userId, isEntity, (int)EntityRequestType.UpdateEntity),
             };
 
             search.Data = resultVM;
@@ -261,20 +261,20 @@ namespace Data.Services.Implementation
             {
                 throw new Exception(ExceptionErrors.DataNotFound);
             }
-            if (status == (int)EntityRequestStatus.accepted
-                || status == (int)EntityRequestStatus.rejected)
+            if (status == (int)EntityRequestStatus.Accepted
+                || status == (int)EntityRequestStatus.Rejected)
             {
                 if (request.UserEntity is not null && !request.UserEntity.UserId.Equals(userId))
                 {
                     throw new Exception(ExceptionErrors.RequestNotFound);
                 }
-                if (request.Status == (int)EntityRequestStatus.accepted
-                    || request.Status == (int)EntityRequestStatus.rejected)
+                if (request.Status == (int)EntityRequestStatus.Accepted
+                    || request.Status == (int)EntityRequestStatus.Rejected)
                 {
                     throw new Exception($"Request already {(EntityRequestStatus)request.Status}");
                 }
             }
-            else if (status == (int)EntityRequestStatus.cancelled)
+            else if (status == (int)EntityRequestStatus.Cancelled)
             {
                 if (request.UserEntity is not null && !request.UserEntity.EntityId.Equals(userId))
                 {
@@ -295,12 +295,12 @@ namespace Data.Services.Implementation
             {
                 throw new Exception(ExceptionErrors.DataNotFound);
             }
-            if (result.Status != (int)EntityRequestStatus.accepted)
+            if (result.Status != (int)EntityRequestStatus.Accepted)
             {
                 throw new Exception("Request is not accepted");
             }
-            if (result.Status == (int)EntityRequestStatus.accepted
-                || result.Status == (int)EntityRequestStatus.rejected)
+            if (result.Status == (int)EntityRequestStatus.Accepted
+                || result.Status == (int)EntityRequestStatus.Rejected)
             {
                 if (result.UserEntity is not null && !result.UserEntity.UserId.Equals(userId))
                 {
@@ -321,15 +321,15 @@ namespace Data.Services.Implementation
                 throw new Exception(ExceptionErrors.DataNotFound);
             }
 
-            if (result.Status == (int)EntityRequestStatus.accepted
-                || result.Status == (int)EntityRequestStatus.rejected)
+            if (result.Status == (int)EntityRequestStatus.Accepted
+                || result.Status == (int)EntityRequestStatus.Rejected)
             {
                 if (result.UserEntity is not null && !result.UserEntity.UserId.Equals(userId))
                 {
                     throw new Exception(ExceptionErrors.RequestNotFound);
                 }
             }
-            result.Status = (int)EntityRequestStatus.added;
+            result.Status = (int)EntityRequestStatus.Added;
             return await UnitOfWork.SaveChangesAsync();
         }
         public int GetTotalPendingRequest(string userId, bool isEntity)
@@ -338,13 +338,13 @@ namespace Data.Services.Implementation
             if (isEntity)
             {
                 var userEntity = UnitOfWork.UserEntity.GetQueryable(x => x.EntityId.Equals(userId)).Select(x => x.Id).ToList();
-                totalPendingRequest = UnitOfWork.EntityRequest.GetQueryable(x => x.Status == (int)EntityRequestStatus.pending && userEntity.Contains(x.UserEntityId)).Count();
+                totalPendingRequest = UnitOfWork.EntityRequest.GetQueryable(x => x.Status == (int)EntityRequestStatus.Pending && userEntity.Contains(x.UserEntityId)).Count();
             }
             else
             {
                 // Get userEntities list
                 var userEntities = UnitOfWork.UserEntity.GetQueryable(x => x.UserId.Equals(userId)).Select(x => x.Id).ToList();
-                totalPendingRequest = UnitOfWork.EntityRequest.GetQueryable(x => x.Status == (int)EntityRequestStatus.pending && userEntities.Contains(x.UserEntityId)).Count();
+                totalPendingRequest = UnitOfWork.EntityRequest.GetQueryable(x => x.Status == (int)EntityRequestStatus.Pending && userEntities.Contains(x.UserEntityId)).Count();
             }
             return totalPendingRequest;
         }
@@ -355,13 +355,13 @@ namespace Data.Services.Implementation
             if (isEntity)
             {
                 var userEntity = UnitOfWork.UserEntity.GetQueryable(x => x.EntityId.Equals(userId)).Select(x => x.Id).ToList();
-                totalPendingRequest = UnitOfWork.EntityRequest.GetQueryable(x => x.RequestType == requestType && x.Status == (int)EntityRequestStatus.pending && userEntity.Contains(x.UserEntityId)).Count();
+                totalPendingRequest = UnitOfWork.EntityRequest.GetQueryable(x => x.RequestType == requestType && x.Status == (int)EntityRequestStatus.Pending && userEntity.Contains(x.UserEntityId)).Count();
             }
             else
             {
                 // Get userEntities list
                 var userEntities = UnitOfWork.UserEntity.GetQueryable(x => x.UserId.Equals(userId)).Select(x => x.Id).ToList();
-                totalPendingRequest = UnitOfWork.EntityRequest.GetQueryable(x => x.RequestType == requestType && x.Status == (int)EntityRequestStatus.pending && userEntities.Contains(x.UserEntityId)).Count();
+                totalPendingRequest = UnitOfWork.EntityRequest.GetQueryable(x => x.RequestType == requestType && x.Status == (int)EntityRequestStatus.Pending && userEntities.Contains(x.UserEntityId)).Count();
             }
             return totalPendingRequest;
         }

@@ -1,6 +1,7 @@
 using AutoMapper;
 using Data.Services.BaseServices;
 using Data.Services.Contract;
+using Data.Utility.Constants;
 using Microsoft.EntityFrameworkCore;
 using Models.DB.CategoriesSpecialty;
 using Models.DB.Users;
@@ -58,7 +59,7 @@ namespace Data.Services.Implementation
                 vm.FirstName = entity.Entity.FirstName;
                 vm.LastName = entity.Entity.LastName;
                 vm.EntityLinkId = entity.EntityLinkId;
-                if (entity.EntityType == (int)EntityType.UsuperUser)
+                if (entity.EntityType == (int)EntityTypes.Entity)
                 {
                     vm.EntityAddresses = entity.EntityAddresses.Select(x => new EntityAddressDto
                     {
@@ -81,19 +82,19 @@ namespace Data.Services.Implementation
                     vm.County = vm.EntityAddresses.FirstOrDefault(x => x.Index == 0)?.County ?? 0;
 
                 }
-                if (vm.EntityType == (int)EntityType.ServiceProvider)
+                if (vm.EntityType == (int)EntityTypes.ServiceProvider)
                 {
                     vm.LinkEntitiesCount = UnitOfWork.SPLinkedEntityAddress.Count(x => x.ServiceProviderId.Equals(vm.EntityId));
                 }
                 if (string.IsNullOrEmpty(vm.ProfileImage))
                 {
-                    var firstName = (vm.EntityType == (int)EntityType.UsuperUser) ? vm?.FirstName?.Replace(" ", "+") : vm.FirstName;
+                    var firstName = (vm.EntityType == (int)EntityTypes.Entity) ? vm?.FirstName?.Replace(" ", "+") : vm.FirstName;
                     var lastName = (vm?.LastName != null) ? $"+{vm?.LastName}" : string.Empty;
                     var nameParam = vm.FirstName != null ? firstName + lastName : vm?.Email?.Split("@")[0];
                     vm.ProfileImage = $"https://ui-avatars.com/api/?name={nameParam}";
                 }
                 var ratings = entity.CustomerSurvey?
-                        .Select(x => x.CustomerSurveyQuestions.Where(z => z.SurveyType == (int)SurveyTypes.Reviewed).FirstOrDefault())
+                        .Select(x => x.CustomerSurveyQuestions.Where(z => z.SurveyType == (int)SurveyType.ServiceProviderSurvey).FirstOrDefault())
                         .ToList()?
                         .Select(r => r?.Reviews)
                         .Where(r => r.HasValue)

@@ -67,7 +67,7 @@ public partial class EntityService : BaseService, IEntityService
           }
       }
 
-      var items = await users.OrderBy(x => x.Entity.Status == (int)UserStatus.Active ? 0 : x.Entity.Status == (int)UserStatus.Deactivated ? 1 :
+      var items = await users.OrderBy(x => x.Entity.Status == (int)UserStatus.Active ? 0 : x.Entity.Status == (int)UserStatus.Inactive ? 1 :
                                            x.Entity.Status == (int)UserStatus.Expired ? 3 : x.Entity.Status == (int)UserStatus.Cancelled ? 4 : 2).ThenBy(x => x.Entity.FirstName).Skip((search.CurrentPage - 1) * search.PageSize).Take(search.PageSize)
           .ToListAsync();
 
@@ -81,14 +81,14 @@ public partial class EntityService : BaseService, IEntityService
       var linkedServiceProviders = new List<UserEntity>();
       var linkedBusinesses = new List<UserEntity>();
 
-      if (entityType == (int)EntityType.Business)
+      if (entityType == (int)EntityTypes.Entity)
       {
           var entityIds = items.Select(x => x.EntityId);
           linkedServiceProviders = UnitOfWork.UserEntity.GetQueryable(x => entityIds.Contains(x.EntityLinkId)).AsNoTracking().Include(x => x.Entity).ToList();
       }
-      else if (entityType == (int)EntityType.ServiceProvider)
+      else if (entityType == (int)EntityTypes.ServiceProvider)
       {
-          serviceProviders = items.Where(x => x.EntityType == (int)EntityType.ServiceProvider).Select(x => x.Id).ToArray();
+          serviceProviders = items.Where(x => x.EntityType == (int)EntityTypes.ServiceProvider).Select(x => x.Id).ToArray();
           spLinkedEntityAddress = UnitOfWork.SPLinkedEntityAddress.GetQueryable(x => serviceProviders.Contains(x.ServiceProviderId))
               .Include(x => x.EntityAddress).AsNoTracking().ToArray();
           spLinkedEntityAddressSpecialty = UnitOfWork.SPLinkedEntityAddressSpecialty.GetQueryable(x => spLinkedEntityAddress.Select(a => a.Id).Contains(x.SPLinkedEntityAddressId))
@@ -102,7 +102,7 @@ public partial class EntityService : BaseService, IEntityService
           var basicFields = Mapper.Map<UserEntityBasicDetails>(item);
           basicFields.Created_at = TimeZoneConverter.ConvertToTimezone(item.Created_at, timezone);
           // Update EntityAddresses for Searching
-          if (item.EntityType == (int)EntityType.Business)
+          if (item.EntityType == (int)EntityTypes.Entity)
           {
 
             basicFields.EntityAddresses = item.EntityAddresses
@@ -124,7 +124,7 @@ public partial class EntityService : BaseService, IEntityService
                                                         .ToArray();
 
           }
-          else if (item.EntityType == (int)EntityType.ServiceProvider)
+          else if (item.EntityType == (int)EntityTypes.ServiceProvider)
           {
               basicFields.EntityLinkId = item.EntityLinkId;
               var linkEntityAddressesIdSpecialties = new List<SPEntityAddressSpecialtyVM>();
@@ -157,10 +157,10 @@ public partial class EntityService : BaseService, IEntityService
           }
           if (string.IsNullOrEmpty(item.Entity.ProfileImage))
           {
-              var name = item.EntityType == (int)EntityType.Business ? item?.Entity?.FirstName?.Replace(" ", "+") : item.Entity.FirstName;
+              var firstName = item.EntityType == (int)EntityTypes.Entity ? item?.Entity?.FirstName?.Replace(" ", "+") : item.Entity.FirstName;
               var lastName = item?.Entity.LastName != null ? "+" + item?.Entity.LastName : string.Empty;
-              var firstName = item.Entity.FirstName != null ? name + lastName : item?.Entity.Email?.Split("@")[0];
-              basicFields.ProfileImage = "https://ui-avatars.com/api/?name=" + firstName + "&size=330";
+              var avatarName = item.Entity.FirstName != null ? firstName + lastName : item?.Entity.Email?.Split("@")[0];
+              basicFields.ProfileImage = "https://ui-avatars.com/api/?name=" + avatarName + "&size=330";
           }
 
           basicFields.Category = Mapper.Map<CategoryDto>(item.Category);
@@ -173,10 +173,10 @@ public partial class EntityService : BaseService, IEntityService
           }
 
           var questionAnswers = item.CustomerSurvey?.Select(x => x.CustomerSurveyQuestions.FirstOrDefault()).ToList();
-          var test = questionAnswers?.Select(x => x?.Answer).Where(i => i != null).Select(i => (int)i).ToList();
-          var Rating = test != null && test.Any() ? Math.Min(test.Average(), 5) : 0;
-          basicFields.Rating = Rating;
-          basicFields.TotalRating = Rating;
+          var answers = questionAnswers?.Select(x => x?.Answer).Where(i => i != null).Select(i => (int)i).ToList();
+          var rating = answers != null && answers.Any() ? Math.Min(answers.Average(), 5) : 0;
+          basicFields.Rating = rating;
+          basicFields.TotalRating = rating;
           
           return basicFields;
       }).ToList();

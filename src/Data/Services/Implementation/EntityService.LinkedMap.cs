@@ -1,5 +1,6 @@
 using Data.Services.BaseServices;
 using Data.Services.Contract;
+using Data.Utility.Constants;
 using Microsoft.EntityFrameworkCore;
 using Models;
 using Models.DB.CategoriesSpecialty;
@@ -23,8 +24,7 @@ namespace Data.Services.Implementation
             try
             {
 
-                var linkedEntity = string.Empty;
-                linkedEntity = @"
+                var recursiveQuery = @"
                     WITH RecursiveEntities AS (
                         SELECT ue.*
                         FROM UserEntities ue 
@@ -41,7 +41,7 @@ namespace Data.Services.Implementation
                     )
                     SELECT * FROM RecursiveEntities";
 
-                var eIds = _context.UserEntities.FromSqlRaw(linkedEntity, userId, (int)AccountStatus.Approved).AsEnumerable().Select(x => x.Id).ToList();
+                var eIds = _context.UserEntities.FromSqlRaw(recursiveQuery, userId, (int)UserStatus.Active).AsEnumerable().Select(x => x.Id).ToList();
 
                 var conditions = UnitOfWork.UserEntity.GetQueryable(x => eIds.Contains(x.Id))
                     .Include(x => x.Entity)
@@ -107,22 +107,22 @@ namespace Data.Services.Implementation
                         }
                     }
            
-                var entities = await conditions.Where(e => e.EntityType == (int)UserEntityType.Entity)
+                var entities = await conditions.Where(e => e.EntityType == (int)EntityTypes.Entity)
                    .OrderByDescending(x => x.Created_at)
                    .Skip((search.CurrentPage - 1) * search.PageSize).Take(search.PageSize).ToListAsync();
                 var entityIds = entities.Select(x => x.EntityId);
                 var eIdsToList = entities.Select(x => x.Id).ToList();
-                var serviceProviders = conditions.Where(e => e.EntityType == (int)UserEntityType.ServiceProvider && entityIds.Contains(e.EntityLinkId)).ToArray();
+                var serviceProviders = conditions.Where(e => e.EntityType == (int)EntityTypes.ServiceProvider && entityIds.Contains(e.EntityLinkId)).ToArray();
                 var spUserEntityId = serviceProviders.Select(x => x.Id).ToArray(); 
                 var spLinkedEntityAddresses = UnitOfWork.SPLinkedEntityAddress.GetQueryable(x => spUserEntityId.Contains(x.ServiceProviderId)).Include(x => x.EntityAddress); 
                 var bothEntities_SP = spUserEntityId.Concat(eIdsToList).ToList(); 
                 var userSpecialties = await UnitOfWork.EntitySpecialty.GetQueryable(x => x.UserEntityId != null && bothEntities_SP.Contains((long)x.UserEntityId))
                     .Include(x => x.Specialty).AsQueryable().ToListAsync();
                 List<Entity_SPMapDetails> entity_SPDetails = [];
-                var _states = JsonConvert.DeserializeObject<List<State>>(File.ReadAllText(Path.Combine(_env.WebRootPath, "us countries.json")));
+                var states = JsonConvert.DeserializeObject<List<State>>(File.ReadAllText(Path.Combine(_env.WebRootPath, "us countries.json")));
                 foreach (var item in entities)
                 {
-                    var resutl = Mapper.Map<Entity_SPMapDetails>(GetEntityNServiceProviderForMap(item, userId, userSpecialties, null, _states));
+                    var resutl = Mapper.Map<Entity_SPMapDetails>(GetEntityNServiceProviderForMap(item, userId, userSpecialties, null, states));
                     foreach (var singleSp in serviceProviders.Where(x => x.EntityLinkId == item.EntityId).ToArray())
                     {
                         var data = GetEntityNServiceProviderForMap(singleSp, userId, userSpecialties, spLinkedEntityAddresses.ToArray(), null);
@@ -131,7 +131,7 @@ namespace Data.Services.Implementation
                     entity_SPDetails.Add(resutl);
                 }
                 search.Data = entity_SPDetails;
-                search.TotalCount = conditions.Where(e => e.EntityType == (int)UserEntityType.Entity).Count();
+                search.TotalCount = conditions.Where(e => e.EntityType == (int)EntityTypes.Entity).Count();
                 search.TotalPages = (int)Math.Ceiling((double)search.TotalCount / search.PageSize); 
                 search.HasNext = search.CurrentPage < search.TotalPages;
                 search.HasPrevious = search.CurrentPage > 1;

@@ -30,8 +30,8 @@ using Microsoft.AspNetCore.Hosting;
 using static Google.Apis.Requests.BatchRequest;
 using System.Security.Claims;
 using Microsoft.AspNetCore.StaticFiles;
-using IOSecurity = System.IO.Compression;
 using Microsoft.IdentityModel.Tokens;
+using Data.Utility.Constants;
 using Google.Apis.Storage.v1;
 using Google.Apis.Upload;
 using Google.Apis.Auth.OAuth2;
@@ -49,10 +49,10 @@ namespace Data.Services.Implementation
             userEntity.CategoryId = vm.CategoryId;
             userEntity.Phone = vm.Phone;
             userEntity.CountryCode = vm.CountryCode;
-            userEntity.EntityLinkId = vm.EntityType == (int)UserEntityType.Independent ? vm.LinkEntityId : null;
+            userEntity.EntityLinkId = vm.EntityType == (int)EntityTypes.ServiceProvider ? vm.LinkEntityId : null;
             UnitOfWork.UserEntity.Update(userEntity);
-            #region Carrier Address
-            if (vm.EntityType == (int)UserEntityType.Carrier)
+            #region Entity Address
+            if (vm.EntityType == (int)EntityTypes.Entity)
             {
                 List<EntityAddress>? entityStoredAddress = await UnitOfWork.EntityAddress.GetAll(x => x.UserEntityId == userEntity.Id);
                 if (!string.IsNullOrEmpty(entityAddresses) && !entityAddresses.Equals("null") && !entityAddresses.Equals("undefined"))
@@ -172,9 +172,9 @@ namespace Data.Services.Implementation
                                     if (specialties.Any())
                                     {
                                         UnitOfWork.EntityAddressSpecialty.DeleteRange(specialties);
-                                        long[] addressSpecialty = specialties.Select(x => x.EntitySpecialtyId)
+                                        long[] entitySpecialtyIds = specialties.Select(x => x.EntitySpecialtyId)
                                                                             .ToArray();
-                                        EntitySpecialty[] entitySpecialty = UnitOfWork.EntitySpecialty.GetQueryable(x => addressSpecialty.Contains(x.Id))
+                                        EntitySpecialty[] entitySpecialty = UnitOfWork.EntitySpecialty.GetQueryable(x => entitySpecialtyIds.Contains(x.Id))
                                                                                     .ToArray();
                                         if (entitySpecialty.Any())
                                             UnitOfWork.EntitySpecialty.DeleteRange(entitySpecialty);
@@ -200,8 +200,8 @@ namespace Data.Services.Implementation
                                             }
                                         }
                                     }
-                                    var inOBound = UnitOfWork.InOutBound.GetQueryable(x => x.ReferToAddressId == address.Id).ToList();
-                                    UnitOfWork.InOutBound.DeleteRange(inOBound.ToArray());
+                                    var inOutBounds = UnitOfWork.InOutBound.GetQueryable(x => x.ReferToAddressId == address.Id).ToList();
+                                    UnitOfWork.InOutBound.DeleteRange(inOutBounds.ToArray());
                                     UnitOfWork.EntityAddress.Delete(address);
                                 }
                             }
@@ -218,9 +218,9 @@ namespace Data.Services.Implementation
                                         .ToArray();
                                     if (specialties.Any())
                                     {
-                                        long[] addressSpecialty = specialties.Select(x => x.EntitySpecialtyId)
+                                        long[] entitySpecialtyIds = specialties.Select(x => x.EntitySpecialtyId)
                                                                             .ToArray();
-                                        EntitySpecialty[] entitySpecialty = UnitOfWork.EntitySpecialty.GetQueryable(x => addressSpecialty.Contains(x.Id))
+                                        EntitySpecialty[] entitySpecialty = UnitOfWork.EntitySpecialty.GetQueryable(x => entitySpecialtyIds.Contains(x.Id))
                                                                                     .ToArray();
                                         if (entitySpecialty.Any())
                                             UnitOfWork.EntitySpecialty.DeleteRange(entitySpecialty);
@@ -253,22 +253,22 @@ namespace Data.Services.Implementation
             }
             #endregion
             List<SPLinkedEntityAddressSpecialty> spProviderSpecialties = new List<SPLinkedEntityAddressSpecialty>();
-            #region Independent
-            if (vm.EntityType == (int)UserEntityType.Independent)
+            #region Service Provider
+            if (vm.EntityType == (int)EntityTypes.ServiceProvider)
             {
-                List<SPLinkedEntityAddress>? entityAddresses1 = await UnitOfWork.SPLinkedEntityAddress.GetAll(x => x.ServiceProviderId == userEntity.Id);
+                List<SPLinkedEntityAddress>? existingLinkedAddresses = await UnitOfWork.SPLinkedEntityAddress.GetAll(x => x.ServiceProviderId == userEntity.Id);
                 List<SPLinkedEntityAddressSpecialty> existingLinkedSpecialties = new List<SPLinkedEntityAddressSpecialty>();
                 List<EntitySpecialty> entitySpecialties = new List<EntitySpecialty>();
-                if (entityAddresses1 != null)
+                if (existingLinkedAddresses != null)
                 {
                     List<EntitySpecialty>? userSpecialties = await UnitOfWork.EntitySpecialty.GetAll(x => x.UserEntityId == userEntity.Id);
                     entitySpecialties.AddRange(userSpecialties!.ToArray());
-                    long[] SPLinkedEntityAddressIds = userSpecialties.Select(x => x.Id).ToArray();
-                    var spEntityAddress = (await UnitOfWork.SPLinkedEntityAddressSpecialty.GetAll(x => SPLinkedEntityAddressIds.Contains(x.ServiceProviderSpecialtyId)));
-                    existingLinkedSpecialties.AddRange(spEntityAddress!.ToArray());
+                    long[] userSpecialtyIds = userSpecialties.Select(x => x.Id).ToArray();
+                    var linkedSpecialties = (await UnitOfWork.SPLinkedEntityAddressSpecialty.GetAll(x => userSpecialtyIds.Contains(x.ServiceProviderSpecialtyId)));
+                    existingLinkedSpecialties.AddRange(linkedSpecialties!.ToArray());
                     UnitOfWork.EntitySpecialty.DeleteRange(entitySpecialties.ToArray());
                     UnitOfWork.SPLinkedEntityAddressSpecialty.DeleteRange(existingLinkedSpecialties.ToArray());
-                    UnitOfWork.SPLinkedEntityAddress.DeleteRange(entityAddresses1.ToArray());
+                    UnitOfWork.SPLinkedEntityAddress.DeleteRange(existingLinkedAddresses.ToArray());
                 }
                 if (vm.LinkEntityAddressSpecialty.Any())
                 {

@@ -43,7 +43,7 @@ namespace Data.Services.Implementation
 
             var pending = userEntitites.Count(x => x.Entity.Status == (int)UserStatus.Pending);
             var active = userEntitites.Count(x => x.Entity.Status == (int)UserStatus.Active);
-            var inactive = userEntitites.Count(x => x.Entity.Status == (int)UserStatus.InActive);
+            var inactive = userEntitites.Count(x => x.Entity.Status == (int)UserStatus.Inactive);
             return new EntityKPIsDto()
             {
                 ActiveCount = active,
@@ -87,8 +87,8 @@ namespace Data.Services.Implementation
                 .Where(x => userEntitiesId.Contains(x.UserEntityId))
                 .AsQueryable();
 
-            int activeEntities = await query.CountAsync(x => x.Entity.Status == (int)UserStatus.Active && x.EntityType == 2);
-            int activeProviders = await query.CountAsync(x => x.Entity.Status == (int)UserStatus.Active && x.EntityType == 1);
+            int activeEntities = await query.CountAsync(x => x.Entity.Status == (int)UserStatus.Active && x.EntityType == (int)EntityTypes.Entity);
+            int activeProviders = await query.CountAsync(x => x.Entity.Status == (int)UserStatus.Active && x.EntityType == (int)EntityTypes.ServiceProvider);
             int totalStates = await locations.Select(x => x.State).Distinct().CountAsync();
             int totalCounties = await locations.Select(x => x.County).Distinct().CountAsync();
             int totalCities = await locations.Select(x => x.City).Distinct().CountAsync();
@@ -166,7 +166,7 @@ namespace Data.Services.Implementation
             }
             else if (string.IsNullOrEmpty(profileImage))
             {
-                var fName = item.EntityType != (int)UserEntityType.Office ? entity?.FirstName : entity?.FirstName?.Replace(" ", "+");
+                var fName = item.EntityType != (int)EntityTypes.Entity ? entity?.FirstName : entity?.FirstName?.Replace(" ", "+");
                 var lName = entity?.LastName != null ? $"+{entity?.LastName}" : string.Empty;
                 var name = entity.FirstName == null ? entity?.Email?.Split("@")[0] : $"{fName}{lName}";
                 entity.ProfileImage = $"https://ui-avatars.com/api/?name={name}&size=330";
@@ -175,34 +175,33 @@ namespace Data.Services.Implementation
             var entitySpecialities = entitySpecailties.Where(x => x.UserEntityId == item.Id).ToList();
 
             // Entity - Get Specialties from linked addresses
-            if (item.EntityType == (int)UserEntityType.Office)
+            if (item.EntityType == (int)EntityTypes.Entity)
             {
                 entity.EntityAddresses = Mapper.Map<EntityAddressDto[]>(item.EntityAddresses);
-                foreach (var item1 in entity.EntityAddresses)
+                foreach (var addressDto in entity.EntityAddresses)
                 {
-                    item1.Specialties = item.EntityAddresses.SelectMany(x => x.EntityAddressSpecialties)
-                                                            .Where(x => x.EntityAddressId == item1.Id)
+                    addressDto.Specialties = item.EntityAddresses.SelectMany(x => x.EntityAddressSpecialties)
+                                                            .Where(x => x.EntityAddressId == addressDto.Id)
                                                             .Select(s => s.EntitySpecialty.Specialty.Name)
                                                             .ToArray();
                 }
-                foreach (var item1 in entity.EntityAddresses)
+                foreach (var addressDto in entity.EntityAddresses)
                 {
-                    var stateName = states?.FirstOrDefault(x => x.Id == item1.State);
-                    item1.StateName = stateName?.Name ?? string.Empty;
-                    var countyName = stateName?.Counties.FirstOrDefault(x => x.Id == item1.County);
-                    item1.CountyName = countyName?.Name ?? string.Empty;
-                    var cityName = countyName?.Cities.FirstOrDefault(x => x.Id == item1.City);
-                    item1.CityName = cityName?.Name ?? string.Empty;
+                    var state = states?.FirstOrDefault(x => x.Id == addressDto.State);
+                    addressDto.StateName = state?.Name ?? string.Empty;
+                    var county = state?.Counties.FirstOrDefault(x => x.Id == addressDto.County);
+                    addressDto.CountyName = county?.Name ?? string.Empty;
+                    var city = county?.Cities.FirstOrDefault(x => x.Id == addressDto.City);
+                    addressDto.CityName = city?.Name ?? string.Empty;
                 }
             }
-            else if (item.EntityType == (int)UserEntityType.Provider)
+            else if (item.EntityType == (int)EntityTypes.ServiceProvider)
             {
                 var addresses = spLinkedAddresses?.Where(a => a.ServiceProvider.EntityId == item.EntityId)
                                                          .Select(x => x.EntityAddress)
                                                          .ToArray();
 
-                EntityAddressDto[]? linkEntityAddresses = Mapper.Map<EntityAddressDto[]>(addresses); // If User is SP
-                entity.EntityAddresses = linkEntityAddresses;
+                entity.EntityAddresses = Mapper.Map<EntityAddressDto[]>(addresses); // If User is SP
             }
             entity.Categories = new EntityCategoryDto
             {
@@ -212,7 +211,7 @@ namespace Data.Services.Implementation
 
             // For Rating
             var reviews = item.CustomerSurvey
-                .Select(x => x.CustomerSurveyQuestions.Where(z => z.SurveyType == (int)SurveyTypes.Reviews).FirstOrDefault())
+                .Select(x => x.CustomerSurveyQuestions.Where(z => z.SurveyType == (int)SurveyType.ServiceProviderSurvey).FirstOrDefault())
                 .ToList();
 
             var allReviews = reviews
@@ -289,14 +288,14 @@ namespace Data.Services.Implementation
                 CountryCode = vm.CountryCode,
                 EntityType = vm.EntityType,
                 CreatedById = createdById,
-                EntityLinkId = vm.EntityType == (int)UserEntityType.Provider ? vm.LinkEntityId : null
+                EntityLinkId = vm.EntityType == (int)EntityTypes.ServiceProvider ? vm.LinkEntityId : null
             };
 
             UserEntity userEntity = UnitOfWork.UserEntity.Add(model);
             await UnitOfWork.SaveChangesAsync();
 
             // Multiple Entity Addresses
-            if (vm.EntityType == (int)UserEntityType.Office && !string.IsNullOrEmpty(entityAddresses) && !entityAddresses.Equals("null") && !entityAddresses.Equals("undefined"))
+            if (vm.EntityType == (int)EntityTypes.Entity && !string.IsNullOrEmpty(entityAddresses) && !entityAddresses.Equals("null") && !entityAddresses.Equals("undefined"))
             {
                 try
                 {
@@ -340,12 +339,12 @@ namespace Data.Services.Implementation
                                 UnitOfWork.EntitySpecialty.AddRange(entitySPlist.ToArray());
                                 await UnitOfWork.SaveChangesAsync();
 
-                                foreach (var id in entitySPlist)
+                                foreach (var entitySpecialty in entitySPlist)
                                 {
                                     var entityAddressSpecialtyModel = new EntityAddressSpecialty
                                     {
                                         EntityAddressId = addressmodel.Id,
-                                        EntitySpecialtyId = id.Id
+                                        EntitySpecialtyId = entitySpecialty.Id
                                     };
                                     entityAddressSpecialtyList.Add(entityAddressSpecialtyModel);
                                 }
@@ -362,22 +361,22 @@ namespace Data.Services.Implementation
 
             var serviceProviderAddSpecialties = new List<SPLinkedEntityAddressSpecialty>();
             // SP's Linked Address with Specialties
-            if (vm.EntityType == (int)UserEntityType.Provider && vm.LinkEntityAddressSpecialty?.Any() == true)
+            if (vm.EntityType == (int)EntityTypes.ServiceProvider && vm.LinkEntityAddressSpecialty?.Any() == true)
             {
                 // deserializing the linked address strings 
-                List<SPEntityAddressSpecialtyVM> objList = new List<SPEntityAddressSpecialtyVM>();
+                List<SPEntityAddressSpecialtyVM> linkedAddressSpecialties = new List<SPEntityAddressSpecialtyVM>();
                 foreach (var addrString in vm.LinkEntityAddressSpecialty)
                 {
-                    var obj = JsonConvert.DeserializeObject<SPEntityAddressSpecialtyVM>(addrString);
-                    if (obj != null)
+                    var linkedAddressSpecialty = JsonConvert.DeserializeObject<SPEntityAddressSpecialtyVM>(addrString);
+                    if (linkedAddressSpecialty != null)
                     {
-                        objList.Add(obj);
+                        linkedAddressSpecialties.Add(linkedAddressSpecialty);
                     }
                 }
 
                 // adding the serviceProviderAddresses to table 
                 var spLinkEntityAddressesList = new List<SPLinkedEntityAddress>();
-                foreach (var addressNSpecialties in objList)
+                foreach (var addressNSpecialties in linkedAddressSpecialties)
                 {
                     spLinkEntityAddressesList.Add(new SPLinkedEntityAddress
                     {
@@ -389,7 +388,7 @@ namespace Data.Services.Implementation
                 await UnitOfWork.SaveChangesAsync();
 
                 // adding serviceProviderSpecilty to table (With IsLinkedAddress = true)
-                foreach (var addressNSpecialties in objList)
+                foreach (var addressNSpecialties in linkedAddressSpecialties)
                 {
                     var linkEntityAddress = spLinkEntityAddressesList.FirstOrDefault(x => x.EntityAddressId == addressNSpecialties.LinkEntityAddressId);
                     if (linkEntityAddress != null)
@@ -408,11 +407,11 @@ namespace Data.Services.Implementation
                         await UnitOfWork.SaveChangesAsync();
 
                         // adding serviceProviderSpecialtyLinkAddress 
-                        foreach (var id in entitySPlist)
+                        foreach (var entitySpecialty in entitySPlist)
                         {
                             serviceProviderAddSpecialties.Add(new SPLinkedEntityAddressSpecialty
                             {
-                                ServiceProviderSpecialtyId = id.Id,
+                                ServiceProviderSpecialtyId = entitySpecialty.Id,
                                 SPLinkedEntityAddressId = linkEntityAddress.Id
                             });
                         }
@@ -441,13 +440,13 @@ namespace Data.Services.Implementation
                 EntityType = vm.EntityType,
             };
 
-            UnitOfWork.UserEntity.Update(model); var userEntity = model;
+            UnitOfWork.UserEntity.Update(model);
             _context.Entry(model).Property(x => x.CreatedById).IsModified = false;
             _context.Entry(model).Property(x => x.EntityLinkId).IsModified = false;
             _context.Entry(model).Property(x => x.Created_at).IsModified = false;
             await UnitOfWork.SaveChangesAsync();
 
-            return (true, userEntity.Id);
+            return (true, model.Id);
         }
 
         public async Task<bool> UpdateProfile(ProfileVM vm, string entityId)

@@ -151,10 +151,10 @@ namespace Data.Services.Implementation
                         CustomerId = vm.CustomerId,
                         ReferById = userId,
                         ReferToId = refferToEntity?.EntityId,
-                        Type = (int)RecordType.AddedReferral,
+                        Type = (int)TrailTypes.Refer,
                         Comments = trailNote,
                         Notes = vm.Notes,
-                        Status = (int)RecordStatus.Manual
+                        Status = (int)TrailStatus.Manual
                     };
                     await _trailService.Add(singleEntittyTrail);
                     result = true;
@@ -209,10 +209,10 @@ namespace Data.Services.Implementation
                     CustomerId = vm.CustomerId,
                     ReferById = userId,
                     ReferToId = vm.AdminId[0],
-                    Type = (int)RecordType.AddedReferral,
+                    Type = (int)TrailTypes.Refer,
                     Comments = trailNote,
                     Notes = vm.Notes,
-                    Status = (int)RecordStatus.Manual
+                    Status = (int)TrailStatus.Manual
                 };
                 await _trailService.Add(trail);
                 result = true;
@@ -382,7 +382,7 @@ namespace Data.Services.Implementation
 
             var user = await UnitOfWork.UserEntity.Get(x => x.EntityId == userId);
 
-            if(user != null && user.EntityType == (int)EntityType.ServiceProvider)
+            if(user != null && user.EntityType == (int)EntityTypes.ServiceProvider)
             {
                 query = UnitOfWork.InOutBound.GetQueryable(x => !excludedStatuses.Contains(x.Status) &&
                     (x.AssignToId == null || x.AssignToId.Equals(user.Id)) && 
@@ -868,8 +868,8 @@ namespace Data.Services.Implementation
                 Comments = $"{username} has assigned the service provider {serviceProvider?.Entity?.FirstName ?? string.Empty} " +
                 $"{serviceProvider?.Entity?.LastName ?? string.Empty} to this referral.",
                 ChangedById = userId,
-                Type = (int)RecordType.StatusChanged,
-                Status = (int)RecordStatus.SetAssignServiceProvider
+                Type = (int)TrailTypes.StatusChanged,
+                Status = (int)TrailStatus.SetAssignServiceProvider
             });
         }
 
@@ -1162,19 +1162,19 @@ namespace Data.Services.Implementation
             if (inbound.Status == (int)BoundStatus.Accepted)
             {
                 reason = inbound.Notes;
-                recordStatus = (int)RecordStatus.Manual;
+                recordStatus = (int)TrailStatus.Manual;
             }
             else if (inbound.Status == (int)BoundStatus.Declined)
             {
                 reason = inbound.RejectionNotes;
-                recordStatus = (int)RecordStatus.Manual;
+                recordStatus = (int)TrailStatus.Manual;
             }
 
             Trail trail = new Trail
             {
                 CustomerId = inbound.CustomerId,
                 Title = "Customer Referred",
-                Type = (int)RecordType.AddedReferral,
+                Type = (int)TrailTypes.Refer,
                 ReferById = inbound.ReferById,
                 ReferToId = inbound.ReferToId,
                 Notes = reason,

@@ -48,14 +48,14 @@ namespace Data.Services.Implementation
 
         public async Task<string> GetByName(string loc, string userId)
         {
-            var type = await UnitOfWork.Location.Get(x => x.UserId.Equals(userId) && x.Title.ToLower().Equals(loc.ToLower()));
-            return type?.Title;
+            var location = await UnitOfWork.Location.Get(x => x.UserId.Equals(userId) && x.Title.ToLower().Equals(loc.ToLower()));
+            return location?.Title;
         }
 
         public async Task<bool> IsExist(string newTitle, int id, string userId)
         {
-            var type = await UnitOfWork.Location.Get(x => x.UserId.Equals(userId) && x.Id != id && x.Title.ToLower().Equals(newTitle.ToLower()));
-            if (type != null)
+            var location = await UnitOfWork.Location.Get(x => x.UserId.Equals(userId) && x.Id != id && x.Title.ToLower().Equals(newTitle.ToLower()));
+            if (location != null)
             {
                 return false;
             }
@@ -89,8 +89,7 @@ namespace Data.Services.Implementation
             search.TotalPages = (int)Math.Ceiling((double)search.TotalCount / search.PageSize);
             search.HasNext = search.CurrentPage < search.TotalPages;
             search.HasPrevious = search.CurrentPage > 1;
-            var types = Mapper.Map<List<LocationDto>>(res);
-            search.Data = types;
+            search.Data = Mapper.Map<List<LocationDto>>(res);
             return search;
         }
 
@@ -116,7 +115,7 @@ namespace Data.Services.Implementation
         public async Task GetLocationToAllAssociatedEntities(int id)
         {
             var locationEntityIds = UnitOfWork.Organization.GetQueryable(x => x.LocationId == id).Select(x => x.OrganizationEntityId);
-            var userEntities = await UnitOfWork.UserEntity.GetAll(x => locationEntityIds.Contains(x.EntityId) && x.Entity != null && x.Entity.Status != (int)EntityStatus.Deleted);
+            var userEntities = await UnitOfWork.UserEntity.GetAll(x => locationEntityIds.Contains(x.EntityId) && x.Entity != null && x.Entity.Status != (int)UserStatus.Deleted);
             if(userEntities == null || (userEntities != null && !userEntities.Any()))
             {
                 return;

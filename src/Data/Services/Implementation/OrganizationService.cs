@@ -16,16 +16,16 @@ namespace Data.Services.Implementation
         {
 
             var networkId = string.Empty;
-            var isAvailable = false;
+            var isTaken = false;
             do
             {
                 networkId = "ERP" + GeneralHelper.GenerateRandomAlphanumericString(5);
                 var network = await UnitOfWork.Organization.Get(x => x.NetworkId.Equals(networkId));
 
-                isAvailable = network != null;
+                isTaken = network != null;
 
 
-            } while (isAvailable);
+            } while (isTaken);
 
 
 
@@ -47,7 +47,7 @@ namespace Data.Services.Implementation
                 NetworkId = networkId
             };
 
-            var userEntityId = UnitOfWork.Organization.Add(model);
+            UnitOfWork.Organization.Add(model);
 
             await UnitOfWork.SaveChangesAsync();
 
@@ -58,7 +58,7 @@ namespace Data.Services.Implementation
                 {
                     UnitOfWork.EntitySpecialty.Add(new EntitySpecialty
                     {
-                        UserEntityId = userEntityId.Id,
+                        UserEntityId = model.Id,
                         SpecialtyId = id
                     });
                 }

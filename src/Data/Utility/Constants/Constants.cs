@@ -45,23 +45,16 @@ namespace Data.Utility.Constants
         Customer = 2,
         Individual = 3,
         Network = 1,
-        Affilliate = 3,
-        CUSTOMER = 2
+        Affilliate = 3
     }
     public enum EntityRequestStatus
     {
-        Active = 1,
+        Accepted = 1,
         Rejected = 2,
         Pending = 3,
         Cancelled = 4,
         Added = 5,
-        InProcess = 6,
-        accepted = 1,
-        rejected = 2,
-        pending = 3,
-        cancelled = 4,
-        added = 5,
-        completed = 5
+        InProcess = 6
     }
     public enum EntityRequestType
     {
@@ -69,22 +62,13 @@ namespace Data.Utility.Constants
         Category = 2,
         Entity = 3,
         Individual = 4,
-        location = 1,
-        category = 2,
-        entityRequest = 3,
-        updateEntityRequest = 5
+        UpdateEntity = 5
     }
     public enum EntityTypes
     {
         Individual = 1,
         Entity = 2,
-        ServiceProvider = Individual,
-        Provider = Individual,
-        Independent = Individual,
-        Office = Entity,
-        Business = Entity,
-        Carrier = Entity,
-        UsuperUser = Entity
+        ServiceProvider = Individual
     }
     public enum Gender
     {
@@ -153,8 +137,7 @@ namespace Data.Utility.Constants
     public enum ReferralSourceType
     {
         TeamCreated = 1,
-        InboundReferral = 2,
-        Normal = 1
+        InboundReferral = 2
     }
     public enum Relationships
     {
@@ -181,9 +164,7 @@ namespace Data.Utility.Constants
     public enum SurveyType
     {
         RMTSurvey = 1,
-        ServiceProviderSurvey = 2,
-        Reviews = ServiceProviderSurvey,
-        Reviewed = ServiceProviderSurvey
+        ServiceProviderSurvey = 2
     }
     public enum TrailStatus
     {
@@ -211,7 +192,6 @@ namespace Data.Utility.Constants
         Appointment = 2,
         Visit = 3,
         CustomerAudit = 4,
-        AddedReferral = 1,
         StatusChanged = 5
     }
     public enum TwoFactorAuthenticationTypes
@@ -226,10 +206,7 @@ namespace Data.Utility.Constants
         Cancelled = 3,
         Pending = 4,
         Deleted = 5,
-        Expired = 6,
-        InActive = Inactive,
-        Deactivated = Inactive,
-        Approved = Active
+        Expired = 6
     }
     public enum UserTypes
     {
