@@ -18,15 +18,15 @@ namespace Data.Services.Implementation
     {
         public async Task<CategoryKPIsDto> GetKPIs(string adminId, string UserIdOrParentId, DateTime? fromDate, DateTime? toDate)
         {
-            var referToIds = UnitOfWork.InOutBound.GetQueryable(x => UserIdOrParentId.Equals(x.ReferById) &&
+            var topReferTo = UnitOfWork.InOutBound.GetQueryable(x => UserIdOrParentId.Equals(x.ReferById) &&
             ((fromDate == null || x.Created_at >= fromDate) && (toDate == null || x.Created_at <= toDate)))
                 .Select(y => y.ReferToId).GroupBy(x => x).OrderByDescending(x => x.Count()).Select(o => new { Id = o.Key }).FirstOrDefault();
 
             string TopCategoryByReferral = "";
 
-            if (referToIds != null)
+            if (topReferTo != null)
             {
-                TopCategoryByReferral = UnitOfWork.UserEntity.GetQueryable(x => x.EntityId.Equals(referToIds.Id)).Include(x=>x.Category).Select(y=>y.Category.Name).ToArray().FirstOrDefault();
+                TopCategoryByReferral = UnitOfWork.UserEntity.GetQueryable(x => x.EntityId.Equals(topReferTo.Id)).Include(x=>x.Category).Select(y=>y.Category.Name).ToArray().FirstOrDefault();
             }
 
 
@@ -94,14 +94,12 @@ namespace Data.Services.Implementation
 
         public async Task<List<CategoryColor>> GetAllColors()
         {
-            var list = await UnitOfWork.CategoryColor.GetAll(x => true);
-            return list;
+            return await UnitOfWork.CategoryColor.GetAll(x => true);
         }
 
         public async Task<CategoryColor> GetColorById(int id)
         {
-            var color = await UnitOfWork.CategoryColor.Get(x => x.Id == id);
-            return color;
+            return await UnitOfWork.CategoryColor.Get(x => x.Id == id);
         }
         public async Task<SearchPage> GetAll(Guid tenantId, SearchPage search, string timezone)
         {
@@ -135,14 +133,14 @@ namespace Data.Services.Implementation
                 search.HasNext = (search.CurrentPage < search.TotalPages);
                 search.HasPrevious = (search.CurrentPage > 1);
                 var list = Mapper.Map<List<CategoryDto>>(data);
-                foreach (var val in list)
+                foreach (var category in list)
                 {
-                    val.Created_at = TimeZoneConverter.ConvertToTimezone(val.Created_at, timezone);
-                    if (val.Specialties?.Any() == true)
+                    category.Created_at = TimeZoneConverter.ConvertToTimezone(category.Created_at, timezone);
+                    if (category.Specialties?.Any() == true)
                     {
-                        foreach (var by in val.Specialties.Select((val, index) => new { i=index+1,value=val }))
+                        foreach (var numbered in category.Specialties.Select((specialty, index) => new { i=index+1,value=specialty }))
                         {
-                            by.value.Index = by.i;
+                            numbered.value.Index = numbered.i;
                         }
                     }
                 }
@@ -192,17 +190,17 @@ namespace Data.Services.Implementation
         public async Task GetSpecialtiesToAllAssociatedEntities(int[] ids)
         {
 
-            var entitySpecialty = await UnitOfWork.EntitySpecialty.GetQueryable(x => ids.Contains(x.SpecialtyId) && x.UserEntity!=null && x.UserEntity.Entity!=null && x.UserEntity.Entity.Status!=5).Include(x => x.Specialty).ToListAsync();
-            if (entitySpecialty!=null && !entitySpecialty.Any())
+            var entitySpecialties = await UnitOfWork.EntitySpecialty.GetQueryable(x => ids.Contains(x.SpecialtyId) && x.UserEntity!=null && x.UserEntity.Entity!=null && x.UserEntity.Entity.Status!=(int)Data.Utility.Constants.UserStatus.Deleted).Include(x => x.Specialty).ToListAsync();
+            if (entitySpecialties!=null && !entitySpecialties.Any())
             {
                 return;
             }
-            List<IGrouping<int, EntitySpecialty>> by = entitySpecialty.GroupBy(x => x.SpecialtyId).ToList();
+            List<IGrouping<int, EntitySpecialty>> specialtyGroups = entitySpecialties.GroupBy(x => x.SpecialtyId).ToList();
             var data = new StringBuilder();
-            foreach (var val in by)
+            foreach (var specialtyGroup in specialtyGroups)
             {
-                data.Append($"{val.Select(x=>x.Specialty.Name).FirstOrDefault()} is associated " +
-                               $" with {val.Count()} entities,");
+                data.Append($"{specialtyGroup.Select(x=>x.Specialty.Name).FirstOrDefault()} is associated " +
+                               $" with {specialtyGroup.Count()} entities,");
             }
 
             throw new Exception($"Cannot delete Specialties. This {data}.");

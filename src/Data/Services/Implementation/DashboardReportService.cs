@@ -102,21 +102,21 @@ namespace Data.Services.Implementation
                 {
                     return new ResponseModel { Title = "This name is already being used by another report! Please choose a different name.", StatusCode = 409, Data = null };
                 }
-                dynamic res0 = await _objectStorageService.RenameObject("", report.Title + ".pdf", updateReportDto.Title+".pdf", true);
-                dynamic c = await _objectStorageService.RenameObject("", report.Title + ".csv", updateReportDto.Title + ".csv", true);
-                if(res0?.StatusCode != 200 || c?.StatusCode != 200)
+                dynamic pdfRename = await _objectStorageService.RenameObject("", report.Title + ".pdf", updateReportDto.Title+".pdf", true);
+                dynamic csvRename = await _objectStorageService.RenameObject("", report.Title + ".csv", updateReportDto.Title + ".csv", true);
+                if(pdfRename?.StatusCode != 200 || csvRename?.StatusCode != 200)
                 {
-                    if (res0?.StatusCode == 200) await _objectStorageService.RenameObject("", updateReportDto.Title + ".pdf", report.Title + ".pdf", true);
+                    if (pdfRename?.StatusCode == 200) await _objectStorageService.RenameObject("", updateReportDto.Title + ".pdf", report.Title + ".pdf", true);
                     return new ResponseModel { Title = "Some Error Occured! please try again later!", StatusCode = 500, Data = null };
                 }
                 var pdfUrl = "";
-                var pdfResult = (IDictionary<string, object>)res0;
+                var pdfResult = (IDictionary<string, object>)pdfRename;
                 if (pdfResult.ContainsKey("Url"))
                 {
                     pdfUrl = pdfResult["Url"] as string ?? "";
                 }
                 var csvUrl = "";
-                var csvResult = (IDictionary<string, object>)c;
+                var csvResult = (IDictionary<string, object>)csvRename;
                 if (csvResult.ContainsKey("Url"))
                 {
                     csvUrl = csvResult["Url"] as string ?? "";
@@ -144,13 +144,13 @@ namespace Data.Services.Implementation
         {
             try
             {
-                var res = await _context.DashboardReports.Where(r => r.Id == id && r.UserId == userId).ExecuteDeleteAsync();
-                if(res == 0)
+                var deletedCount = await _context.DashboardReports.Where(r => r.Id == id && r.UserId == userId).ExecuteDeleteAsync();
+                if(deletedCount == 0)
                 {
                     return new ResponseModel { Title = "No report found against given Id to delete", StatusCode = 404, Data = null };
                 }
                 await _context.SaveChangesAsync();
-                return new ResponseModel { Data = $"{res} report deleted with Id {id}", Title = "Report deleted Successfully!", StatusCode = 200 };
+                return new ResponseModel { Data = $"{deletedCount} report deleted with Id {id}", Title = "Report deleted Successfully!", StatusCode = 200 };
             }
             catch (Exception ex)
             {

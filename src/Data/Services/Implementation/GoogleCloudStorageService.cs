@@ -90,7 +90,6 @@ namespace Data.Services.Implementation
         public async Task<string> GetSignedUrlAsync(string fileNameToRead, bool isPrivate = true, int timeOutInMinutes = 30)
         {
 
-            dynamic response = new ExpandoObject();
             try
             {
                 var urlSigner = UrlSigner.FromServiceAccountCredential(_googleCredential.UnderlyingCredential as ServiceAccountCredential);

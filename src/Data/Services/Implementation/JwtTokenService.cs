@@ -52,11 +52,11 @@ namespace Data.Services.Implementation
         public async Task AddBlockList(string token)
         {
             var tokenSplit = token.Split('.');
-            var signature = tokenSplit[0] + "." + tokenSplit[1];
+            var headerAndPayload = tokenSplit[0] + "." + tokenSplit[1];
             UnitOfWork.TokenBlacklist.Add(new Models.DB.TokenBlacklist()
             {
                 BlacklistedAt = DateTime.UtcNow,
-                Token=signature
+                Token=headerAndPayload
             });
 
             await UnitOfWork.SaveChangesAsync();

@@ -37,7 +37,6 @@ namespace Data.Services.Implementation
             {
                 foreach (string key in dynamicData.Keys)
                 {
-                    var temp = _localizer[key];
                     var value=string.IsNullOrEmpty(dynamicData[key])?"":dynamicData[key];
                     if (IsAllCaps(key))
                     {

@@ -212,8 +212,7 @@ namespace Data.Services.Implementation
         public async Task<RolesWithDisplayNameDto> GetRoleNameById(string id, string userId)
         {
             var result = await UnitOfWork.Role.Get(x => x.UserId != null && x.Id.Equals(id) && x.UserId.Equals(userId));
-            RolesWithDisplayNameDto roles = Mapper.Map<RolesWithDisplayNameDto>(result);
-            return roles;
+            return Mapper.Map<RolesWithDisplayNameDto>(result);
         }
 
 

@@ -70,10 +70,10 @@ public class SpecialtyService : BaseService, ISpecialtyService
 
 	public async Task<SpecialtyDto[]?> GetAllByCategoryId(int categoryId, string userId)
 	{
-		var cats = await UnitOfWork.Specialty
+		var specialties = await UnitOfWork.Specialty
 								   .GetAll(x => x.CategoryId == categoryId 
 										   && x.UserId.Equals(userId));
 
-		return Mapper.Map<SpecialtyDto[]?>(cats);
+		return Mapper.Map<SpecialtyDto[]?>(specialties);
 	}
 }

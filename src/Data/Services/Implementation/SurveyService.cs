@@ -33,7 +33,7 @@ namespace Data.Services.Implementation
                     Question = question.Question,
                     QuestionType = question.QuestionType,
                     SurveyId = survey.Id,
-                    AnswersJSON = (question.QuestionType == 1 || question.QuestionType == 4 )
+                    AnswersJSON = (question.QuestionType == (int)SurveyQuestionType.Star || question.QuestionType == (int)SurveyQuestionType.Textarea )
                     ? "" 
                     : JsonSerializer.Serialize(question.AnswerOptions)
                 };
@@ -59,19 +59,19 @@ namespace Data.Services.Implementation
 
         public async Task<SurveyVM> Get(long id, Guid tenantId, string timezone)
         {
-            var surveys = await UnitOfWork.Survey.GetQueryable(x => x.Id == id && x.TenantId == tenantId).Include(x => x.Questions).FirstOrDefaultAsync();
-            if(surveys is null)
+            var survey = await UnitOfWork.Survey.GetQueryable(x => x.Id == id && x.TenantId == tenantId).Include(x => x.Questions).FirstOrDefaultAsync();
+            if(survey is null)
             {
                 return new SurveyVM();
             }
             var surveyVM = new SurveyVM
             {
-                Id = surveys.Id,
-                Title = surveys.Title,
-                SurveyType = surveys.SurveyType,
-                Created_at =  TimeZoneConverter.ConvertToTimezone(surveys.Created_at, timezone),
-                Updated_at = surveys.Updated_at.HasValue ? TimeZoneConverter.ConvertToTimezone(surveys.Updated_at.Value, timezone) : null,
-                Questions = surveys.Questions.Select(q => new SurveyQuestionVM
+                Id = survey.Id,
+                Title = survey.Title,
+                SurveyType = survey.SurveyType,
+                Created_at =  TimeZoneConverter.ConvertToTimezone(survey.Created_at, timezone),
+                Updated_at = survey.Updated_at.HasValue ? TimeZoneConverter.ConvertToTimezone(survey.Updated_at.Value, timezone) : null,
+                Questions = survey.Questions.Select(q => new SurveyQuestionVM
                 {
                     Id = q.Id,
                     Question = q.Question,
@@ -89,7 +89,7 @@ namespace Data.Services.Implementation
             Guid tenantId = Guid.NewGuid();
             if (token is Guid tokenAsGuid)
             {
-                tenantId = (Guid)token;
+                tenantId = tokenAsGuid;
             }
             else
             {
@@ -157,7 +157,7 @@ namespace Data.Services.Implementation
                     Question = question.Question,
                     QuestionType = question.QuestionType,
                     SurveyId = survey.Id,
-                    AnswersJSON = (question.QuestionType == 1 || question.QuestionType == 4)
+                    AnswersJSON = (question.QuestionType == (int)SurveyQuestionType.Star || question.QuestionType == (int)SurveyQuestionType.Textarea)
                     ? "" 
                     : JsonSerializer.Serialize(question.AnswerOptions)
                 };
@@ -193,21 +193,21 @@ namespace Data.Services.Implementation
 
             foreach (var item in dto.Surveys)
             {
-                var surveyQuestion = item.Questions.Select(question => JsonSerializer.Serialize(new
+                var answeredQuestions = item.Questions.Select(question => JsonSerializer.Serialize(new
                 {
                     title = question.Title,
                     quesAns = question.QuesAns
                 })).ToList();
-                var customerSurveyQuestions = new CustomerSurveyQuestion
+                var customerSurveyQuestion = new CustomerSurveyQuestion
                 {
-                    SurveyQuestions = surveyQuestion,
+                    SurveyQuestions = answeredQuestions,
                     SurveyType = item.SurveyType,
                     Reviews = item.Reviews,
                     Feedback = item.Feedback,
                     CustomerSurveyId = customerSurvey.Id
                 };
 
-                UnitOfWork.CustomerSurveyQuestions.Add(customerSurveyQuestions);
+                UnitOfWork.CustomerSurveyQuestions.Add(customerSurveyQuestion);
             }
             await UnitOfWork.SaveChangesAsync();
             return customerSurvey.Id;
@@ -377,22 +377,22 @@ namespace Data.Services.Implementation
 
         public async Task<CustomerSurveyKPIsDto> GetCustomerSurveyKPIs(Guid TenantId)
         {
-            var customerSurvey = await UnitOfWork.CustomerSurvey.GetQueryable(x => x.TenantId.Equals(TenantId))
+            var surveyAnswers = await UnitOfWork.CustomerSurvey.GetQueryable(x => x.TenantId.Equals(TenantId))
                 .Include(x => x.CustomerSurveyQuestions)
                 .AsQueryable().SelectMany(x => x.CustomerSurveyQuestions)
                 .ToListAsync();
             var customerSurveyKPIs = new CustomerSurveyKPIsDto
             {
-                TotalReviews = customerSurvey.Count,
-                PositiveRMTReviews = customerSurvey.Count(a => a.SurveyType == 1 && a.Reviews >= 4),
-                PositiveESPReviews = customerSurvey.Count(a => a.SurveyType == 2 && a.Reviews >= 4),
-                NegativeRMTReviews = customerSurvey.Count(a => a.SurveyType == 1 && a.Reviews <= 3),
-                NegativeESPReviews = customerSurvey.Count(a => a.SurveyType == 2 && a.Reviews <= 3),
-                FiveStarReviews = customerSurvey.Count(a => a.Reviews == 5),
-                FourStarReviews = customerSurvey.Count(a => a.Reviews == 4),
-                ThreeStarReviews = customerSurvey.Count(a => a.Reviews == 3),
-                TwoStarReviews = customerSurvey.Count(a => a.Reviews == 2),
-                OneStarReviews = customerSurvey.Count(a => a.Reviews == 1),
+                TotalReviews = surveyAnswers.Count,
+                PositiveRMTReviews = surveyAnswers.Count(a => a.SurveyType == (int)SurveyType.RMTSurvey && a.Reviews >= 4),
+                PositiveESPReviews = surveyAnswers.Count(a => a.SurveyType == (int)SurveyType.ServiceProviderSurvey && a.Reviews >= 4),
+                NegativeRMTReviews = surveyAnswers.Count(a => a.SurveyType == (int)SurveyType.RMTSurvey && a.Reviews <= 3),
+                NegativeESPReviews = surveyAnswers.Count(a => a.SurveyType == (int)SurveyType.ServiceProviderSurvey && a.Reviews <= 3),
+                FiveStarReviews = surveyAnswers.Count(a => a.Reviews == 5),
+                FourStarReviews = surveyAnswers.Count(a => a.Reviews == 4),
+                ThreeStarReviews = surveyAnswers.Count(a => a.Reviews == 3),
+                TwoStarReviews = surveyAnswers.Count(a => a.Reviews == 2),
+                OneStarReviews = surveyAnswers.Count(a => a.Reviews == 1),
 
             };
             return customerSurveyKPIs;
@@ -477,7 +477,7 @@ namespace Data.Services.Implementation
                 var surveyQuestion = new SurveyQuestion
                 {
                     Question = question,
-                    QuestionType = 3,
+                    QuestionType = (int)SurveyQuestionType.Radio,
                     AnswersJSON = JsonSerializer.Serialize(answers)
                 };
 
