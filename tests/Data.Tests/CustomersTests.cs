@@ -20,7 +20,7 @@ using Models.VM;
 
 namespace Data.Tests;
 
-/// <summary>Area B: customers, custom fields, trail, notes, materials, attachments and profile.</summary>
+/// <summary>Customers, custom fields, trail, notes, materials, attachments and profile.</summary>
 public class CustomersTests(AppFactory factory) : IClassFixture<AppFactory>
 {
     private const int Cust = (int)CustomFieldsTypes.Customer;

@@ -10,7 +10,7 @@ using Models.VM;
 
 namespace Data.Tests;
 
-/// <summary>Area C: requests an entity sends its admin (C7).</summary>
+/// <summary>Requests an entity sends its admin.</summary>
 public class EntityRequestsTests(AppFactory factory) : IClassFixture<AppFactory>
 {
     private const int Location = (int)EntityRequestType.Location;

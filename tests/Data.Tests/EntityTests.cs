@@ -14,7 +14,7 @@ using Models.VM;
 
 namespace Data.Tests;
 
-/// <summary>Area D: entities, service providers and entity locations, through the program's own wiring.</summary>
+/// <summary>Entities, service providers and entity locations, through the program's own wiring.</summary>
 public class EntityTests(AppFactory factory) : IClassFixture<AppFactory>
 {
     private const decimal Lat = 30.0m, Lng = -97.0m;

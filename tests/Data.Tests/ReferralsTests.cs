@@ -13,7 +13,7 @@ using Models.VM;
 
 namespace Data.Tests;
 
-/// <summary>Area C: referring customers between an admin and entities, their lists, statuses and counts (C1 to C6).</summary>
+/// <summary>Referring customers between an admin and entities, their lists, statuses and counts.</summary>
 public class ReferralsTests(AppFactory factory) : IClassFixture<AppFactory>
 {
     /// <summary>A tenant admin with entities of one category, made fresh for each test.</summary>

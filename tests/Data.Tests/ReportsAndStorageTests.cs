@@ -16,7 +16,7 @@ using Models.VM;
 
 namespace Data.Tests;
 
-/// <summary>The program with a service-account key file made from a fresh RSA key (and area G's SMTP account).</summary>
+/// <summary>The program with a service-account key file made from a fresh RSA key (and the SMTP account).</summary>
 public class ReportsFactory : AreaGFactory
 {
     public RSA Key { get; } = RSA.Create(2048);
