@@ -8,8 +8,8 @@ using System.Net;
 namespace Data.Services.Implementation;
 
 /// <summary>
-/// The two stored procedures the listings called (they exist nowhere) as SQLite queries, and the members the other
-/// parts of <see cref="EntityService"/> call but did not write.
+/// The SQLite queries behind the map and table listings (<c>GetMyCustomersWithDistance</c>,
+/// <c>GetEntityNServiceProviderWithDistance</c>), the recursive entity query, the drop-down look-ups and the table row.
 /// </summary>
 public partial class EntityService
 {
