@@ -109,10 +109,7 @@ namespace Data.Services.Implementation
         public override async Task OnDisconnectedAsync(Exception? exception)
         {
             var connectionId = Context.ConnectionId;
-            if (UserConnection.ContainsKey(connectionId))
-            {
-                UserConnection.TryRemove(connectionId, out _);
-            }
+            UserConnection.TryRemove(connectionId, out _);
             await base.OnDisconnectedAsync(exception);
         }
 
